@@ -1,0 +1,277 @@
+using System.IO;
+
+namespace DalvaRen.DefaultCore
+{
+    /// <summary>
+    /// Each program bank number is written as two 4-bit halves, low nibble first; the high-nibble
+    /// write combines both halves and switches the bank, so a write to the high register reuses
+    /// whatever low nibble was last stored.
+    /// </summary>
+    internal sealed class Mapper18 : Mapper
+    {
+        //Jaleco SS88006
+        //pinball quest
+        private ushort timer;
+        private ushort latch;
+
+        private byte control;
+        private int irq_width;
+        private bool timer_irq_enabled;
+
+
+        private Cpu cpu;
+
+
+        private byte[] x = new byte[22];
+
+
+        public Mapper18(Core core) : base(core) { cpu = core.cpu; }
+        public override void WritePrg(ushort address, byte data)
+        {
+            if (address >= 0x8000)
+            {
+                switch (address)
+                {
+                    case 0x8000:
+                        x[0] = 0;
+                        x[0] = (byte)(data & 0x0F);
+                        break;
+                    case 0x8001:
+                        x[1] = 0;
+                        // Example: 0x05 written to 0x8000 then 0x03 to 0x8001 gives bank 0x35 for
+                        // the first 8 KB program slot.
+                        x[1] = (byte)((data & 0x0F) << 4 | x[0]);
+                        Switch8kPrg(x[1], 0);
+                        break;
+                    case 0x8002:
+                        x[2] = 0;
+                        x[2] = (byte)(data & 0x0F);
+                        break;
+                    case 0x8003:
+                        x[3] = 0;
+                        x[3] = (byte)((data & 0x0F) << 4 | x[2]);
+                        Switch8kPrg(x[3], 1);
+                        break;
+                    case 0x9000:
+                        x[4] = 0;
+                        x[4] = (byte)(data & 0x0F);
+                        break;
+                    case 0x9001:
+                        x[5] = 0;
+                        x[5] = (byte)((data & 0x0F) << 4 | x[4]);
+                        Switch8kPrg(x[5], 2);
+                        break;
+                    case 0x9002:
+                        cartrige.save_ram_present = (data & 0x01) != 0;
+                        bus.mem.isWRamDisable = !cartrige.save_ram_present;
+                        break;
+                    case 0xA000:
+                        // Graphics bank numbers are kept in the same array slots that the program
+                        // registers use (x[3], x[4], x[5]), so a graphics write here changes the
+                        // stored value that a later 0x8003, 0x9000 or 0x9001 write reads back.
+                        x[3] &= (0xF0);
+                        x[3] |= (byte)((data & 0x0F));
+                        break;
+                    case 0xA001:
+                        x[3] &= (0x0F);
+                        x[3] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[3], 0);
+                        break;
+                    case 0xA002:
+                        x[4] &= (0xF0);
+                        x[4] |= (byte)((data & 0x0F));
+                        break;
+                    case 0xA003:
+                        x[4] &= (0x0F);
+                        x[4] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[4], 1);
+                        break;
+                    case 0xB000:
+                        x[5] &= (0xF0);
+                        x[5] |= (byte)((data & 0x0F));
+                        break;
+                    case 0xB001:
+                        x[5] &= (0x0F);
+                        x[5] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[5], 2);
+                        break;
+                    case 0xB002:
+                        x[6] &= (0xF0);
+                        x[6] |= (byte)((data & 0x0F));
+                        break;
+                    case 0xB003:
+                        x[6] &= (0x0F);
+                        x[6] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[6], 3);
+                        break;
+                    case 0xC000:
+                        x[7] &= (0xF0);
+                        x[7] |= (byte)((data & 0x0F));
+                        break;
+                    case 0xC001:
+                        x[7] &= (0x0F);
+                        x[7] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[7], 4);
+                        break;
+                    case 0xC002:
+                        x[8] &= (0xF0);
+                        x[8] |= (byte)((data & 0x0F));
+                        break;
+                    case 0xC003:
+                        x[8] &= (0x0F);
+                        x[8] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[8], 5);
+                        break;
+                    case 0xD000:
+                        x[9] &= (0xF0);
+                        x[9] |= (byte)((data & 0x0F));
+                        break;
+                    case 0xD001:
+                        x[9] &= (0x0F);
+                        x[9] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[9], 6);
+                        break;
+                    case 0xD002:
+                        x[10] &= (0xF0);
+                        x[10] |= (byte)((data & 0x0F));
+                        break;
+                    case 0xD003:
+                        x[10] &= (0x0F);
+                        x[10] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[10], 7);
+                        break;
+                    case 0xE000:
+                        // The reload value is built one nibble per register; each write clears
+                        // only its own 4 bits, so the four writes may come in any order.
+                        latch &= 0xFFF0;
+                        latch |= (byte)(data & 0x0F);
+                        break;
+                    case 0xE001:
+                        latch &= 0xFF0F;
+                        latch |= (byte)((data & 0x0F) << 4);
+                        break;
+                    case 0xE002:
+                        latch &= 0xF0FF;
+                        latch |= (ushort)((data & 0x0F) << 8);
+                        break;
+                    case 0xE003:
+                        latch &= 0x0FFF;
+                        latch |= (ushort)((data & 0x0F) << 12);
+                        break;
+                    case 0xF000:
+
+                        // Bit 0 is inverted relative to 0xF001: writing 1 here clears the timer
+                        // flag and writing 0 sets it.
+                        timer_irq_enabled = (data & 0x01) == 0;
+                        break;
+                    case 0xF001:
+                        timer_irq_enabled = (data & 0x01) != 0;
+                        // Only bits 1 to 3 are kept, so irq_width is always an even value from 0
+                        // to 14.
+                        irq_width = data & 0x0E;
+                        break;
+                    case 0xF002:
+                        {
+                            // The mirroring choice comes from the two low address bits; since this
+                            // case is reached only for address 0xF002, alt is always 2 and the
+                            // result is always one-screen at 0x2000.
+                            int alt = address & 3;
+                            switch (alt)
+                            {
+                                case 0:
+                                    cartrige.mirroring = MIRRORING.HORIZONTAL;
+                                    break;
+                                case 1:
+                                    cartrige.mirroring = MIRRORING.VERTICAL;
+                                    break;
+                                case 2:
+                                case 3:
+                                default:
+                                    cartrige.mirroring = MIRRORING.ONE_SCREEN;
+                                    cartrige.mirroringBase = 0x2000;
+                                    break;
+                            }
+                        }
+                        break;
+                }
+            }
+            // Runs after every write, including writes below 0x8000. Because irq_width is always
+            // even, only cases 0, 2, 4 and 6 can match, and values 8 and above leave the timer
+            // unmasked.
+            switch (irq_width)
+            {
+                case 0:
+                    break;
+                case 1:
+                    timer &= 0xFFF;
+                    break;
+                case 2:
+                case 3:
+                    timer &= 0xFF;
+                    break;
+                case 4:
+                case 5:
+                case 6:
+                case 7:
+                    timer &= 0xF;
+                    break;
+            }
+        }
+        public override void Reset()
+        {
+            base.Reset();
+            latch = 0;
+            timer = 0;
+            timer_irq_enabled = false;
+            timer = 0;
+            latch = 0;
+            Switch16kPrg(0, 0);
+            Switch16kPrg(cartrige.prg_rom_pages - 1, 1);
+            Switch8kChr(0);
+
+        }
+        public override void TickTimer()
+        {
+            if (timer_irq_enabled)
+            {
+                // When the count reaches zero, the return address and status are pushed and the
+                // program counter is loaded from the 0xFFFE vector, jumping to the handler
+                // directly; the timer then stays off until it is enabled again.
+                if (timer == 0)
+                {
+                    cpu.Push16(bus.cpu.pc);
+                    cpu.PushStatus();
+                    cpu.pc = bus.ReadMemory16(0xFFFE);
+                    timer_irq_enabled = false;
+                    
+                }
+                else timer -= latch;
+            }
+        }
+        public override void SaveState(BinaryWriter writer)
+        {
+            base.SaveState(writer);
+            writer.Write(timer);
+            writer.Write(latch);
+            writer.Write(control);
+            writer.Write(irq_width);
+            writer.Write(timer_irq_enabled);
+            // The array is saved at full length, and LoadState reads the same length back, so the
+            // two must keep the same field order and sizes.
+            writer.Write(x);
+        }
+
+        public override void LoadState(BinaryReader reader)
+        {
+            base.LoadState(reader);
+            timer = reader.ReadUInt16();
+            latch = reader.ReadUInt16();
+            control = reader.ReadByte();
+            irq_width = reader.ReadInt32();
+            timer_irq_enabled = reader.ReadBoolean();
+            reader.Read(x, 0, x.Length);
+        }
+
+
+    }
+}

@@ -1,0 +1,106 @@
+using UnityEngine;
+using DalvaRen.Utils;
+
+namespace DalvaRen
+{
+    /// <summary>
+    /// Keeps up to 30 save states, one every 60 emulated frames, in a ring buffer for rollback.
+    /// </summary>
+    public class HistoryManager:MonoBehaviour
+    {
+        const int Distance = 60;
+        const int MaxSave = 30;
+
+        public static HistoryManager Ins;
+
+        int count=0;
+
+        public int Count => count;
+
+        int tail=0;
+
+        byte[][] states;
+
+        Engine engine;
+
+        void Awake()
+        {
+            states = new byte[MaxSave][];
+            Ins = this;
+        }
+
+        void Start()
+        {
+            Reset();
+            engine = Engine.Ins;
+            engine.onStartFrame += OnFrame;
+            engine.onStart += OnStart;
+            engine.onLoad += OnStart;
+            engine.onReset += OnStart;
+            SettingManager.Ins.PropertyChanged += OnSettingChanged;
+        }
+
+        void OnSettingChanged(object sender,System.ComponentModel.PropertyChangedEventArgs args)
+        {
+            if(args.PropertyName=="CoreId")
+            {
+                Reset();
+            }
+        }
+
+        void Reset()
+        {
+            count = 0;
+            tail = 0;
+            for (int i = 0; i<states.Length;i++)
+            {
+                states[i] = null;
+            }
+        }
+
+        void OnStart()
+        {
+            Reset();
+        }
+
+        void OnFrame()
+        {
+            // At 60 frames apart, the 30 slots hold about 1800 frames of history.
+            if (Engine.Ins.core.FrameCounter % Distance == 0)
+            {
+                // Once the buffer is full, count stays at 30 and the newest state overwrites the
+                // oldest.
+                if (count < states.Length)
+                    count++;
+                states[tail] = engine.core.SaveState();
+                // tail always points at the next slot to write, one past the newest state.
+                tail = (tail + 1) % states.Length;
+            }
+        }
+
+        public byte[] Rollback(int frameCount)
+        {
+            // frameCount is in snapshots, not frames: 0 selects the newest, 1 the one before.
+            return RollbackTo(count - 1 - frameCount);
+        }
+
+        public byte[] RollbackTo(int index)
+        {
+            // Negative indexes are not rejected here.
+            if (index < count)
+            {
+                int back = count - 1 - index;
+                tail = (tail + states.Length - back) % states.Length;
+                for (int i = 1; i < count - 1 - index; i++)
+                {
+                    states[(tail + i) % states.Length] = null;
+                }
+                // Later snapshots are discarded, so the next capture continues from the restored
+                // point.
+                count = index + 1;
+                return states[tail];
+            }
+            return null;
+        }
+    }
+}

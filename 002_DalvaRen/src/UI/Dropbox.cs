@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+using System.Collections.Generic;
+
+namespace DalvaRen.UI {
+	// Issue: Unity UI dropdown panel is on screen UI, if 3d world ui is at the same position, it can clipped by world ui
+	// This issue avoid that, putting the panel on the blocker.
+	// keep in mind that blocker is full screen obstacle
+	public class Dropbox : Dropdown {
+
+		static Canvas rootCanvas;
+
+		public override void OnPointerClick(PointerEventData eventData) {
+			Show();
+		}
+
+		public override void OnSubmit(BaseEventData eventData) {
+			Show();
+		}
+		public void Show() {
+			base.Show();
+			UnityEngine.Transform panel = transform.Find("Dropdown List");
+			Canvas dropple = panel.GetComponent<Canvas>();
+			// Cached once for all dropdowns, on the assumption that every dropdown shares one root
+			// canvas holding the blocker.
+			if (rootCanvas == null) {
+				rootCanvas = dropple.rootCanvas;
+			}
+
+			// Destroy dropple's raycast cast and dropple's canvas
+			Destroy(panel.GetComponent<BaseRaycaster>()); //this clean the dropdown element raycast
+			Destroy(dropple);
+
+			// destroy blocker's raycast and blocker's canvas
+			UnityEngine.Transform blocker = rootCanvas.transform.Find("Blocker");
+			Destroy(blocker.GetComponent<BaseRaycaster>());
+			dropple = blocker.GetComponent<Canvas>(); Destroy(dropple);
+			// Reparenting with worldPositionStays true keeps the list where it appeared on screen.
+			panel.SetParent(blocker.transform.parent, true);
+			// The blocker goes last, then the panel after it, so the panel draws and receives
+			// clicks above the full-screen blocker.
+			blocker.SetAsLastSibling();
+			panel.SetAsLastSibling();
+		}
+	}
+}
