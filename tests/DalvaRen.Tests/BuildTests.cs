@@ -1,0 +1,16 @@
+using Xunit;
+
+namespace DalvaRen.Tests
+{
+    public class BuildTests
+    {
+        [Fact]
+        public void TileDataReadsBothPlanes()
+        {
+            // Row 0: low plane has the leftmost pixel set, high plane the rightmost.
+            var t = new TileData { low = 0x80, high = 0x01 };
+            Assert.Equal(1, t.GetColor(0, 0));
+            Assert.Equal(2, t.GetColor(7, 0));
+        }
+    }
+}
