@@ -419,7 +419,7 @@ namespace DalvaRen
                     // While something is selected, unselected tiles are dimmed to 0.3.
                     bool selected = !FrameManager.Ins.SomethingIsSelected() || FrameManager.Ins.IsSelected(tileObj);
                     block.SetFloat(ids[(int) Property.Gray], selected ? 1 : 0.3f);
-                    if (refPattern3D.tex.format == RawImage.RgbaFormat.Indexed8)
+                    if (refPattern3D.tex.format == ColorFormat.Indexed)
                     {
                         // Sprite palettes sit 4 entries after background ones unless a custom
                         // palette overrides them. For example, sprite palette 2 becomes 6, sampled

@@ -1,0 +1,10 @@
+namespace DalvaRen.Engine3D
+{
+    public enum Alignment
+    {
+        FRONT,
+        CENTER,
+        BACK,
+        COUNT
+    }
+}

@@ -1,0 +1,12 @@
+namespace DalvaRen.Engine3D
+{
+    public enum Geo3DType
+    {
+        Default,
+        HCYLINDER,
+        VCYLINDER,
+        CUBE,
+        HALFHCYLINDER,
+        HALFVCYLINDER
+    }
+}

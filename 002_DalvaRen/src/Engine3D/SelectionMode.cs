@@ -1,0 +1,8 @@
+namespace DalvaRen.Engine3D
+{
+    public enum SelectionMode
+    {
+        Tile,
+        Shape3D
+    }
+}
