@@ -1836,14 +1836,8 @@ namespace DalvaRen.DefaultCore
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void OpcodeTOP()
         {
-            arg = AbsoluteX(true);
-            arg ^= 0xff;
-            int res = (aReg + arg + (cFlag ? 1 : 0));
-            this.sFlag = (res & 0x80) != 0;
-            this.oFlag = ((res ^ aReg) & (res ^ arg) & 0x80) != 0;
-            this.zFlag = ((res & 0xff) == 0);
-            this.cFlag = ((res) >> 8 != 0);
-            this.aReg = (byte)res;
+            arg = FetchWord();
+            AbsoluteX(true);
             cycle += 12;
         }
 

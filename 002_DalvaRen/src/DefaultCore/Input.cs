@@ -51,7 +51,7 @@ namespace DalvaRen.DefaultCore
         }
         public byte InputRead(int i)
         {
-            if (devices[i] == InputType.StdController)
+            if (devices[i] == InputType.Gamepad)
             {
                 // Standard pads shift out one button bit per read, lowest bit first; while strobe
                 // is held the state is reloaded, so every read returns the first bit again.

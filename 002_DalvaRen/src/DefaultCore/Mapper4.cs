@@ -114,7 +114,7 @@ namespace DalvaRen.DefaultCore
                     else cartrige.mirroring = MIRRORING.HORIZONTAL;
                     break;
                 case 0xA001:
-                    if ((data & 0x80) == 0) bus.mem.isWRamDisable = false;
+                    if ((data & 0x80) == 0) bus.mem.isWRamDisable = true;
                     else bus.mem.isWRamDisable = false;
                     break;
 

@@ -309,8 +309,8 @@ namespace DalvaRen.DefaultCore
             //timer
             if (irq_mode)
             {
-                // In cycle mode the counter steps once per CPU clock.
-                for (int i = 0; i < clock; i++)
+                // In cycle mode the counter steps once per CPU clock, which is three units.
+                for (int i = 0; i < clock / 3; i++)
                     ClockIRQ();
             }
             else

@@ -2,6 +2,13 @@ using System;
 
 namespace Unity.IL2CPP.CompilerServices
 {
+	public enum Option
+	{
+		NullChecks = 1,
+		ArrayBoundsChecks = 2,
+		DivideByZeroChecks = 3
+	}
+
 	/// <summary>
 	/// Multiple instances are allowed so one target can carry several option settings, and
 	/// subclasses do not inherit them.
