@@ -183,7 +183,12 @@ namespace DalvaRen.Engine3D
         public void AdjustPattern()
         {
             var r = refPattern3D;
-            if (r != this) r.CopyFrom(this, true);
+            if (r != this)
+            {
+                var t = r.tex;
+                r.CopyFrom(this, true);
+                r.tex = r.tex ?? t;
+            }
             r.meshReady = false;
             if (r.pattern != null) PatternManager.Invalidate(r.pattern);
         }

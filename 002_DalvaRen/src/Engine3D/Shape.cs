@@ -18,6 +18,9 @@ namespace DalvaRen.Engine3D
 
         readonly List<Pattern3D> shapes3D = new List<Pattern3D>();
         readonly Pattern3D template = new Pattern3D();
+        // Where each tile was before AddTile: a shape made from a frame's tiles gives them back.
+        readonly List<Shape> prevShape = new List<Shape>();
+        readonly List<int> prevIndex = new List<int>();
 
         public bool Bg => bg;
         public int Count => shapes3D.Count;
@@ -34,6 +37,8 @@ namespace DalvaRen.Engine3D
         {
             ReleaseInstances();
             tiles.Clear();
+            prevShape.Clear();
+            prevIndex.Clear();
             template.ResetDefaults();
             this.tileGrid = tileGrid;
             this.bg = bg;
@@ -45,6 +50,8 @@ namespace DalvaRen.Engine3D
         public void AddTile(Tile tile)
         {
             if (tiles.Count == 0) palIndex = tile.palette + (bg ? 0 : 4);
+            prevShape.Add(tile.shape);
+            prevIndex.Add(tile.index);
             tile.index = tiles.Count;
             tile.shape = this;
             tiles.Add(tile);
@@ -94,9 +101,15 @@ namespace DalvaRen.Engine3D
         public void Release()
         {
             ReleaseInstances();
-            foreach (var t in tiles)
-                if (t.shape == this) t.shape = null;
+            for (int i = 0; i < tiles.Count; i++)
+            {
+                if (tiles[i].shape != this) continue;
+                tiles[i].shape = prevShape[i];
+                tiles[i].index = prevIndex[i];
+            }
             tiles.Clear();
+            prevShape.Clear();
+            prevIndex.Clear();
             tileGrid = null;
             Owner = null;
             ConcurrentPool<Shape>.Release(this);
