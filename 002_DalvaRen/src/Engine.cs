@@ -46,9 +46,9 @@ namespace DalvaRen
         private const int MaxFastForward = 30;
         public event Action onStart;
         public event Action onEnd;
-        public event Action onResume;
+        public event Action onResume = delegate { };
         public event Action onLoad;
-        public event Action onSave;
+        public event Action onSave = delegate { };
         public bool Is2d { get { return currentGame != null ? currentGame.Is2D : false; } }
         public AutoResetEvent signal { get; private set; }
         private List<ICore> cores;

@@ -231,7 +231,7 @@ namespace DalvaRen
             catch (Exception e)
             {
                 // Any failure is reported to the user and logged rather than thrown to the caller.
-                NotificationManager.Ins.Notify(e.Message, NotificationManager.MsgType.Normal, duration: 4);
+                NotificationManager.Ins.Notify(e.Message, NotificationManager.MsgType.Normal, 4);
                 Debug.LogErrorFormat(" Profile Import failed with msg {0}", e.Message);
                 return;
             }

@@ -5,7 +5,6 @@ using UnityEngine;
 using InControl;
 using System.IO;
 using ProtoBuf;
-using DalvaRen.Setting;
 
 namespace DalvaRen
 {
@@ -595,11 +594,11 @@ namespace DalvaRen
             // This combined state only includes players in Keyboard input mode.
             State = 0;
             var setting = SettingManager.Ins;
-            if (setting.GetInputType(0) == InputType.Keyboard)
+            if (setting.GetInputType(0) == DalvaRen.InputType.Gamepad)
             {
                 State |= players[0].State;
             }
-            if (setting.GetInputType(1) == InputType.Keyboard)
+            if (setting.GetInputType(1) == DalvaRen.InputType.Gamepad)
             {
                 State |= players[1].State;
             }
@@ -740,7 +739,7 @@ namespace DalvaRen
         public int GetInput(int index)
         {
             var setting = SettingManager.Ins;
-            if (setting.GetInputType(index) == InputType.Keyboard)
+            if (setting.GetInputType(index) == DalvaRen.InputType.Gamepad)
             {
                 // Only the low 8 bits are returned; other input types return the Zapper state
                 // masked the same way.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using DalvaRen.Utils;
 
 namespace DalvaRen
 {

@@ -1,4 +1,3 @@
-using DalvaRen.NFile;
 using ProtoBuf;
 using ProtoBuf.Meta;
 using System;

@@ -4,6 +4,7 @@ namespace DalvaRen
     using UnityEngine;
     using UnityEngine.XR;
     using Valve.VR;
+    using DalvaRen.Utils;
 
     /// <summary>
     /// Pad whose buttons come from a script, fed with the hand and head poses.

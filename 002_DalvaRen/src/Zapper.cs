@@ -2,6 +2,7 @@ using System.Threading;
 using DalvaRen.Utils;
 using UnityEngine;
 using Valve.VR;
+using CurvedUI;
 
 namespace DalvaRen
 {

@@ -1,10 +1,8 @@
 using ProtoBuf;
-using DalvaRen.EditorZ.Preferences;
 using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using DalvaRen.Utils;
-using DalvaRen.Debuger;
 using DalvaRen;
 using System;
 using System.Text.RegularExpressions;

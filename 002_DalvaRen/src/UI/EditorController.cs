@@ -197,7 +197,7 @@ namespace DalvaRen.UI
 
         private void OnSettingChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(SettingManager.SavePatternId))
+            if (e.PropertyName == SettingManager.SavedPattern3DId)
             {
                 // The property change may be raised off the main thread. Button labels are only
                 // touched through RunInMainThread.
@@ -209,7 +209,7 @@ namespace DalvaRen.UI
                     }
                 });
             }
-            else if (e.PropertyName == nameof(SettingManager.SaveAnimPatternId))
+            else if (e.PropertyName == SettingManager.SavedAnimPattern3DId)
             {
                 Misc.RunInMainThread(() =>
                 {

@@ -77,7 +77,7 @@ namespace DalvaRen.UI
         {
             string[] list;
 
-            if (typeIndex == (int)Gamepads.InputType.Default)
+            if (typeIndex == (int)Gamepads.InputType.Controller)
             {
                 // With no device assigned to the player, the rows show blanks and the prompt asks
                 // for a button press.

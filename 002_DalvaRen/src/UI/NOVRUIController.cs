@@ -64,7 +64,7 @@ namespace DalvaRen.UI
         private bool longTap;
         public void MsgBox(string title, string message, bool modal = true)
         {
-            RunInMainThread(() => {
+            Utils.Misc.RunInMainThread(() => {
                 dialog.Show(title, message, new DialogActions { { "Ok", UIWidgets.DialogCustom<UIWidgets.Dialog>.Close } }, "Ok",
                     dialog.transform.localPosition, null, true, null,
                     color: new Color(1f, 1f, 1f, 0.3f));
@@ -73,7 +73,7 @@ namespace DalvaRen.UI
         private DialogActions buttons;
         public void DialogBox(string title, string message, DialogActions buttons, bool modal = true)
         {
-            RunInMainThread(() => {
+            Utils.Misc.RunInMainThread(() => {
                 dialog.Show(title, message, buttons, buttons.First().Label, 
                     dialog.transform.localPosition, null, true, null,
                     color: new Color(0, 0, 0, 0),

@@ -42,7 +42,7 @@ namespace DalvaRen.UI
 
         public void Notify(string msg, MsgType type = MsgType.Normal, float _countDown = RefCountDown)
         {
-            RunInMainThread(() =>
+            Misc.RunInMainThread(() =>
             {
                 // While a notice is showing, a new one replaces it only if its type ranks the same
                 // or higher, so a warning cannot be hidden by a normal message.
@@ -69,7 +69,7 @@ namespace DalvaRen.UI
             if (SettingManager.Ins.VrRuntime > 0)
             {
                 transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
-                transform.rectTransform().localPosition = new Vector3(0, 0, -566);
+                ((RectTransform)transform).localPosition = new Vector3(0, 0, -566);
             }
         }
 
@@ -77,7 +77,7 @@ namespace DalvaRen.UI
         {
             if (args.PropertyName == "RenderMethodId")
             {
-                RunInMainThread(() =>
+                Misc.RunInMainThread(() =>
                 {
                     AdjustLayer();
                 });

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Image = UnityEngine.UI.Image;
+using TextureFormat = DalvaRen.Engine3D.ColorFormat;
 
 namespace DalvaRen.UI
 {
@@ -448,7 +449,7 @@ namespace DalvaRen.UI
             for (int i = 0; i < colorButtons.Length; i++)
             {
                 cb = colorButtons[i].colors;
-                var col2 = bindColor.isOn ? defColors[i] : GetRealColor(i);
+                var col2 = bindColor.isOn ? defColors[i] : (Color)GetRealColor(i);
                 cb.normalColor = cb.selectedColor = col2;
                 cb.pressedColor = cb.highlightedColor = col2;
                 colorButtons[i].colors = cb;

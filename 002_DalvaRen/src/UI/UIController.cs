@@ -309,7 +309,7 @@ public class UIController : MonoBehaviour {
 
   public Text loadMovie;
 
-  private void MovieClick() {
+  public void MovieClick() {
     if (Movie.Ins.IsEmpty) {
       LoadMovie();
     } else {

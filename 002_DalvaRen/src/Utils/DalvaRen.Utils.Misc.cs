@@ -60,13 +60,13 @@ namespace DalvaRen.Utils
         /// Alpha goes in the high byte, so (r 1, g 2, b 3, a 255) gives 0xFF010203. Any alpha of
         /// 128 or more gives a negative int.
         /// </summary>
-        public static int Color2Int(Color32 color) 
+        public static int Color2Int(this Color32 color) 
             => (color.a << 24) | (color.r << 16) | (color.g << 8) | color.b;
 
         /// <summary>
         /// Alpha is not read back, and the result is always opaque.
         /// </summary>
-        public static Color32 Int2Color(int color)
+        public static Color32 Int2Color(this int color)
         {
             byte r = (byte) (color >> 16);
             byte g = (byte) (color >> 8);
