@@ -25,7 +25,7 @@ namespace UnityEngine
             for (var t = ti.Type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || ti.Properties.Any(p => p.Name == f.Name)) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || ti.Properties.Any(p => p.Name == f.Name)) continue;
                     var fi = f;
                     var p = ti.CreateJsonPropertyInfo(f.FieldType, f.Name);
                     p.Get = o => fi.GetValue(o); p.Set = (o, v) => fi.SetValue(o, v);

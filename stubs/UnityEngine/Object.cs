@@ -335,6 +335,7 @@ namespace UnityEngine
         internal override void ResetState() { base.ResetState(); m_Awoken = false; m_OnEnabled = false; }
         internal virtual void OnActivate()
         {
+            if (PlayerLoopHost.Defer(this)) return;
             if (!m_Awoken) { m_Awoken = true; PlayerLoopHost.Send(this, "Awake"); }
             if (m_Enabled && !m_OnEnabled && !m_Destroyed && m_GameObject.activeInHierarchy) { m_OnEnabled = true; PlayerLoopHost.Send(this, "OnEnable"); }
         }
@@ -382,7 +383,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            var m = PlayerLoopHost.FindMethod(GetType(), methodName);
+            var m = PlayerLoopHost.FindMethod(GetType(), methodName, value == null ? 0 : 1);
             if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
             var r = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
             var c = StartCoroutine(r); c.m_Method = methodName; return c;

@@ -37,20 +37,24 @@ namespace UnityEngine
         internal static void Unregister(MonoBehaviour mb) { lock (s_Behaviours) s_Behaviours.Remove(mb); }
         internal static void QueueDestroy(Object o, float t) => s_Destroy.Add((o, Time.time + t));
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        /// <summary>The instance method of that name (private ones too, base classes searched); argc >= 0 prefers that many parameters.</summary>
+        internal static MethodInfo FindMethod(Type type, string name, int argc = -1)
         {
             lock (s_Methods)
             {
-                if (s_Methods.TryGetValue((type, name), out var m)) return m;
+                if (s_Methods.TryGetValue((type, name + argc), out var m)) return m;
                 for (var t = type; t != null && m == null && t != typeof(MonoBehaviour) && t != typeof(Object); t = t.BaseType)
-                    m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == name && !x.IsGenericMethodDefinition);
-                return s_Methods[(type, name)] = m;
+                {
+                    var all = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(x => x.Name == name && !x.IsGenericMethodDefinition).ToList();
+                    m = all.FirstOrDefault(x => argc < 0 || x.GetParameters().Length == argc) ?? all.FirstOrDefault();
+                }
+                return s_Methods[(type, name + argc)] = m;
             }
         }
 
         internal static object Send(object target, string name, object arg = null)
         {
-            var m = FindMethod(target.GetType(), name);
+            var m = FindMethod(target.GetType(), name, arg == null ? 0 : 1);
             if (m == null) return null;
             try { return m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg }); }
             catch (TargetInvocationException e) { Report(e.InnerException ?? e); return null; }
@@ -62,10 +66,15 @@ namespace UnityEngine
         {
             if (mb.m_Msg != null) return mb.m_Msg;
             var r = new Messages();
-            Action D(string n) { var m = FindMethod(mb.GetType(), n); return m != null && m.GetParameters().Length == 0 ? (Action)Delegate.CreateDelegate(typeof(Action), mb, m) : null; }
+            Action D(string n)
+            {
+                var m = FindMethod(mb.GetType(), n, 0);
+                if (m == null || m.GetParameters().Length != 0) return null;
+                return m.ReturnType == typeof(void) ? (Action)Delegate.CreateDelegate(typeof(Action), mb, m) : () => Send(mb, n);
+            }
             r.update = D("Update"); r.lateUpdate = D("LateUpdate"); r.renderObject = D("OnRenderObject");
-            var am = FindMethod(mb.GetType(), "OnAudioFilterRead");
-            if (am != null) r.audio = (Action<float[], int>)Delegate.CreateDelegate(typeof(Action<float[], int>), mb, am);
+            var am = FindMethod(mb.GetType(), "OnAudioFilterRead", 2);
+            if (am != null && am.GetParameters().Length == 2) r.audio = (Action<float[], int>)Delegate.CreateDelegate(typeof(Action<float[], int>), mb, am);
             return mb.m_Msg = r;
         }
 
@@ -76,6 +85,20 @@ namespace UnityEngine
             if (mb.m_Started || !mb.isActiveAndEnabled) return;
             mb.m_Started = true;
             if (Send(mb, "Start") is IEnumerator e) mb.StartCoroutine(e);
+        }
+
+        static List<Behaviour> s_Deferred;
+        internal static bool Defer(Behaviour b) { if (s_Deferred == null) return false; if (!s_Deferred.Contains(b)) s_Deferred.Add(b); return true; }
+        /// <summary>Builds a scene: while build runs, Awake/OnEnable wait (so serialized fields can be set after AddComponent); then every
+        /// component built that is active gets Awake and OnEnable in creation order, as Unity does when a scene loads. Start comes with the next frame.</summary>
+        public static void LoadScene(Action build)
+        {
+            var outer = s_Deferred;
+            s_Deferred = new List<Behaviour>();
+            List<Behaviour> list;
+            try { build(); }
+            finally { list = s_Deferred; s_Deferred = outer; }
+            foreach (var b in list) if (Object.Alive(b) && b.gameObject.activeInHierarchy) b.OnActivate();
         }
 
         /// <summary>Runs one frame: reads one input line, then Start, Update, coroutines, LateUpdate, OnRenderObject, end of frame.</summary>
@@ -119,13 +142,16 @@ namespace UnityEngine
             finally { inFrame = false; }
         }
 
+        internal static bool inEndOfFrame;
         static void ResumeCoroutines(bool endOfFrame)
         {
+            inEndOfFrame = endOfFrame;
             foreach (var mb in Live())
             {
                 if (!Object.Alive(mb) || !mb.gameObject.activeInHierarchy) continue;
                 foreach (var c in mb.m_Coroutines.ToArray()) if (c.Ready(endOfFrame)) c.Step();
             }
+            inEndOfFrame = false;
         }
 
         /// <summary>Runs frames until Application.Quit (or keepGoing returns false), paced at Application.targetFrameRate (60 when unset).</summary>
@@ -147,6 +173,7 @@ namespace UnityEngine
                 }
             }
             finally { StopAudio(); isRunning = false; }
+            if (quitRequested) foreach (var go in GameObject.s_All.ToArray()) if (Object.Alive(go) && go.transform.parent is null) Object.DestroyImmediate(go);
         }
 
         internal static void Quit()
@@ -166,7 +193,7 @@ namespace UnityEngine
             GameObject.s_All.Clear();
             lock (ScriptableObject.s_All) ScriptableObject.s_All.Clear();
             lock (s_Behaviours) s_Behaviours.Clear();
-            s_Destroy.Clear(); lock (exceptions) exceptions.Clear();
+            s_Destroy.Clear(); s_Deferred = null; lock (exceptions) exceptions.Clear();
             quitRequested = false; frameStep = 0f;
             Time.Reset(); Input.Reset(); Application.Reset(); Camera.s_Main = null;
         }
@@ -246,6 +273,8 @@ namespace UnityEngine
         readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         object m_Wait;
         float m_Until;
+        int m_Frame;
+        bool m_FromEof;
         internal bool m_Done;
         internal Coroutine(MonoBehaviour owner, IEnumerator root) { m_Owner = owner; m_Root = root; m_Stack.Push(root); }
 
@@ -253,9 +282,11 @@ namespace UnityEngine
         internal bool Ready(bool endOfFrame)
         {
             if (m_Done) return false;
+            bool later = Time.frameCount > m_Frame;
+            if (!endOfFrame && !later) return false;
             switch (m_Wait)
             {
-                case WaitForEndOfFrame _: return endOfFrame;
+                case WaitForEndOfFrame _: return endOfFrame && (later || !m_FromEof);
                 case WaitForSeconds _: return !endOfFrame && Time.time >= m_Until;
                 case Coroutine c: return !endOfFrame && c.m_Done;
                 case IEnumerator cy: return !endOfFrame && !cy.MoveNext();
@@ -264,7 +295,7 @@ namespace UnityEngine
         }
         internal void Step()
         {
-            m_Wait = null;
+            m_Wait = null; m_Frame = Time.frameCount; m_FromEof = PlayerLoopHost.inEndOfFrame;
             while (!m_Done && m_Stack.Count > 0)
             {
                 var e = m_Stack.Peek();
