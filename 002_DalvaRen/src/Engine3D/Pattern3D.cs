@@ -87,7 +87,7 @@ namespace DalvaRen.Engine3D
         public Pattern3D refPattern3D;
         public Pattern pattern;
         public Shape shape;
-        public Atlas.Slot slot;
+        Atlas.Slot texSlot;
         public Vector3 Pos;
         public Vector3 BL;
         public Vector3 size;
@@ -105,6 +105,8 @@ namespace DalvaRen.Engine3D
 
         public Pattern refPattern => refPattern3D.pattern;
         public TextureData defTex => refPattern3D.pattern?.DefTex;
+        // The kept Pattern3D's place in the atlas, null until its mesh is made.
+        public Atlas.Slot slot => refPattern3D.texSlot;
         public PVector3 Rot => rot;
         public Vector3 BottomLeft => BL + offset;
         public RenderAlgo Mode => refPattern3D.mode;
@@ -176,7 +178,6 @@ namespace DalvaRen.Engine3D
             refPattern3D = this;
             pattern = null;
             shape = null;
-            slot = null;
         }
 
         // Hands the edited values to the kept Pattern3D and has its meshes made again.
@@ -210,7 +211,7 @@ namespace DalvaRen.Engine3D
             }
             mode = SettingManager.Ins.RenderMode;
             var atlas = Atlas.Ins;
-            slot = atlas.Register(tex);
+            texSlot = atlas.Register(tex);
             for (int i = 0; i < p.raws.Count; i++)
             {
                 if (tile3Ds.Count <= i) tile3Ds.Add(new Tile3D());
@@ -227,7 +228,6 @@ namespace DalvaRen.Engine3D
             refPattern3D = source;
             pattern = source.pattern;
             shape = s;
-            slot = source.slot;
             var tiles = s.tiles;
             minX = int.MaxValue;
             int minY = int.MaxValue, maxX = int.MinValue;

@@ -92,7 +92,6 @@ namespace DalvaRen.Engine3D
             foreach (var p3D in shapes3D)
             {
                 p3D.shape = null;
-                p3D.slot = null;
                 ConcurrentPool<Pattern3D>.Release(p3D);
             }
             shapes3D.Clear();
