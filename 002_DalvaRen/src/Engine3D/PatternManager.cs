@@ -68,7 +68,7 @@ namespace DalvaRen.Engine3D
                 p.temp = temp;
                 (temp ? tempPatterns : patterns).Add(p);
                 Index(p, temp);
-                totalPattern3DCount++;
+                totalPattern3DCount = patterns.Count + tempPatterns.Count;
                 Enqueue(p);
             }
         }
@@ -83,15 +83,20 @@ namespace DalvaRen.Engine3D
                 {
                     var dict = (temp ? singleTemp : single)[p.bg ? 1 : 0];
                     Pattern old;
-                    if (dict.TryGetValue(p.raws[0], out old) && old == p) dict.Remove(p.raws[0]);
+                    if (dict.TryGetValue(p.raws[0], out old) && old == p)
+                    {
+                        dict.Remove(p.raws[0]);
+                        var next = (temp ? tempPatterns : patterns).Find(q => q.raws.Count == 1 && q.bg == p.bg && q.raws[0].Equals(p.raws[0]));
+                        if (next != null) dict[p.raws[0]] = next;
+                    }
                 }
                 else if (p.raws.Count > 1)
                 {
                     List<Pattern> list;
                     if (multi.TryGetValue(p.raws[0], out list)) list.Remove(p);
                 }
-                totalPattern3DCount--;
-                if (p.MeshReady) readyPattern3DCount--;
+                totalPattern3DCount = patterns.Count + tempPatterns.Count;
+                if (p.MeshReady && !queued.Contains(p)) readyPattern3DCount--;
             }
         }
 
