@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DalvaRen.DefaultCore;
+using Xunit;
+
+namespace DalvaRen.Tests
+{
+    /// <summary>
+    /// Drives Core as Engine does, on tiny ROMs assembled here. Reset code sits at $E000, the NMI
+    /// handler at $E100 and the IRQ handler at $E200 (all in the last 8K of PRG).
+    /// </summary>
+    public class CoreTests
+    {
+        static byte[] Rom(byte[] reset, byte[] nmi = null, byte[] irq = null, int mapper = 0, int prgBanks = 1, int chrBanks = 1, int flags6 = 0)
+        {
+            var d = new byte[16 + prgBanks * 16384 + chrBanks * 8192];
+            "NES\x1A".Select(c => (byte)c).ToArray().CopyTo(d, 0);
+            d[4] = (byte)prgBanks;
+            d[5] = (byte)chrBanks;
+            d[6] = (byte)(flags6 | (mapper & 0x0F) << 4);
+            d[7] = (byte)(mapper & 0xF0);
+            int last = 16 + prgBanks * 16384 - 8192;
+            reset.CopyTo(d, last);
+            nmi?.CopyTo(d, last + 0x100);
+            irq?.CopyTo(d, last + 0x200);
+            int v = 16 + prgBanks * 16384 - 6;
+            new byte[] { 0x00, 0xE1, 0x00, 0xE0, 0x00, 0xE2 }.CopyTo(d, v);
+            return d;
+        }
+
+        /// <summary>
+        /// Appends JMP to itself; code starts at $E000.
+        /// </summary>
+        static byte[] Loop(params byte[] code) => code.Concat(new byte[] { 0x4C, (byte)code.Length, 0xE0 }).ToArray();
+
+        static Core Boot(byte[] rom, RenderVideoCallback render = null)
+        {
+            var core = new Core();
+            core.Init();
+            core.SetRenderVideoCallback(render ?? ((d, n, p, x, y) => { }));
+            core.SetInputType(InputType.Gamepad, InputType.Gamepad);
+            Assert.True(core.LoadRom(rom, "test.nes", out _));
+            core.SetTVMode(TVType.NTSC);
+            core.Reset();
+            return core;
+        }
+
+        static readonly byte[] PpuProgram = Loop(
+            0x78, 0xA2, 0xFF, 0x9A,                                     // SEI; LDX #$FF; TXS
+            0xA9, 0x3F, 0x8D, 0x06, 0x20, 0xA9, 0x00, 0x8D, 0x06, 0x20, // PPU address $3F00
+            0xA9, 0x0F, 0x8D, 0x07, 0x20, 0xA9, 0x21, 0x8D, 0x07, 0x20, // palette 0F 21
+            0xA9, 0x20, 0x8D, 0x06, 0x20, 0xA9, 0x43, 0x8D, 0x06, 0x20, // $2043: row 2, column 3
+            0xA9, 0x01, 0x8D, 0x07, 0x20,                               // tile 1
+            0xA9, 0x23, 0x8D, 0x06, 0x20, 0xA9, 0xC0, 0x8D, 0x06, 0x20, // attribute $23C0
+            0xA9, 0xC0, 0x8D, 0x07, 0x20,                               // palette 3 there
+            0xA9, 0x00, 0x8D, 0x05, 0x20, 0x8D, 0x05, 0x20,             // scroll 0,0
+            0xA9, 0x80, 0x8D, 0x00, 0x20,                               // NMI on
+            0xA9, 0x08, 0x8D, 0x01, 0x20);                              // background on
+
+        static readonly byte[] PadNmi =
+        {
+            0xE6, 0x10,                                                 // INC $10 (frames)
+            0xA9, 0x01, 0x8D, 0x16, 0x40, 0xA9, 0x00, 0x8D, 0x16, 0x40, // strobe pads
+            0xAD, 0x16, 0x40, 0x29, 0x01, 0x85, 0x11,                   // $11 = button A
+            0x40                                                        // RTI
+        };
+
+        static byte[] PpuRom()
+        {
+            var rom = Rom(PpuProgram, PadNmi);
+            int chr = 16 + 16384 + 16;                                  // tile 1
+            rom[chr] = 0x80;                                            // row 0, plane 0: left pixel
+            rom[chr + 15] = 0x01;                                       // row 7, plane 1: right pixel
+            return rom;
+        }
+
+        [Fact]
+        public void RunFrameShowsTilesCountsFramesAndReadsPad()
+        {
+            var tiles = new List<TileData>();
+            byte[] palette = null;
+            var core = Boot(PpuRom(), (d, n, p, x, y) => { tiles = d.Take(n).ToList(); palette = p; });
+            core.RunFrame(0);
+            core.RunFrame(0);
+            Assert.Equal(2, core.FrameCounter);
+            Assert.Equal(1, core.PeekMemory(0x10));                    // NMI of frame 1 ran in frame 2
+            Assert.Equal(0, core.PeekMemory(0x11));
+            var tile = Assert.Single(tiles, t => t.low != 0);
+            Assert.Equal((24, 16, 3, true), (tile.x, tile.y, tile.palette, tile.isBg));
+            Assert.Equal(1, tile.GetColor(0, 0));
+            Assert.Equal(2, tile.GetColor(7, 7));
+            Assert.Equal(0x21, palette[1]);
+            core.RunFrame(1);                                           // pad 1, button A
+            Assert.Equal(1, core.PeekMemory(0x11));
+            core.RunFrame(1 << 8);                                      // pad 2 only
+            Assert.Equal(0, core.PeekMemory(0x11));
+        }
+
+        [Fact]
+        public void SaveStateRestoresOnLiveCoreAndAfterCloseRom()
+        {
+            var core = Boot(PpuRom());
+            for (int i = 0; i < 5; i++) core.RunFrame(i & 1);
+            var state = core.SaveState();
+            core.RunFrame(0);
+            core.RunFrame(0);
+            var expected = (core.FrameCounter, core.PeekMemory(0x10));
+
+            core.WriteMemory(0x10, 0x99);
+            var prefixed = new byte[] { 1, 2, 3 }.Concat(state).ToArray();
+            Assert.Equal(state.Length, core.LoadState(prefixed, out var name, 3));
+            Assert.Equal("test.nes", name);
+            Assert.Equal(5, core.FrameCounter);
+            core.RunFrame(0);
+            core.RunFrame(0);
+            Assert.Equal(expected, (core.FrameCounter, core.PeekMemory(0x10)));
+
+            core.CloseRom();
+            var fresh = new Core();
+            fresh.Init();
+            foreach (var c in new[] { core, fresh })
+            {
+                c.LoadState(state, out _);
+                c.RunFrame(0);
+                c.RunFrame(0);
+                Assert.Equal(expected, (c.FrameCounter, c.PeekMemory(0x10)));
+            }
+        }
+
+        [Fact]
+        public void PulseToneGivesSamples()
+        {
+            var core = Boot(Rom(Loop(
+                0xA9, 0x01, 0x8D, 0x15, 0x40,                           // enable pulse 1
+                0xA9, 0xBF, 0x8D, 0x00, 0x40,                           // duty 2, constant volume 15
+                0xA9, 0xFD, 0x8D, 0x02, 0x40,                           // period $0FD (about 440 Hz)
+                0xA9, 0x00, 0x8D, 0x03, 0x40)));
+            core.RunFrame();
+            core.RunFrame();
+            var data = new float[1024];
+            int n = core.ReadAudioData(data, true);
+            Assert.Equal(1024, n);
+            Assert.Equal(data[100], data[101]);                         // stereo pairs
+            Assert.True(data.Max() - data.Min() > 0.1f);
+        }
+
+        [Fact]
+        public void UxRomSwitchesBanks()
+        {
+            var rom = Rom(Loop(0xA9, 0x02, 0x8D, 0x00, 0x80, 0xAD, 0x00, 0x80, 0x85, 0x00), mapper: 2, prgBanks: 4);
+            for (int b = 0; b < 3; b++) rom[16 + b * 16384] = (byte)(0x10 + b);
+            var core = Boot(rom);
+            Assert.Equal(0x10, core.PeekMemory(0x8000));
+            core.RunFrame();
+            Assert.Equal(0x12, core.PeekMemory(0x00));
+            Assert.Equal(0x12, core.PeekMemory(0x8000));
+        }
+
+        [Fact]
+        public void Mmc3SwitchesBanksAndGuardsWorkRam()
+        {
+            var rom = Rom(Loop(
+                0xA9, 0x06, 0x8D, 0x00, 0x80, 0xA9, 0x03, 0x8D, 0x01, 0x80, // R6 = 8K bank 3 at $8000
+                0xA9, 0x00, 0x8D, 0x01, 0xA0,                           // $A001 = 0: work RAM off
+                0xA9, 0x55, 0x8D, 0x00, 0x60, 0xAD, 0x00, 0x60, 0x85, 0x00,
+                0xA9, 0x80, 0x8D, 0x01, 0xA0,                           // work RAM on
+                0xA9, 0x66, 0x8D, 0x00, 0x60, 0xAD, 0x00, 0x60, 0x85, 0x01), mapper: 4, prgBanks: 4);
+            rom[16 + 3 * 8192] = 0x33;
+            var core = Boot(rom);
+            core.RunFrame();
+            Assert.Equal(0x33, core.PeekMemory(0x8000));
+            Assert.NotEqual(0x55, core.PeekMemory(0x00));
+            Assert.Equal(0x66, core.PeekMemory(0x01));
+        }
+
+        [Fact]
+        public void Vrc4CycleIrqCountsCpuCycles()
+        {
+            // Reload 0 in cycle mode: one IRQ every 256 CPU cycles, about 116 a frame.
+            var core = Boot(Rom(Loop(
+                0xA9, 0x00, 0x8D, 0x00, 0xF0, 0x8D, 0x01, 0xF0,
+                0xA9, 0x07, 0x8D, 0x02, 0xF0, 0x58),
+                irq: new byte[] { 0xE6, 0x10, 0x8D, 0x03, 0xF0, 0x40 }, mapper: 23, prgBanks: 4));
+            core.RunFrame();
+            Assert.InRange(core.PeekMemory(0x10), 105, 125);
+        }
+
+        [Fact]
+        public void UnofficialTopSkipsItsOperand()
+        {
+            var core = Boot(Rom(Loop(0xA9, 0x42, 0xFC, 0x00, 0x02, 0x85, 0x00))); // LDA #$42; NOP $0200,X; STA $00
+            core.RunFrame();
+            Assert.Equal(0x42, core.PeekMemory(0x00));
+        }
+
+        [Fact]
+        public void HeaderGivesMirroringRegionTrainerAndMapper()
+        {
+            var rom = Rom(Loop(0xA9, 0x07, 0x85, 0x00), flags6: 0x03);   // vertical, battery
+            var withTrainer = rom.Take(16).Concat(new byte[512]).Concat(rom.Skip(16)).ToArray();
+            withTrainer[6] |= 4;
+            withTrainer[9] = 1;                                         // iNES PAL
+            var core = Boot(withTrainer);
+            Assert.Equal(MIRRORING.VERTICAL, core.cartrige.mirroring);
+            Assert.True(core.cartrige.save_ram_present);
+            core.RunFrame();
+            Assert.Equal(7, core.PeekMemory(0x00));
+            Assert.True(core.LoadRom(withTrainer, "t", out var region));
+            Assert.Equal(TVType.PAL, region);
+
+            rom[7] = 0x08; rom[12] = 3;                                 // NES 2.0, Dendy
+            Assert.True(core.LoadRom(rom, "t", out region));
+            Assert.Equal(TVType.DENDY, region);
+            rom[7] = 0x40; rom[12] = (byte)'D';                         // junk in bytes 7-15
+            Assert.True(core.LoadRom(rom, "t", out region));
+            Assert.Equal(0, core.cartrige.mapper);
+        }
+
+        [Fact]
+        public void BadImagesAndUnknownMappersFail()
+        {
+            var core = new Core();
+            core.Init();
+            var rom = Rom(Loop());
+            Assert.False(core.LoadRom(rom.Skip(1).ToArray(), "t", out _));
+            Assert.False(core.LoadRom(rom.Take(rom.Length - 1).ToArray(), "t", out _));
+            var e = Assert.Throws<Exception>(() => core.LoadRom(Rom(Loop(), mapper: 99), "t", out _));
+            Assert.Equal("Mapper 99 has not been supported yet!", e.Message);
+            core.RunFrame();                                            // no rom: nothing runs
+            Assert.Equal(0, core.FrameCounter);
+        }
+    }
+}
