@@ -100,12 +100,15 @@ namespace DalvaRen.Tests
         [Fact]
         public void SaveStateRestoresOnLiveCoreAndAfterCloseRom()
         {
-            var core = Boot(PpuRom());
+            TileData[] frame = null;
+            RenderVideoCallback render = (d, n, p, x, y) => frame = d.Take(n).ToArray();
+            var core = Boot(PpuRom(), render);
             for (int i = 0; i < 5; i++) core.RunFrame(i & 1);
             var state = core.SaveState();
             core.RunFrame(0);
             core.RunFrame(0);
             var expected = (core.FrameCounter, core.PeekMemory(0x10));
+            var tiles = frame;
 
             core.WriteMemory(0x10, 0x99);
             var prefixed = new byte[] { 1, 2, 3 }.Concat(state).ToArray();
@@ -119,12 +122,14 @@ namespace DalvaRen.Tests
             core.CloseRom();
             var fresh = new Core();
             fresh.Init();
+            fresh.SetRenderVideoCallback(render);
             foreach (var c in new[] { core, fresh })
             {
                 c.LoadState(state, out _);
                 c.RunFrame(0);
                 c.RunFrame(0);
                 Assert.Equal(expected, (c.FrameCounter, c.PeekMemory(0x10)));
+                Assert.Equal(tiles, frame);
             }
         }
 
