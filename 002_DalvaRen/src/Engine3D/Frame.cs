@@ -27,7 +27,12 @@ namespace DalvaRen.Engine3D
         /// </summary>
         public bool PinnedArea(Rect rect)
         {
-            return area.Overlaps(rect);
+            return Overlap(area, rect);
+        }
+
+        internal static bool Overlap(Rect a, Rect b)
+        {
+            return a.xMax > b.xMin && a.xMin < b.xMax && a.yMax > b.yMin && a.yMin < b.yMax;
         }
 
         internal void Build(TileData[] data, int count, byte[] palette, int mx, int my, int counter)

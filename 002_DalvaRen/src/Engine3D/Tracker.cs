@@ -80,7 +80,7 @@ namespace DalvaRen.Engine3D
             {
                 if (shape.bg != bg) continue;
                 foreach (var t in shape.tiles)
-                    if (zone.Overlaps(new Rect(t.x, t.y, 8, 8)) && !found.Contains(t)) found.Add(t);
+                    if (Frame.Overlap(zone, new Rect(t.x, t.y, 8, 8)) && !found.Contains(t)) found.Add(t);
             }
             if (found.Count == 0) return;
             var newShape = Shape.Get();
