@@ -1,0 +1,215 @@
+// Stands in for the scenes the tree lacks: builds the GameObjects with the project's components, sets the serialized
+// fields the code reads (blank placeholders for art and unset parts) and wires the scene's buttons to the controllers.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DalvaRen;
+using DalvaRen.UI;
+using DalvaRen.Utils;
+using CurvedUI;
+using UIWidgets;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+    /// <summary>Rom: desktop front end (UIController); Profile: game library (VRUIController, flat); NoVR: NOVRUIController.</summary>
+    public enum Mode { Rom, Profile, NoVR }
+
+    public static class Scene
+    {
+        static readonly List<Component> built = new List<Component>();
+        static readonly Dictionary<string, int> lengths = new Dictionary<string, int>
+        {
+            { "camRigs", 3 }, { "panels", 5 }, { "padding", 5 }, { "tvs", 3 }, { "menuButtonImage", 2 }, { "sounds", 4 },
+            { "musics", 1 }, { "texts", 4 }, { "saveButtons", 5 },
+        };
+        static Transform prefabs;
+
+        /// <summary>Builds the scene of that mode; Awake/OnEnable run when it is built, Start with the first frame.</summary>
+        public static void Build(Mode mode) => PlayerLoopHost.LoadScene(() => Create(mode));
+
+        static GameObject Go(string name, object parent = null, bool ui = false)
+        {
+            var p = parent is GameObject g ? g.transform : (parent as Component)?.transform;
+            var go = ui || p is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            if (p != null) go.transform.SetParent(p, false);
+            return go;
+        }
+        static T Add<T>(GameObject go) where T : Component { var c = go.AddComponent<T>(); built.Add(c); return c; }
+        static T Add<T>(string name, object parent = null, bool ui = false) where T : Component => Add<T>(Go(name, parent, ui));
+
+        static void Create(Mode mode)
+        {
+            built.Clear();
+            prefabs = Go("Prefabs").transform;
+            prefabs.gameObject.SetActive(false);
+            var main = Go("Main");
+            Add<Info>(main);
+            Add<GameDB>(main).profileDB = ScriptableObject.CreateInstance<ProfileDB>();
+            Add<SaveStateDB>(main);
+            var emu = Add<Emulator>("Emulator");
+            Add<Crypto>(main);
+            Add<Gamepads>(main);
+            Go("GunModel", Add<Zapper>("Zapper"));
+            Add<MouseZapper>(main);
+            Add<ExtGamepad>(main);
+            Add<HistoryManager>(main);
+            Add<Movie>(main);
+            emu.video = Add<Video3D>("Video3D");
+            emu.video.tilePrefab = Go("TilePrefab", prefabs);
+            Add<MeshFilter>(emu.video.tilePrefab); Add<MeshRenderer>(emu.video.tilePrefab); Add<TileObject>(emu.video.tilePrefab);
+            emu.video.shapePrefab = Go("ShapePrefab", prefabs);
+            Add<ShapeObject>(emu.video.shapePrefab);
+            emu.video.tvWrapper = Add<TVWrapper>("TV", emu.video);
+            emu.video.UIContainer = Add<UIContainer>("UIContainer", emu.video).transform;
+            var backdrop = Go("Backdrop", emu.video);
+            Add<MeshFilter>(backdrop); Add<MeshRenderer>(backdrop); Add<Backdrop>(backdrop);
+            var sky = Go("Skybox");
+            Add<SkyboxLowPoly>(sky); Add<SkyboxNebulaOne>(sky); Add<SkyboxManager>(sky);
+            Add<CursorAutoHide>(main);
+            var cam = Add<CameraControl>("CameraControl");
+            var rig = Go("camRigs", cam);
+            var rig0 = Go("Rig None", rig.transform);
+            var mainCam = Add<Camera>("Main Camera", rig0.transform);
+            mainCam.tag = "MainCamera";
+            Set(cam, "camRigs", new[] { rig0, Go("Rig OpenVR", rig.transform), Go("Rig Oculus", rig.transform) });
+            cam.rtPrefab = Go("RTCam", prefabs);
+            Add<Camera>(cam.rtPrefab);
+            Add<MeshRenderer>("Quad", cam.rtPrefab.transform);
+            Add<LightControl>("Light");
+            emu.speaker = Add<Speaker>("Speaker");
+            emu.speaker.emu = emu;
+            var audio = Go("Audio");
+            Add<AudioSource>(audio); Add<AudioSource>(audio);
+            Add<AudioManager>(audio);
+            var note = Add<NotificationManager>("Notification", null, true);
+            note.ui = Go("ui", note);
+            Add<Text>("Text", note.ui.transform);
+            var rec = Add<ScreenRecorder>("ScreenRecorder");
+            Add<Camera>(rec.gameObject).enabled = false;
+            Add<EventSystem>("EventSystem");
+            var canvas = Go("Canvas", null, true);
+            Add<Canvas>(canvas); Add<CanvasScaler>(canvas);
+            if (mode == Mode.Rom) Desktop(canvas); else Library(canvas, mode);
+            var buttons = Go("Buttons", canvas.transform);
+            foreach (var c in built.ToArray()) Wire(c, 0);
+            Wire(built.OfType<GameDB>().First().profileDB, 0);
+            foreach (var r in UnityEngine.Object.FindObjectsOfType<Renderer>(true)) if (r.sharedMaterial == null) r.sharedMaterial = new Material(Shader.Find("Standard"));
+            foreach (var f in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>(true)) if (f.verticalScrollbar == null) f.verticalScrollbar = Go("Scrollbar", f).AddComponent<Scrollbar>();
+            foreach (var c in built.Where(c => c is MonoBehaviour && c.GetType().Assembly == typeof(Emulator).Assembly).ToArray())
+                foreach (var m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                    if ((m.Name.EndsWith("Click") || m.Name == "ExportScene") && m.GetParameters().Length == 0 && GameObject.Find(m.Name) == null)
+                        Add<Button>(m.Name, buttons.transform).onClick.AddListener(() => m.Invoke(c, null));
+        }
+
+        /// <summary>The desktop canvas: UIController with its menu tabs (one panel controller each), file browser and dialog.</summary>
+        static void Desktop(GameObject canvas)
+        {
+            var ui = Add<UIController>(canvas);
+            Add<VRRaycaster>(canvas);
+            Add<CursorManager>(canvas);
+            ui.fileBrowser = Add<FileBrowser>("FileBrowser", canvas);
+            ui.mainUI = (RectTransform)Go("MainUI", canvas.transform).transform;
+            ui.menuPanel = Add<Tabs>("Menu", ui.mainUI);
+            var tabs = new List<Tab>();
+            foreach (var t in new[] { typeof(SettingController), typeof(RenderController), typeof(InputController), typeof(HistoryController),
+                typeof(ScriptingController), typeof(EditorController), typeof(TexEditorController), typeof(About) })
+            {
+                var name = t.Name.Replace("Controller", "");
+                var panel = Go(name, ui.menuPanel);
+                panel.SetActive(false);
+                built.Add(panel.AddComponent(t));
+                tabs.Add(new Tab { Name = name, TabObject = panel });
+            }
+            ui.menuPanel.TabObjects = tabs.ToArray();
+            ui.shapeManager = ui.menuPanel.GetComponentInChildren<EditorController>();
+            ui.dialog = Add<Dialog>("Dialog", canvas);
+            ui.dialog.gameObject.SetActive(false);
+            var rect = Add<LineRenderer>("SelectionRect", canvas);
+            Add<BoxCollider>(rect.gameObject);
+            rect.gameObject.SetActive(false);
+            Set(ui, "selectionRect", rect);
+        }
+
+        /// <summary>The library canvas: the front end's first child is the UI with its canvas and both raycasters.</summary>
+        static void Library(GameObject canvas, Mode mode)
+        {
+            var es = Add<CurvedUIEventSystem>("CurvedUIEventSystem");
+            Add<CurvedUIInputModule>(es.gameObject);
+            var front = Go(mode == Mode.Profile ? "VRUI" : "NOVRUI", canvas.transform);
+            var ui = Go("UI", front.transform);
+            Add<Canvas>(ui); Add<CurvedUISettings>(ui); Add<GraphicRaycaster>(ui); Add<CurvedUIRaycaster>(ui);
+            var c = mode == Mode.Profile ? (Component)Add<VRUIController>(front) : Add<NOVRUIController>(front);
+            Set(c, "ui", ui);
+            var tabs = Add<Tabs>("Tabs", ui);
+            tabs.TabObjects = new[] { "Games", "Load", "Save", "Setting", "About" }.Select(n => new Tab { Name = n, TabObject = Go(n, tabs) }).ToArray();
+            Set(c, "tabMenu", tabs);
+            foreach (var g in new[] { "gameGrid", "loadGrid", "saveGrid" }) Set(c, g, Add<GameTileView>(g, tabs.TabObjects[g[0] == 'g' ? 0 : g[0] == 'l' ? 1 : 2].TabObject));
+            Add<VRSettingController>(tabs.TabObjects[3].TabObject);
+            Set(c, "browser", Add<FileBrowser>("FileBrowser", Go("BrowserPanel", canvas)));
+            var dialog = Add<VRDialog>("Dialog", ui);
+            dialog.gameObject.SetActive(false);
+            Set(c, "dialogTemplate", dialog);
+        }
+
+        static void Set(object o, string field, object value) =>
+            o.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+
+        /// <summary>Gives each unset serialized field of the project's own types what a scene would: a blank placeholder
+        /// (a child named after the field for scene parts), an empty list, an empty string, a new serializable value.</summary>
+        static void Wire(object o, int depth)
+        {
+            var asm = typeof(Emulator).Assembly;
+            for (var t = o.GetType(); t != null && t.Assembly == asm; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    var v = f.GetValue(o);
+                    if (v is UnityEngine.Object uo ? uo : v != null) continue;
+                    var ft = f.FieldType;
+                    var parent = o as Component;
+                    object nv;
+                    if (ft == typeof(string)) nv = "";
+                    else if (ft.IsArray)
+                    {
+                        var et = ft.GetElementType();
+                        var a = Array.CreateInstance(et, lengths.TryGetValue(f.Name, out var n) ? n : 0);
+                        var holder = n > 0 && parent != null && typeof(UnityEngine.Object).IsAssignableFrom(et) ? Go(f.Name, parent) : null;
+                        for (int i = 0; i < a.Length; i++) a.SetValue(Make(et, f.Name + i, holder, depth), i);
+                        nv = a;
+                    }
+                    else if (typeof(UnityEngine.Object).IsAssignableFrom(ft)) nv = Make(ft, f.Name, parent, depth);
+                    else if (ft.IsClass && !ft.IsAbstract && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null
+                        && (ft.IsSerializable || typeof(IList).IsAssignableFrom(ft))) nv = Activator.CreateInstance(ft);
+                    else continue;
+                    if (nv != null) f.SetValue(o, nv);
+                }
+        }
+
+        static object Make(Type t, string name, object parent, int depth)
+        {
+            var found = t.Assembly == typeof(Emulator).Assembly ? built.FirstOrDefault(c => t.IsInstanceOfType(c)) : null;
+            if (found != null) return found;
+            if (t == typeof(GameObject)) return Go(name, parent);
+            if (typeof(Transform).IsAssignableFrom(t)) return Go(name, parent, t == typeof(RectTransform)).transform;
+            if (typeof(Component).IsAssignableFrom(t))
+            {
+                if (t.IsAbstract || parent == null) return null;
+                var c = Go(name, parent).AddComponent(t);
+                if (depth < 3) Wire(c, depth + 1);
+                return c;
+            }
+            if (t == typeof(Sprite)) return Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
+            if (t == typeof(AudioClip)) return AudioClip.Create(name, 1024, 1, 44100, false);
+            if (t == typeof(Material)) return new Material(Shader.Find(name));
+            if (t == typeof(Shader)) return Shader.Find(name);
+            if (t == typeof(Texture) || t == typeof(Texture2D)) return new Texture2D(8, 8);
+            if (typeof(ScriptableObject).IsAssignableFrom(t)) { var so = ScriptableObject.CreateInstance(t); Wire(so, depth + 1); return so; }
+            return t.IsAbstract || t.GetConstructor(Type.EmptyTypes) == null ? null : Activator.CreateInstance(t);
+        }
+    }
+}
