@@ -9,5 +9,15 @@ namespace DalvaRen.Utils
         {
             return ((value >> bit) & 1) != 0;
         }
+
+        public static long RotateRight(this long value, int bits)
+        {
+            return (long)System.Numerics.BitOperations.RotateRight((ulong)value, bits);
+        }
+
+        public static long RotateLeft(this long value, int bits)
+        {
+            return (long)System.Numerics.BitOperations.RotateLeft((ulong)value, bits);
+        }
     }
 }
