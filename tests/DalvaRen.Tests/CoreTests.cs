@@ -151,6 +151,14 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
+        public void ApuFrameIrqFiresEvery29830CyclesUntilRead()
+        {
+            var core = Boot(Rom(Loop(0x58), irq: new byte[] { 0xE6, 0x10, 0xAD, 0x15, 0x40, 0x40 })); // CLI; IRQ: INC $10, LDA $4015
+            for (int i = 0; i < 4; i++) core.RunFrame();
+            Assert.Equal(3, core.PeekMemory(0x10));
+        }
+
+        [Fact]
         public void UxRomSwitchesBanks()
         {
             var rom = Rom(Loop(0xA9, 0x02, 0x8D, 0x00, 0x80, 0xAD, 0x00, 0x80, 0x85, 0x00), mapper: 2, prgBanks: 4);
@@ -184,6 +192,7 @@ namespace DalvaRen.Tests
         {
             // Reload 0 in cycle mode: one IRQ every 256 CPU cycles, about 116 a frame.
             var core = Boot(Rom(Loop(
+                0xA9, 0x40, 0x8D, 0x17, 0x40,                           // no APU frame IRQ
                 0xA9, 0x00, 0x8D, 0x00, 0xF0, 0x8D, 0x01, 0xF0,
                 0xA9, 0x07, 0x8D, 0x02, 0xF0, 0x58),
                 irq: new byte[] { 0xE6, 0x10, 0x8D, 0x03, 0xF0, 0x40 }, mapper: 23, prgBanks: 4));
