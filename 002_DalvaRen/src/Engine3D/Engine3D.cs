@@ -153,10 +153,13 @@ namespace DalvaRen.Engine3D
             else Load3DN();
         }
 
-        // A loaded state may belong to another game.
+        // A loaded state may belong to another game; the state's script data stays.
         static void OnLoad()
         {
-            if (GameKey != loadedKey) LoadProfile();
+            if (GameKey == loadedKey) return;
+            var data = ScriptManager.Ins.Data;
+            LoadProfile();
+            ScriptManager.Ins.Data = data;
         }
     }
 }
