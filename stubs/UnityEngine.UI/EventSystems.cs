@@ -161,7 +161,9 @@ namespace UnityEngine.EventSystems
         public GameObject firstSelectedGameObject;
         public int pixelDragThreshold = 10;
         public bool sendNavigationEvents = true;
-        public GameObject currentSelectedGameObject { get; private set; }
+        private GameObject m_Selected;
+        /// <summary>The selected object; null once it is destroyed.</summary>
+        public GameObject currentSelectedGameObject { get { return m_Selected ? m_Selected : null; } private set { m_Selected = value; } }
         public bool alreadySelecting { get; private set; }
         private GameObject hovered;
 
@@ -176,7 +178,7 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
-            if (alreadySelecting || selected == currentSelectedGameObject) return;
+            if (alreadySelecting || ReferenceEquals(selected, currentSelectedGameObject)) return;
             alreadySelecting = true;
             var old = currentSelectedGameObject;
             currentSelectedGameObject = selected;

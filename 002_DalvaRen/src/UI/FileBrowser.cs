@@ -45,7 +45,6 @@ namespace DalvaRen.UI
                 var item = Child("File", view.transform);
                 item.AddComponent<Image>();
                 var button = item.AddComponent<FileButton>();
-                button.button = item.AddComponent<Button>();
                 button.fileIcon = Child("Icon", item.transform).AddComponent<Image>();
                 button.label = Child("Label", item.transform).AddComponent<Text>();
                 item.AddComponent<FileSlotItem>().fb = button;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using HedgehogTeam.EasyTouch;
-using DalvaRen.Audio;
 using DalvaRen.Engine3D;
 using UnityEngine;
 using UnityEngine.EventSystems;
