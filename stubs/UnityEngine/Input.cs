@@ -30,9 +30,6 @@ namespace UnityEngine
         JoystickButton16, JoystickButton17, JoystickButton18, JoystickButton19
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public struct Touch { public int fingerId; public Vector2 position, deltaPosition; public TouchPhase phase; public int tapCount; }
-
     public static class Input
     {
         static HashSet<KeyCode> s_Now = new HashSet<KeyCode>(), s_Prev = new HashSet<KeyCode>();
@@ -52,44 +49,20 @@ namespace UnityEngine
         public static event Action<string, int> onPointerClick;
         public static string inputString { get; private set; } = "";
         public static Vector3 mousePosition => s_Mouse;
-        public static Vector2 mouseScrollDelta => new Vector2(0, GetAxis("Mouse ScrollWheel"));
         public static bool mousePresent => true;
-        public static bool anyKey => s_Now.Count > 0;
-        public static bool anyKeyDown => s_Now.Any(k => !s_Prev.Contains(k));
-        public static int touchCount => 0;
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static bool simulateMouseWithTouches { get; set; }
-        public static string compositionString => "";
-        public static Vector3 acceleration => Vector3.zero;
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+        public static bool anyKey => s_Now.Count > 0 || pointerClick != null;
 
-        public static bool GetKey(KeyCode key) => s_Now.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => s_Now.Contains(key) && !s_Prev.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !s_Now.Contains(key) && s_Prev.Contains(key);
+        static KeyCode Click => pointerClick == null ? KeyCode.None : KeyCode.Mouse0 + pointerButton;
+        /// <summary>A click's mouse button is held, goes down and comes up within its frame.</summary>
+        public static bool GetKey(KeyCode key) => s_Now.Contains(key) || key == Click && key != KeyCode.None;
+        public static bool GetKeyDown(KeyCode key) => s_Now.Contains(key) && !s_Prev.Contains(key) || key == Click && key != KeyCode.None;
+        public static bool GetKeyUp(KeyCode key) => !s_Now.Contains(key) && s_Prev.Contains(key) || key == Click && key != KeyCode.None;
         public static bool GetKey(string name) => GetKey(ToKey(name));
         public static bool GetKeyDown(string name) => GetKeyDown(ToKey(name));
         public static bool GetKeyUp(string name) => GetKeyUp(ToKey(name));
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        static KeyCode[] Button(string n)
-        {
-            switch (n.ToLowerInvariant())
-            {
-                case "fire1": return new[] { KeyCode.LeftControl, KeyCode.Mouse0 };
-                case "fire2": return new[] { KeyCode.LeftAlt, KeyCode.Mouse1 };
-                case "fire3": return new[] { KeyCode.LeftShift, KeyCode.Mouse2 };
-                case "jump": return new[] { KeyCode.Space };
-                case "submit": return new[] { KeyCode.Return, KeyCode.KeypadEnter, KeyCode.Space };
-                case "cancel": return new[] { KeyCode.Escape };
-                default: return new KeyCode[0];
-            }
-        }
-        public static bool GetButton(string name) => Button(name).Any(GetKey);
-        public static bool GetButtonDown(string name) => Button(name).Any(GetKeyDown);
-        public static bool GetButtonUp(string name) => Button(name).Any(GetKeyUp);
-        public static float GetAxisRaw(string name) => GetAxis(name);
         public static float GetAxis(string name)
         {
             switch (name.ToLowerInvariant())
@@ -99,7 +72,6 @@ namespace UnityEngine
                 default: return s_Axes.TryGetValue(name, out var v) ? v : 0f;
             }
         }
-        public static void ResetInputAxes() { s_Axes.Clear(); s_Now.Clear(); s_Prev.Clear(); }
 
         /// <summary>KeyCode from a KeyCode name or a Unity key name ("a", "1", "left shift", "up", "[0]", "enter", "f5"...).</summary>
         public static KeyCode ToKey(string name)
@@ -146,7 +118,7 @@ namespace UnityEngine
                 switch (t.ToLowerInvariant())
                 {
                     case "click": case "rclick":
-                        pointerButton = t.Length == 5 ? 0 : 1; pointerClick = Rest(); s_Now.Add(KeyCode.Mouse0 + pointerButton);
+                        pointerButton = t.Length == 5 ? 0 : 1; pointerClick = Rest();
                         onPointerClick?.Invoke(pointerClick, pointerButton);
                         return;
                     case "type": inputString = Rest(); return;
@@ -173,19 +145,12 @@ namespace UnityEngine
         public float distance;
         public Collider collider { get; set; }
         public Transform transform { get; set; }
-        public Rigidbody rigidbody => collider?.GetComponent<Rigidbody>();
-        public Vector2 textureCoord => Vector2.zero;
-        public int triangleIndex => -1;
     }
-
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     /// <summary>No physics world: a ray hits only the object named by this frame's `click NAME` (when it is not a UI object).</summary>
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
-        public static bool queriesHitTriggers { get; set; } = true;
         static bool Pick(Ray ray, int mask, out RaycastHit hit)
         {
             hit = default;
@@ -200,14 +165,11 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Pick(ray, AllLayers, out hitInfo);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Pick(ray, AllLayers, out hitInfo);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Pick(ray, layerMask, out hitInfo);
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask = DefaultRaycastLayers) => Pick(ray, layerMask, out _);
         public static bool Raycast(Vector3 origin, Vector3 direction) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = DefaultRaycastLayers) => false;
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Pick(ray, layerMask, out var h) ? new[] { h } : new RaycastHit[0];
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => new RaycastHit[0];
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { if (results.Length > 0 && Pick(ray, layerMask, out var h)) { results[0] = h; return 1; } return 0; }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) => new Collider[0];
     }
 
     public class Collider : Component
@@ -215,21 +177,7 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public Rigidbody attachedRigidbody => GetComponent<Rigidbody>();
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
     }
     public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
-    public class SphereCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; }
-    public class CapsuleCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; public float height { get; set; } = 2f; }
     public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } public bool convex { get; set; } }
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public class Rigidbody : Component
-    {
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
-    }
 }

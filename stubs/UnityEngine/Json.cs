@@ -47,12 +47,5 @@ namespace UnityEngine
             (o as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return o;
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            var o = FromJson(json, objectToOverwrite.GetType());
-            for (var t = o.GetType(); t != null && t != typeof(object); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField)))) f.SetValue(objectToOverwrite, f.GetValue(o));
-        }
     }
 }

@@ -8,8 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
     public enum Space { World, Self }
 
     public class Object
@@ -18,7 +16,6 @@ namespace UnityEngine
         internal bool m_Destroyed;
         string m_Name;
         readonly int m_Id = System.Threading.Interlocked.Increment(ref s_NextId);
-        public HideFlags hideFlags { get; set; }
         public virtual string name { get => m_Name ?? ""; set => m_Name = value; }
         public int GetInstanceID() => m_Id;
         public override int GetHashCode() => m_Id;
@@ -45,7 +42,6 @@ namespace UnityEngine
             else if (obj is Component c) c.DestroyComponent();
             else obj.m_Destroyed = true;
         }
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
@@ -163,7 +159,6 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) { foreach (var c in m_Components) if (Alive(c) && type.IsInstanceOfType(c)) return c; return null; }
         public Component GetComponent(string type) => m_Components.FirstOrDefault(c => Alive(c) && c.GetType().Name == type);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_Components.Where(c => Alive(c) && c is T).Cast<T>().ToArray();
         public Component[] GetComponents(Type type) => m_Components.Where(c => Alive(c) && type.IsInstanceOfType(c)).ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
@@ -194,22 +189,6 @@ namespace UnityEngine
                 if (includeInactive || t.gameObject.activeInHierarchy) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
             return default;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            for (var t = m_Transform; t != null; t = t.parent) if (includeInactive || t.gameObject.activeInHierarchy) l.AddRange(t.gameObject.GetComponents<T>());
-            return l.ToArray();
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var c in m_Components.OfType<MonoBehaviour>().ToArray()) PlayerLoopHost.Send(c, methodName, value);
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            SendMessage(methodName, value, options);
-            foreach (Transform ch in m_Transform.m_Children.ToArray()) if (ch.gameObject.activeInHierarchy) ch.gameObject.BroadcastMessage(methodName, value, options);
-        }
 
         public static GameObject Find(string name)
         {
@@ -221,9 +200,6 @@ namespace UnityEngine
             }
             return s_All.FirstOrDefault(g => Alive(g) && g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => s_All.FirstOrDefault(g => Alive(g) && g.tag == tag && g.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => s_All.Where(g => Alive(g) && g.tag == tag && g.activeInHierarchy).ToArray();
 
         internal void DestroyTree()
         {
@@ -267,7 +243,6 @@ namespace UnityEngine
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public Component GetComponent(string type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
         public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
@@ -280,9 +255,6 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(List<T> result) => m_GameObject.GetComponentsInChildren(false, result);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.BroadcastMessage(methodName, value, options);
 
         internal virtual void ResetState() { m_Destroyed = false; }
         internal void DestroyComponent() => DestroyComponent(m_GameObject != null && m_GameObject.activeInHierarchy);
@@ -296,12 +268,13 @@ namespace UnityEngine
         }
         internal void RemapFields(Dictionary<Object, Object> map)
         {
-            for (var t = GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+            for (var t = GetType(); t != null && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.FieldType.IsValueType) continue;
                     var v = f.GetValue(this);
                     if (v is Object o && map.TryGetValue(o, out var n)) f.SetValue(this, n);
+                    else if (v is Events.UnityEventBase) f.SetValue(this, Activator.CreateInstance(v.GetType()));
                     else if (v is Array a && !f.FieldType.GetElementType().IsValueType && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
                     {
                         var na = (Array)a.Clone(); f.SetValue(this, na);
@@ -356,7 +329,6 @@ namespace UnityEngine
         internal List<Coroutine> m_Coroutines = new List<Coroutine>();
         internal List<PlayerLoopHost.Timer> m_Invokes = new List<PlayerLoopHost.Timer>();
         internal PlayerLoopHost.Messages m_Msg;
-        public bool useGUILayout { get; set; } = true;
         public static void print(object message) => Debug.Log(message);
 
         internal override void ResetState()
@@ -421,6 +393,4 @@ namespace UnityEngine
     }
 
     public class MissingComponentException : Exception { public MissingComponentException(string message) : base(message) { } }
-    public class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
-    public class UnassignedReferenceException : Exception { public UnassignedReferenceException(string message) : base(message) { } }
 }

@@ -239,7 +239,6 @@ namespace UnityEngine
 
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -247,22 +246,6 @@ namespace UnityEngine
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
-    }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_Until;
-        public WaitForSecondsRealtime(float time) { m_Until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < m_Until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> m_P; public WaitUntil(Func<bool> p) { m_P = p; } public override bool keepWaiting => !m_P(); }
-    public sealed class WaitWhile : CustomYieldInstruction { readonly Func<bool> m_P; public WaitWhile(Func<bool> p) { m_P = p; } public override bool keepWaiting => m_P(); }
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone => true;
-        public float progress => 1f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed { add { value(this); } remove { } }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -309,7 +292,6 @@ namespace UnityEngine
                 if (y is CustomYieldInstruction cy) { if (cy.keepWaiting) { m_Wait = cy; return; } continue; }
                 if (y is IEnumerator inner) { m_Stack.Push(inner); continue; }
                 if (y is Coroutine c) { if (!c.m_Done) { m_Wait = c; return; } continue; }
-                if (y is AsyncOperation) continue;
                 m_Wait = y;
                 return;
             }

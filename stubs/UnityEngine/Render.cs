@@ -10,16 +10,12 @@ namespace UnityEngine
 {
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 
     public sealed class Mesh : Object
     {
         Vector3[] m_Vertices = new Vector3[0], m_Normals = new Vector3[0];
-        Vector4[] m_Tangents = new Vector4[0];
-        Vector2[] m_UV = new Vector2[0], m_UV2 = new Vector2[0];
+        Vector2[] m_UV = new Vector2[0];
         Color[] m_Colors = new Color[0];
         List<(int[] idx, MeshTopology topo)> m_Sub = new List<(int[], MeshTopology)> { (new int[0], MeshTopology.Triangles) };
         public Bounds bounds { get; set; }
@@ -29,19 +25,16 @@ namespace UnityEngine
         internal override Object CloneObject()
         {
             var m = (Mesh)base.CloneObject();
-            m.m_Vertices = (Vector3[])m_Vertices.Clone(); m.m_Normals = (Vector3[])m_Normals.Clone(); m.m_Tangents = (Vector4[])m_Tangents.Clone();
-            m.m_UV = (Vector2[])m_UV.Clone(); m.m_UV2 = (Vector2[])m_UV2.Clone(); m.m_Colors = (Color[])m_Colors.Clone();
+            m.m_Vertices = (Vector3[])m_Vertices.Clone(); m.m_Normals = (Vector3[])m_Normals.Clone();
+            m.m_UV = (Vector2[])m_UV.Clone(); m.m_Colors = (Color[])m_Colors.Clone();
             m.m_Sub = m_Sub.Select(s => ((int[])s.idx.Clone(), s.topo)).ToList();
             return m;
         }
         public int vertexCount => m_Vertices.Length;
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set => m_Vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public Vector4[] tangents { get => (Vector4[])m_Tangents.Clone(); set => m_Tangents = (Vector4[])(value ?? new Vector4[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])m_UV.Clone(); set => m_UV = (Vector2[])(value ?? new Vector2[0]).Clone(); }
-        public Vector2[] uv2 { get => (Vector2[])m_UV2.Clone(); set => m_UV2 = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = (Color[])(value ?? new Color[0]).Clone(); }
-        public Color32[] colors32 { get => m_Colors.Select(c => (Color32)c).ToArray(); set => m_Colors = (value ?? new Color32[0]).Select(c => (Color)c).ToArray(); }
         public int[] triangles
         {
             get => m_Sub.Where(s => s.topo == MeshTopology.Triangles).SelectMany(s => s.idx).ToArray();
@@ -55,7 +48,7 @@ namespace UnityEngine
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
         {
-            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Tangents = new Vector4[0]; m_UV = new Vector2[0]; m_UV2 = new Vector2[0]; m_Colors = new Color[0];
+            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_UV = new Vector2[0]; m_Colors = new Color[0];
             m_Sub = new List<(int[], MeshTopology)> { (new int[0], MeshTopology.Triangles) }; bounds = default;
         }
         public void SetVertices(List<Vector3> inVertices) => m_Vertices = inVertices.ToArray();
@@ -64,18 +57,12 @@ namespace UnityEngine
         public void SetNormals(List<Vector3> n) => m_Normals = n.ToArray();
         public void SetNormals(Vector3[] n) => m_Normals = (Vector3[])n.Clone();
         public void GetNormals(List<Vector3> n) { n.Clear(); n.AddRange(m_Normals); }
-        public void SetTangents(List<Vector4> t) => m_Tangents = t.ToArray();
-        public void SetColors(List<Color> c) => m_Colors = c.ToArray();
-        public void SetColors(List<Color32> c) => colors32 = c.ToArray();
-        public void SetColors(Color[] c) => colors = c;
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) m_UV = uvs.ToArray(); else if (channel == 1) m_UV2 = uvs.ToArray(); }
-        public void SetUVs(int channel, Vector2[] uvs) { if (channel == 0) uv = uvs; else if (channel == 1) uv2 = uvs; }
-        public void GetUVs(int channel, List<Vector2> uvs) { uvs.Clear(); uvs.AddRange(channel == 0 ? m_UV : channel == 1 ? m_UV2 : new Vector2[0]); }
+        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) m_UV = uvs.ToArray(); }
+        
+        public void GetUVs(int channel, List<Vector2> uvs) { uvs.Clear(); if (channel == 0) uvs.AddRange(m_UV); }
         public void SetTriangles(int[] tris, int submesh) => SetTriangles(tris, submesh, true);
         public void SetTriangles(int[] tris, int submesh, bool calculateBounds) => SetIndices(tris, MeshTopology.Triangles, submesh, calculateBounds);
-        public void SetTriangles(List<int> tris, int submesh) => SetIndices(tris.ToArray(), MeshTopology.Triangles, submesh, true);
         public int[] GetTriangles(int submesh) => m_Sub[submesh].topo == MeshTopology.Triangles ? (int[])m_Sub[submesh].idx.Clone() : new int[0];
-        public void GetTriangles(List<int> tris, int submesh) { tris.Clear(); tris.AddRange(GetTriangles(submesh)); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetIndices(indices, topology, submesh, true);
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
         {
@@ -84,6 +71,7 @@ namespace UnityEngine
             if (calculateBounds) RecalculateBounds();
         }
         public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true) => SetIndices(indices.ToArray(), topology, submesh, calculateBounds);
+        public void SetTriangles(List<int> tris, int submesh) => SetIndices(tris.ToArray(), MeshTopology.Triangles, submesh, true);
         public int[] GetIndices(int submesh) => (int[])m_Sub[submesh].idx.Clone();
         public void GetIndices(List<int> indices, int submesh) { indices.Clear(); indices.AddRange(m_Sub[submesh].idx); }
         public MeshTopology GetTopology(int submesh) => m_Sub[submesh].topo;
@@ -112,24 +100,8 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             m_Normals = n;
         }
-        public void RecalculateTangents() { m_Tangents = new Vector4[m_Vertices.Length]; for (int i = 0; i < m_Tangents.Length; i++) m_Tangents[i] = new Vector4(1, 0, 0, 1); }
-        public void MarkDynamic() { }
-        public void Optimize() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
-        {
-            var v = new List<Vector3>(); var nn = new List<Vector3>(); var u = new List<Vector2>(); var t = new List<int>();
-            foreach (var ci in combine)
-            {
-                if (ci.mesh == null) continue;
-                int off = v.Count; var m = useMatrices ? ci.transform : Matrix4x4.identity;
-                v.AddRange(ci.mesh.m_Vertices.Select(m.MultiplyPoint3x4)); nn.AddRange(ci.mesh.m_Normals.Select(m.MultiplyVector));
-                u.AddRange(ci.mesh.m_UV); t.AddRange(ci.mesh.GetTriangles(ci.subMeshIndex).Select(i => i + off));
-            }
-            Clear(); m_Vertices = v.ToArray(); m_Normals = nn.ToArray(); m_UV = u.ToArray(); triangles = t.ToArray();
-        }
     }
-    public struct CombineInstance { public Mesh mesh; public int subMeshIndex; public Matrix4x4 transform; }
 
     public sealed class Shader : Object
     {
@@ -138,25 +110,14 @@ namespace UnityEngine
         internal static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
         public int renderQueue { get; set; } = 2000;
         public bool isSupported => true;
-        public int maximumLOD { get; set; } = 600;
-        public static int globalMaximumLOD { get; set; } = int.MaxValue;
         /// <summary>Every name gives a shader (the same one for the same name).</summary>
         public static Shader Find(string name) { lock (s_Shaders) { if (!s_Shaders.TryGetValue(name, out var s)) s_Shaders[name] = s = new Shader { name = name }; return s; } }
         public static int PropertyToID(string name) { lock (s_Ids) { if (!s_Ids.TryGetValue(name, out var id)) s_Ids[name] = id = s_Ids.Count + 1; return id; } }
         internal static string IdToName(int id) { lock (s_Ids) return s_Ids.FirstOrDefault(p => p.Value == id).Key ?? "#" + id; }
         public static void SetGlobalFloat(string name, float value) => s_Globals[name] = value;
         public static void SetGlobalFloat(int id, float value) => s_Globals[IdToName(id)] = value;
-        public static void SetGlobalInt(string name, int value) => s_Globals[name] = (float)value;
         public static void SetGlobalVector(string name, Vector4 value) => s_Globals[name] = value;
         public static void SetGlobalVector(int id, Vector4 value) => s_Globals[IdToName(id)] = value;
-        public static void SetGlobalColor(string name, Color value) => s_Globals[name] = value;
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) => s_Globals[name] = value;
-        public static void SetGlobalMatrix(int id, Matrix4x4 value) => s_Globals[IdToName(id)] = value;
-        public static void SetGlobalTexture(string name, Texture value) => s_Globals[name] = value;
-        public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public static Vector4 GetGlobalVector(string name) => s_Globals.TryGetValue(name, out var v) && v is Vector4 f ? f : default;
-        public static void EnableKeyword(string keyword) { }
-        public static void DisableKeyword(string keyword) { }
     }
 
     /// <summary>Shared property bag of Material and MaterialPropertyBlock: values kept by name.</summary>
@@ -176,9 +137,6 @@ namespace UnityEngine
         public void SetMatrix(int nameID, Matrix4x4 value) => m_Props[Shader.IdToName(nameID)] = value;
         public void SetTexture(string name, Texture value) => m_Props[name] = value;
         public void SetTexture(int nameID, Texture value) => m_Props[Shader.IdToName(nameID)] = value;
-        public void SetFloatArray(string name, float[] values) => m_Props[name] = values;
-        public void SetVectorArray(string name, Vector4[] values) => m_Props[name] = values;
-        public void SetMatrixArray(string name, Matrix4x4[] values) => m_Props[name] = values;
         public float GetFloat(string name) => m_Props.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public float GetFloat(int nameID) => GetFloat(Shader.IdToName(nameID));
         public int GetInt(string name) => (int)GetFloat(name);
@@ -207,9 +165,6 @@ namespace UnityEngine
         public void SetMatrix(int nameID, Matrix4x4 value) => m_Bag.SetMatrix(nameID, value);
         public void SetTexture(string name, Texture value) => m_Bag.SetTexture(name, value);
         public void SetTexture(int nameID, Texture value) => m_Bag.SetTexture(nameID, value);
-        public void SetFloatArray(string name, float[] values) => m_Bag.SetFloatArray(name, values);
-        public void SetVectorArray(string name, Vector4[] values) => m_Bag.SetVectorArray(name, values);
-        public void SetMatrixArray(string name, Matrix4x4[] values) => m_Bag.SetMatrixArray(name, values);
         public float GetFloat(string name) => m_Bag.GetFloat(name);
         public float GetFloat(int nameID) => m_Bag.GetFloat(nameID);
         public Vector4 GetVector(string name) => m_Bag.GetVector(name);
@@ -232,14 +187,8 @@ namespace UnityEngine
         internal override Object CloneObject() => new Material(this);
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public string[] shaderKeywords { get => m_Keywords.ToArray(); set { m_Keywords.Clear(); foreach (var k in value) m_Keywords.Add(k); } }
         public bool HasProperty(string name) => m_Bag.m_Props.ContainsKey(name);
         public bool HasProperty(int nameID) => HasProperty(Shader.IdToName(nameID));
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
         public void CopyPropertiesFromMaterial(Material mat) { m_Bag.m_Props = new Dictionary<string, object>(mat.m_Bag.m_Props); }
         public void SetFloat(string name, float value) => m_Bag.SetFloat(name, value);
         public void SetFloat(int nameID, float value) => m_Bag.SetFloat(nameID, value);
@@ -253,12 +202,6 @@ namespace UnityEngine
         public void SetMatrix(int nameID, Matrix4x4 value) => m_Bag.SetMatrix(nameID, value);
         public void SetTexture(string name, Texture value) => m_Bag.SetTexture(name, value);
         public void SetTexture(int nameID, Texture value) => m_Bag.SetTexture(nameID, value);
-        public void SetFloatArray(string name, float[] values) => m_Bag.SetFloatArray(name, values);
-        public void SetVectorArray(string name, Vector4[] values) => m_Bag.SetVectorArray(name, values);
-        public void SetTextureOffset(string name, Vector2 value) => m_Bag.m_Props[name + "_ST.offset"] = value;
-        public void SetTextureScale(string name, Vector2 value) => m_Bag.m_Props[name + "_ST.scale"] = value;
-        public Vector2 GetTextureOffset(string name) => m_Bag.Get(name + "_ST.offset", Vector2.zero);
-        public Vector2 GetTextureScale(string name) => m_Bag.Get(name + "_ST.scale", Vector2.one);
         public float GetFloat(string name) => m_Bag.GetFloat(name);
         public float GetFloat(int nameID) => m_Bag.GetFloat(nameID);
         public int GetInt(string name) => m_Bag.GetInt(name);
@@ -269,7 +212,6 @@ namespace UnityEngine
         public Matrix4x4 GetMatrix(string name) => m_Bag.GetMatrix(name);
         public Texture GetTexture(string name) => m_Bag.GetTexture(name);
         public Texture GetTexture(int nameID) => m_Bag.GetTexture(nameID);
-        public void SetPass(int pass) { }
     }
 
     public class Renderer : Component
@@ -282,12 +224,9 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public uint renderingLayerMask { get; set; } = 1;
         public Bounds bounds { get { var mf = GetComponent<MeshFilter>(); var m = mf != null ? mf.sharedMesh : null; return m == null ? new Bounds(transform.position, Vector3.zero) : new Bounds(transform.TransformPoint(m.bounds.center), Vector3.Scale(m.bounds.size, transform.lossyScale)); } }
         public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set { if (m_Materials.Length == 0) m_Materials = new Material[1]; else m_Materials = (Material[])m_Materials.Clone(); m_Materials[0] = value; m_Instanced = false; } }
-        public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = (Material[])value.Clone(); m_Instanced = false; } }
         /// <summary>As in Unity, the first read gives this renderer its own copies of the materials.</summary>
         public Material material
         {
@@ -306,8 +245,7 @@ namespace UnityEngine
         public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.Clear(); if (m_Block != null) dest.CopyFrom(m_Block); }
         public bool HasPropertyBlock() => m_Block != null;
     }
-    public class MeshRenderer : Renderer { public Mesh additionalVertexStreams { get; set; } }
-    public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
+    public class MeshRenderer : Renderer { }
     public sealed class MeshFilter : Component
     {
         Mesh m_Mesh;
@@ -332,9 +270,6 @@ namespace UnityEngine
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public void SetPosition(int index, Vector3 position) => m_Pos[index] = position;
-        public Vector3 GetPosition(int index) => m_Pos[index];
-        public void SetPositions(Vector3[] positions) { m_Pos = (Vector3[])positions.Clone(); }
-        public int GetPositions(Vector3[] positions) { Array.Copy(m_Pos, positions, Math.Min(m_Pos.Length, positions.Length)); return m_Pos.Length; }
     }
 
     public sealed class Camera : Behaviour
@@ -345,9 +280,7 @@ namespace UnityEngine
         internal override Object CloneObject() { var c = base.CloneObject(); s_All.Add((Camera)c); return c; }
         /// <summary>The first enabled camera whose GameObject is tagged MainCamera (a stand-in created by the player otherwise).</summary>
         public static Camera main => s_All.FirstOrDefault(c => Alive(c) && c.isActiveAndEnabled && c.gameObject.tag == "MainCamera");
-        public static Camera current => main;
         public static Camera[] allCameras => s_All.Where(c => Alive(c) && c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public int cullingMask { get; set; } = -1;
@@ -361,7 +294,6 @@ namespace UnityEngine
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; } = true;
-        public DepthTextureMode depthTextureMode { get; set; }
         public int targetDisplay { get; set; }
         public bool stereoEnabled => false;
         public int pixelWidth => targetTexture != null ? targetTexture.width : (int)(Screen.width * rect.width);
@@ -369,7 +301,6 @@ namespace UnityEngine
         public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight);
         public float aspect { get => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; set { } }
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
         public Matrix4x4 projectionMatrix { get => Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane); set { } }
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
@@ -378,10 +309,6 @@ namespace UnityEngine
             float w = v.w == 0 ? 1e-6f : v.w;
             return new Vector3((v.x / w * 0.5f + 0.5f) * pixelWidth, (v.y / w * 0.5f + 0.5f) * pixelHeight, -c.z);
         }
-        public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z);
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(ViewportToScreenPoint(p));
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
             float t = Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
@@ -393,24 +320,16 @@ namespace UnityEngine
             var far = ScreenToWorldPoint(new Vector3(p.x, p.y, 1f));
             return new Ray(transform.position, far - transform.position);
         }
-        public Ray ViewportPointToRay(Vector3 p) => ScreenPointToRay(ViewportToScreenPoint(p));
-        public void Render() { }
         public void RenderWithShader(Shader shader, string replacementTag) { }
-        public void SetReplacementShader(Shader shader, string replacementTag) { }
-        public void ResetReplacementShader() { }
-        public void ResetAspect() { }
-        public void ResetProjectionMatrix() { }
     }
 
     public sealed class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Directional;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
         public int cullingMask { get; set; } = -1;
-        public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1f;
         public float shadowBias { get; set; } = 0.05f;
         public float shadowNormalBias { get; set; } = 0.4f;
@@ -418,21 +337,15 @@ namespace UnityEngine
         public float bounceIntensity { get; set; } = 1f;
     }
 
-    public sealed class Skybox : Behaviour { public Material material { get; set; } }
-
-    public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
     public static class RenderSettings
     {
         public static Material skybox { get; set; }
         public static float ambientIntensity { get; set; } = 1f;
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
         public static Color ambientSkyColor { get => ambientLight; set => ambientLight = value; }
-        public static AmbientMode ambientMode { get; set; }
         public static bool fog { get; set; }
         public static Color fogColor { get; set; } = Color.gray;
         public static float fogDensity { get; set; } = 0.01f;
-        public static Light sun { get; set; }
-        public static float reflectionIntensity { get; set; } = 1f;
     }
 
     public static class Graphics
@@ -441,26 +354,6 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
         public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex = 0, MaterialPropertyBlock properties = null, ShadowCastingMode castShadows = ShadowCastingMode.On, bool receiveShadows = true) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count = -1, MaterialPropertyBlock properties = null, ShadowCastingMode castShadows = ShadowCastingMode.On, bool receiveShadows = true, int layer = 0, Camera camera = null) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices, MaterialPropertyBlock properties = null, ShadowCastingMode castShadows = ShadowCastingMode.On, bool receiveShadows = true, int layer = 0, Camera camera = null) { }
-        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
-        public static void CopyTexture(Texture src, Texture dst) { }
-    }
-
-    public static class GL
-    {
-        public const int TRIANGLES = 4, QUADS = 7, LINES = 1;
-        public static void PushMatrix() { }
-        public static void PopMatrix() { }
-        public static void LoadOrtho() { }
-        public static void Begin(int mode) { }
-        public static void End() { }
-        public static void Vertex3(float x, float y, float z) { }
-        public static void Color(Color c) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
-        public static void IssuePluginEvent(IntPtr callback, int eventID) { }
     }
 
     public sealed class Canvas : Behaviour
@@ -476,28 +369,6 @@ namespace UnityEngine
         public bool pixelPerfect { get; set; }
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
         public Canvas rootCanvas { get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) r = c; } return r; } }
-        public static event Action willRenderCanvases;
-        public static void ForceUpdateCanvases() => willRenderCanvases?.Invoke();
-    }
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
-    }
-    public sealed class CanvasRenderer : Component
-    {
-        Color m_Color = Color.white;
-        public bool cull { get; set; }
-        public void SetColor(Color color) => m_Color = color;
-        public Color GetColor() => m_Color;
-        public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
-        public void Clear() { }
-        public void SetMaterial(Material material, int index) { }
-        public void SetTexture(Texture texture) { }
-        public void SetMesh(Mesh mesh) { }
     }
 
     public static class RectTransformUtility
@@ -516,14 +387,6 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(w);
             return true;
         }
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = World(cam, screenPoint, rect);
-            return !float.IsNaN(worldPoint.x);
-        }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var p) && rect.rect.Contains(p);
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
     }
 
     public class TextAsset : Object
@@ -538,17 +401,6 @@ namespace UnityEngine
     }
 
     /// <summary>No asset database: Load finds nothing unless the host put the asset in with Add.</summary>
-    public static class Resources
-    {
-        static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>();
-        public static void Add(string path, Object asset) => s_Assets[path] = asset;
-        public static T Load<T>(string path) where T : Object => s_Assets.TryGetValue(path, out var o) ? o as T : null;
-        public static Object Load(string path) => s_Assets.TryGetValue(path, out var o) ? o : null;
-        public static Object Load(string path, Type type) => s_Assets.TryGetValue(path, out var o) && type.IsInstanceOfType(o) ? o : null;
-        public static T[] LoadAll<T>(string path) where T : Object => s_Assets.Where(p => p.Key.StartsWith(path)).Select(p => p.Value).OfType<T>().ToArray();
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
-    }
 }
 
 namespace UnityEngine.Rendering
@@ -556,11 +408,6 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum IndexFormat { UInt16, UInt32 }
     [Flags] public enum CopyTextureSupport { None = 0, Basic = 1, Copy3D = 2, DifferentTypes = 4, TextureToRT = 8, RTToTexture = 16 }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
-    public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum GraphicsDeviceType { OpenGLCore = 17, Vulkan = 21, Null = 4 }
     public struct SubMeshDescriptor
     {
         public int indexStart, indexCount, baseVertex, firstVertex, vertexCount;

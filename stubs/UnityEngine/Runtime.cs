@@ -15,15 +15,11 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
-        public static float timeSinceLevelLoad => time;
-        public static float fixedTime => time;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
-        public static double timeAsDouble => time;
         internal static void Advance(float step)
         {
             double now = s_Clock.Elapsed.TotalSeconds;
@@ -38,8 +34,6 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-    public enum SystemLanguage { English = 10, Unknown = 43 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Application
@@ -57,41 +51,29 @@ namespace UnityEngine
         public static string dataPath { get { var p = Path.Combine(Root, "DalvaRen_Data"); Directory.CreateDirectory(p); return p; } }
         public static string persistentDataPath => Root;
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath { get { var p = Path.Combine(Path.GetTempPath(), "DalvaRen"); Directory.CreateDirectory(p); return p; } }
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static bool isFocused => true;
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0";
-        public static string unityVersion => "2019.4.0f1";
         public static string productName => "DalvaRen";
-        public static string companyName => "DalvaRen";
-        public static string identifier => "com.dalvaren";
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
         public static event Func<bool> wantsToQuit;
-        public static event Action quitting;
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
-        internal static void RaiseLog(string msg, string stack, LogType t) { logMessageReceived?.Invoke(msg, stack, t); logMessageReceivedThreaded?.Invoke(msg, stack, t); }
+        internal static void RaiseLog(string msg, string stack, LogType t) => logMessageReceived?.Invoke(msg, stack, t);
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
         {
             if (wantsToQuit != null) foreach (Func<bool> f in wantsToQuit.GetInvocationList()) if (!f()) return;
-            quitting?.Invoke();
             PlayerLoopHost.Quit();
         }
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
-        internal static void Reset() { wantsToQuit = null; quitting = null; logMessageReceived = null; logMessageReceivedThreaded = null; targetFrameRate = -1; }
+        internal static void Reset() { wantsToQuit = null; logMessageReceived = null; targetFrameRate = -1; }
     }
 
     public static class Debug
     {
-        public static bool isDebugBuild => false;
         /// <summary>When false, Log/LogWarning lines are not written (errors always are).</summary>
         public static bool logEnabled = true;
         static readonly object s_Lock = new object();
@@ -107,10 +89,8 @@ namespace UnityEngine
         }
         public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
@@ -118,9 +98,6 @@ namespace UnityEngine
         public static void LogException(Exception e, Object context) => LogException(e);
         public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void Break() { }
     }
 
     public struct Resolution
@@ -128,72 +105,43 @@ namespace UnityEngine
         public int width, height, refreshRate;
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public static class Screen
     {
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout { get; set; }
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, new Resolution { width = 1920, height = 1080, refreshRate = 60 } };
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
         public static void SetResolution(int w, int h, bool full, int refreshRate) => SetResolution(w, h, full);
-        public static void SetResolution(int w, int h, FullScreenMode mode) { SetResolution(w, h, mode != FullScreenMode.Windowed); fullScreenMode = mode; }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode mode) { }
     }
 
     public enum ShadowQuality { Disable, HardOnly, All }
     public enum AnisotropicFiltering { Disable, Enable, ForceEnable }
-    public enum ShadowResolution { Low, Medium, High, VeryHigh }
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; } = 1;
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
-        public static ShadowResolution shadowResolution { get; set; }
         public static AnisotropicFiltering anisotropicFiltering { get; set; }
         public static int antiAliasing { get; set; }
         public static int maxQueuedFrames { get; set; } = 2;
         public static float shadowDistance { get; set; } = 150f;
         public static float shadowNearPlaneOffset { get; set; } = 3f;
-        public static int pixelLightCount { get; set; } = 4;
-        public static float lodBias { get; set; } = 1f;
-        public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         static int s_Level = 5;
         public static int GetQualityLevel() => s_Level;
         public static void SetQualityLevel(int index) => s_Level = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => s_Level = index;
     }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
     public static class SystemInfo
     {
         public static bool supportsInstancing => true;
         /// <summary>No GPU copies here (Graphics.CopyTexture keeps no pixels), so callers take their CPU path.</summary>
         public static UnityEngine.Rendering.CopyTextureSupport copyTextureSupport => UnityEngine.Rendering.CopyTextureSupport.None;
-        public static bool supportsComputeShaders => false;
-        public static string deviceUniqueIdentifier => "stand-in";
-        public static string deviceModel => "stand-in";
-        public static string deviceName => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static string graphicsDeviceName => "none";
-        public static int graphicsMemorySize => 0;
-        public static int systemMemorySize => 8192;
-        public static int processorCount => Environment.ProcessorCount;
-        public static DeviceType deviceType => DeviceType.Desktop;
     }
 
     public struct LayerMask
@@ -214,37 +162,15 @@ namespace UnityEngine
                 s_Names.Add(layerName); return s_Names.Count - 1;
             }
         }
-        public static string LayerToName(int layer) { lock (s_Names) return layer >= 0 && layer < s_Names.Count ? s_Names[layer] : ""; }
         public static int GetMask(params string[] layerNames) { int m = 0; foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
-    }
-
-    public static class PlayerPrefs
-    {
-        static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
-        public static void SetInt(string key, int value) => s_Values[key] = value;
-        public static void SetFloat(string key, float value) => s_Values[key] = value;
-        public static void SetString(string key, string value) => s_Values[key] = value;
-        public static int GetInt(string key, int defaultValue = 0) => s_Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => s_Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => s_Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => s_Values.ContainsKey(key);
-        public static void DeleteKey(string key) => s_Values.Remove(key);
-        public static void DeleteAll() => s_Values.Clear();
-        public static void Save() { }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class NonReorderableAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class PropertyAttribute : Attribute { }
     public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
     public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
     public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-    public sealed class ContextMenuItemAttribute : PropertyAttribute { public ContextMenuItemAttribute(string name, string function) { } }
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -253,22 +179,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DefaultExecutionOrder : Attribute { public int order { get; } public DefaultExecutionOrder(int order) { this.order = order; } }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class HelpURLAttribute : Attribute { public HelpURLAttribute(string url) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class SelectionBaseAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { public RuntimeInitializeOnLoadMethodAttribute() { } public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType t) { } }
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
-    [AttributeUsage(AttributeTargets.All)] public sealed class ImageEffectOpaque : Attribute { }
-}
-
-namespace UnityEngine.Scripting
-{
-    [AttributeUsage(AttributeTargets.All)] public sealed class PreserveAttribute : Attribute { }
 }
 
 namespace UnityEngine.Serialization
@@ -283,9 +193,7 @@ namespace UnityEngine.Assertions
     public static class Assert
     {
         public static void IsTrue(bool condition, string message = null) { if (!condition) throw new AssertionException("Value was False", message); }
-        public static void IsFalse(bool condition, string message = null) { if (condition) throw new AssertionException("Value was True", message); }
         public static void IsNotNull(object value, string message = null) { if (value == null || value is Object o && !o) throw new AssertionException("Value was Null", message); }
-        public static void AreEqual<T>(T expected, T actual, string message = null) { if (!Equals(expected, actual)) throw new AssertionException($"Values are not equal. Expected: {expected} == {actual}", message); }
     }
 }
 
@@ -294,17 +202,11 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name => "Main";
-        public int buildIndex => 0;
-        public bool isLoaded => true;
         public GameObject[] GetRootGameObjects() => GameObject.s_All.Where(g => g.transform.parent is null).ToArray();
     }
-    public enum LoadSceneMode { Single, Additive }
     public static class SceneManager
     {
         public static Scene GetActiveScene() => new Scene();
-        public static int sceneCount => 1;
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Debug.LogWarning("LoadScene not available in the stand-in: " + sceneName);
-        public static void LoadScene(int index, LoadSceneMode mode = LoadSceneMode.Single) => Debug.LogWarning("LoadScene not available in the stand-in: " + index);
     }
 }
 
@@ -313,6 +215,5 @@ namespace Unity.Collections.LowLevel.Unsafe
     public static unsafe class UnsafeUtility
     {
         public static void MemCpy(void* destination, void* source, long size) => Buffer.MemoryCopy(source, destination, size, size);
-        public static int SizeOf<T>() where T : struct => System.Runtime.InteropServices.Marshal.SizeOf<T>();
     }
 }

@@ -7,10 +7,7 @@ namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63, RG16 = 62 }
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11, RFloat = 14, R8 = 16 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum TextureDimension { Unknown = -1, None = 0, Any = 1, Tex2D = 2, Tex3D = 3, Cube = 4, Tex2DArray = 5 }
 
     public class Texture : Object
     {
@@ -18,15 +15,6 @@ namespace UnityEngine
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public TextureWrapMode wrapModeU { get => wrapMode; set => wrapMode = value; }
-        public TextureWrapMode wrapModeV { get => wrapMode; set => wrapMode = value; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public int mipmapCount => 1;
-        public TextureDimension dimension { get; protected set; } = TextureDimension.Tex2D;
-        public Vector2 texelSize => new Vector2(1f / Mathf.Max(1, m_Width), 1f / Mathf.Max(1, m_Height));
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
     }
 
     public sealed class Texture2D : Texture
@@ -42,20 +30,11 @@ namespace UnityEngine
         static Texture2D Solid(Color32 c) { var t = new Texture2D(4, 4); for (int i = 0; i < 16; i++) t.m_Pixels[i] = c; return t; }
         public static Texture2D blackTexture => Solid(new Color32(0, 0, 0, 255));
         public static Texture2D whiteTexture => Solid(new Color32(255, 255, 255, 255));
-        public static Texture2D redTexture => Solid(new Color32(255, 0, 0, 255));
-        public static Texture2D grayTexture => Solid(new Color32(128, 128, 128, 255));
 
         public Color GetPixel(int x, int y) => m_Pixels.Length == 0 ? default(Color) : m_Pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_Width), (int)(v * m_Height));
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color; }
         public void SetPixel(int x, int y, Color32 color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color; }
         public Color[] GetPixels() { var r = new Color[m_Pixels.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i]; return r; }
-        public Color[] GetPixels(int x, int y, int w, int h)
-        {
-            var r = new Color[w * h];
-            for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) r[j * w + i] = m_Pixels[(y + j) * m_Width + x + i];
-            return r;
-        }
         public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
         public Color32[] GetPixels32(int miplevel) => GetPixels32();
         public void SetPixels(Color[] colors) { for (int i = 0; i < m_Pixels.Length && i < colors.Length; i++) m_Pixels[i] = colors[i]; }
@@ -66,17 +45,13 @@ namespace UnityEngine
         }
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length)); }
         public void SetPixels32(Color32[] colors, int miplevel) => SetPixels32(colors);
-        public void SetPixels32(int x, int y, int w, int h, Color32[] colors) { for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) SetPixel(x + i, y + j, colors[j * w + i]); }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Resize(int width, int height) { Init(width, height, format); return true; }
         public bool Resize(int width, int height, TextureFormat f, bool hasMipMap) { Init(width, height, f); return true; }
-        public bool Reinitialize(int width, int height) => Resize(width, height);
-        public bool Reinitialize(int width, int height, TextureFormat f, bool hasMipMap) => Resize(width, height, f, hasMipMap);
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
-        public void Compress(bool highQuality) { }
 
         int Bpp => format == TextureFormat.RGB24 ? 3 : format == TextureFormat.Alpha8 || format == TextureFormat.R8 ? 1 : 4;
         /// <summary>Raw bytes in the texture's format (RGB24, RGBA32, ARGB32, BGRA32, Alpha8/R8; other formats as RGBA32).</summary>
@@ -108,7 +83,6 @@ namespace UnityEngine
                 else m_Pixels[i] = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]);
             }
         }
-        public void LoadRawTextureData(IntPtr data, int size) { var b = new byte[size]; System.Runtime.InteropServices.Marshal.Copy(data, b, 0, size); LoadRawTextureData(b); }
 
         public bool LoadImage(byte[] data) => LoadImage(data, false);
         public bool LoadImage(byte[] data, bool markNonReadable)
@@ -171,16 +145,13 @@ namespace UnityEngine
         public TextureFormat format { get; }
         public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain)
         {
-            m_Width = width; m_Height = height; this.depth = depth; format = textureFormat; dimension = TextureDimension.Tex2DArray;
             m_Slices = new Color32[depth][];
             for (int i = 0; i < depth; i++) m_Slices[i] = new Color32[width * height];
         }
         public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, depth, textureFormat, mipChain) { }
         public void SetPixels32(Color32[] colors, int arrayElement) => SetPixels32(colors, arrayElement, 0);
         public void SetPixels32(Color32[] colors, int arrayElement, int miplevel) { if (miplevel == 0) Array.Copy(colors, m_Slices[arrayElement], Math.Min(colors.Length, m_Slices[arrayElement].Length)); }
-        public void SetPixels(Color[] colors, int arrayElement, int miplevel = 0) { if (miplevel == 0) for (int i = 0; i < colors.Length && i < m_Slices[arrayElement].Length; i++) m_Slices[arrayElement][i] = colors[i]; }
         public Color32[] GetPixels32(int arrayElement, int miplevel = 0) => (Color32[])m_Slices[arrayElement].Clone();
-        public Color[] GetPixels(int arrayElement, int miplevel = 0) { var s = m_Slices[arrayElement]; var r = new Color[s.Length]; for (int i = 0; i < s.Length; i++) r[i] = s[i]; return r; }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
     }
@@ -191,36 +162,24 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool useDynamicScale { get; set; }
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool enableRandomWrite { get; set; }
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { m_Width = width; m_Height = height; this.depth = depth; this.format = format; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
         public bool IsCreated() => m_Created;
         bool m_Created;
         public bool Create() { m_Created = true; return true; }
         public void Release() { m_Created = false; }
-        public void DiscardContents() { }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
-    public enum SpriteMeshType { FullRect, Tight }
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Vector4 border { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
-            => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, border = border, name = texture?.name };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+            => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture?.name };
     }
 
     public class UnityException : Exception { public UnityException() { } public UnityException(string message) : base(message) { } }

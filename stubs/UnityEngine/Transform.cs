@@ -45,8 +45,8 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+        public Vector3 right => rotation * Vector3.right;
+        public Vector3 up => rotation * Vector3.up;
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Matrix4x4 localToWorldMatrix { get { var m = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale); return m_Parent == null ? m : m_Parent.localToWorldMatrix * m; } }
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
@@ -61,8 +61,6 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
         public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
 
-        public void Translate(Vector3 t, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? t : TransformDirection(t);
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
             var q = Quaternion.Euler(eulers);
@@ -75,16 +73,8 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp) { var d = worldPosition - position; if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp); }
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
@@ -116,7 +106,6 @@ namespace UnityEngine
             p?.m_Children.Add(this);
             hasChanged = true;
         }
-        public void DetachChildren() { foreach (var c in m_Children.ToArray()) c.SetParent(null, true); }
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
         public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
         public void SetSiblingIndex(int index)
@@ -124,7 +113,6 @@ namespace UnityEngine
             if (m_Parent == null) return;
             var l = m_Parent.m_Children; l.Remove(this); l.Insert(Mathf.Clamp(index, 0, l.Count), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public Transform Find(string n)
         {
@@ -140,15 +128,11 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
     }
 
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_SizeDelta = new Vector2(100, 100), m_Pivot = new Vector2(0.5f, 0.5f);
 
         Rect ParentRect => m_Parent is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
@@ -161,21 +145,6 @@ namespace UnityEngine
         {
             get { var r = AnchorRef; return new Vector2(localPosition.x - r.x, localPosition.y - r.y); }
             set { var r = AnchorRef; localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
-        }
-        public Vector3 anchoredPosition3D
-        {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
-            set { var off = value - offsetMin; m_SizeDelta -= off; anchoredPosition += Vector2.Scale(off, Vector2.one - m_Pivot); }
-        }
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
-            set { var off = value - offsetMax; m_SizeDelta += off; anchoredPosition += Vector2.Scale(off, m_Pivot); }
         }
         public Rect rect
         {
@@ -192,15 +161,6 @@ namespace UnityEngine
             s[i] = size - (i == 0 ? pr.width : pr.height) * (m_AnchorMax[i] - m_AnchorMin[i]);
             m_SizeDelta = s;
         }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1 : 0;
-            var amin = m_AnchorMin; var amax = m_AnchorMax; amin[axis] = a; amax[axis] = a; m_AnchorMin = amin; m_AnchorMax = amax;
-            var s = m_SizeDelta; s[axis] = size; m_SizeDelta = s;
-            var p = anchoredPosition; p[axis] = end ? -inset - size * (1 - m_Pivot[axis]) : inset + size * m_Pivot[axis]; anchoredPosition = p;
-        }
         public void GetLocalCorners(Vector3[] corners)
         {
             var r = rect;
@@ -213,6 +173,5 @@ namespace UnityEngine
             var m = localToWorldMatrix;
             for (int i = 0; i < 4; i++) corners[i] = m.MultiplyPoint3x4(corners[i]);
         }
-        public void ForceUpdateRectTransforms() { }
     }
 }
