@@ -212,11 +212,14 @@ namespace DalvaRen.Engine3D
             mode = SettingManager.Ins.RenderMode;
             var atlas = Atlas.Ins;
             texSlot = atlas.Register(tex);
+            // Video3D and FrameExporter shrink a marching shape by size / (size + 1), so its
+            // meshes and tile places (GetTilePos) are spread by the inverse.
+            var stretch = Stretch(new Vector3(def.w, def.h, sizeZ));
             for (int i = 0; i < p.raws.Count; i++)
             {
                 if (tile3Ds.Count <= i) tile3Ds.Add(new Tile3D());
                 var o = p.TexOrigin(i);
-                tile3Ds[i].Build(tex, o.x, o.y, sizeZ, mode, emptyColor, 1f / atlas.SliceSize);
+                tile3Ds[i].Build(tex, o.x, o.y, sizeZ, mode, emptyColor, 1f / atlas.SliceSize, stretch);
             }
             meshReady = true;
         }
@@ -250,7 +253,14 @@ namespace DalvaRen.Engine3D
         // Bottom-left-front corner of the tile, the offset included.
         public Vector3 GetTilePos(Tile tile)
         {
-            return GetOriginalTilePos(tile) + (Vector3)offset;
+            var p = GetOriginalTilePos(tile) + (Vector3)offset;
+            return Pos + Vector3.Scale(p - Pos, Stretch(size));
+        }
+
+        Vector3 Stretch(Vector3 s)
+        {
+            if (Mode != RenderAlgo.MARCHING) return Vector3.one;
+            return new Vector3((s.x + 1) / s.x, (s.y + 1) / s.y, (s.z + 1) / Mathf.Max(s.z, 1));
         }
 
         public Vector3 GetOriginalTilePos(Tile tile)

@@ -7,6 +7,7 @@ namespace DalvaRen.Engine3D
     /// The mesh of one tile of a pattern: its 8x8 block of the pattern texture extruded from
     /// z = 0 (front) to z = depth. Units are pixels, origin at the block's bottom-left corner.
     /// UVs are texel positions in the pattern texture over uvScale (1 / atlas slice size).
+    /// Positions are multiplied by stretch at the end.
     /// </summary>
     public class Tile3D
     {
@@ -24,7 +25,7 @@ namespace DalvaRen.Engine3D
         int tx, ty, emptyColor;
         float uvScale;
 
-        public void Build(TextureData tex, int tx, int ty, int depth, RenderAlgo algo, int emptyColor, float uvScale)
+        public void Build(TextureData tex, int tx, int ty, int depth, RenderAlgo algo, int emptyColor, float uvScale, Vector3 stretch)
         {
             this.tex = tex;
             this.tx = tx;
@@ -39,6 +40,7 @@ namespace DalvaRen.Engine3D
                 March(depth);
             else
                 Greedy(depth, algo == RenderAlgo.GREEDY_MULTICOLOR);
+            for (int i = 0; i < verts.Count; i++) verts[i] = Vector3.Scale(verts[i], stretch);
             if (mesh == null) mesh = new Mesh();
             mesh.Clear();
             mesh.SetVertices(verts);
