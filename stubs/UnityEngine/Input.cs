@@ -36,7 +36,8 @@ namespace UnityEngine
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
         static Vector3 s_Mouse = new Vector3(640, 360, 0);
         /// <summary>Where the frame lines come from (the player sets Console.In, a test a StringReader). Null: no input.</summary>
-        public static TextReader reader;
+        public static TextReader reader { get => s_Reader; set { s_Reader = value; endOfInput = false; } }
+        static TextReader s_Reader;
         /// <summary>True once the reader has ended.</summary>
         public static bool endOfInput { get; private set; }
         /// <summary>The line read for this frame (null when none).</summary>
