@@ -1,5 +1,8 @@
 using Xunit;
 
+// The tests drive the program's statics (engine, settings, the stand-in loop): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DalvaRen.Tests
 {
     public class BuildTests
