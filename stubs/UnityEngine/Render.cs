@@ -350,10 +350,7 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        /// <summary>Copies a Texture2D's pixels into nothing (a render texture keeps no pixels in the stand-in).</summary>
-        public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
-        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
+        public static void Blit(Texture source, RenderTexture dest) => dest?.Blit(source);
     }
 
     public sealed class Canvas : Behaviour

@@ -50,8 +50,17 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Resize(int width, int height) { Init(width, height, format); return true; }
         public bool Resize(int width, int height, TextureFormat f, bool hasMipMap) { Init(width, height, f); return true; }
-        public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+        /// <summary>Copies from RenderTexture.active (which holds what Graphics.Blit put there; cameras draw nothing).</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            var rt = RenderTexture.active;
+            if (rt == null) return;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                    SetPixel(destX + x, destY + y, rt.Pixel((int)source.x + x, (int)source.y + y));
+        }
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) => ReadPixels(source, destX, destY);
+        internal Color32 Sample(float u, float v) => m_Pixels.Length == 0 ? default : m_Pixels[Mathf.Clamp((int)(v * m_Height), 0, m_Height - 1) * m_Width + Mathf.Clamp((int)(u * m_Width), 0, m_Width - 1)];
 
         int Bpp => format == TextureFormat.RGB24 ? 3 : format == TextureFormat.Alpha8 || format == TextureFormat.R8 ? 1 : 4;
         /// <summary>Raw bytes in the texture's format (RGB24, RGBA32, ARGB32, BGRA32, Alpha8/R8; other formats as RGBA32).</summary>
@@ -168,6 +177,19 @@ namespace UnityEngine
         public bool IsCreated() => m_Created;
         bool m_Created;
         public bool Create() { m_Created = true; return true; }
+        Color32[] m_Pixels;
+        internal Color32 Pixel(int x, int y) => m_Pixels == null || x < 0 || y < 0 || x >= m_Width || y >= m_Height ? default : m_Pixels[y * m_Width + x];
+        /// <summary>Graphics.Blit: the source scaled (nearest texel) to this texture's size.</summary>
+        internal void Blit(Texture source)
+        {
+            m_Pixels = new Color32[m_Width * m_Height];
+            for (int y = 0; y < m_Height; y++)
+                for (int x = 0; x < m_Width; x++)
+                {
+                    float u = (x + 0.5f) / m_Width, v = (y + 0.5f) / m_Height;
+                    m_Pixels[y * m_Width + x] = source is Texture2D t ? t.Sample(u, v) : source is RenderTexture r ? r.Pixel((int)(u * r.m_Width), (int)(v * r.m_Height)) : default;
+                }
+        }
         public void Release() { m_Created = false; }
     }
 
