@@ -266,26 +266,46 @@ namespace UnityEngine
             m_Destroyed = true;
             m_GameObject?.m_Components.Remove(this);
         }
+        static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
+        static FieldInfo[] RefFields(Type type)
+        {
+            lock (s_Fields)
+            {
+                if (s_Fields.TryGetValue(type, out var r)) return r;
+                var l = new List<FieldInfo>();
+                for (var t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+                    l.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.FieldType.IsValueType && f.FieldType != typeof(string)));
+                return s_Fields[type] = l.ToArray();
+            }
+        }
+        /// <summary>After the shallow copy of Instantiate: references into the copied tree point at the copies, arrays, lists,
+        /// dictionaries and sets are the clone's own, and UnityEvents are new (runtime listeners are not copied, as in Unity).</summary>
         internal void RemapFields(Dictionary<Object, Object> map)
         {
-            for (var t = GetType(); t != null && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            if (this is Transform) return;
+            foreach (var f in RefFields(GetType()))
+            {
+                var v = f.GetValue(this);
+                if (v == null) continue;
+                if (v is Object o) { if (map.TryGetValue(o, out var n)) f.SetValue(this, n); }
+                else if (v is Events.UnityEventBase) f.SetValue(this, Activator.CreateInstance(v.GetType()));
+                else if (v is Array a)
                 {
-                    if (f.IsInitOnly || f.FieldType.IsValueType) continue;
-                    var v = f.GetValue(this);
-                    if (v is Object o && map.TryGetValue(o, out var n)) f.SetValue(this, n);
-                    else if (v is Events.UnityEventBase) f.SetValue(this, Activator.CreateInstance(v.GetType()));
-                    else if (v is Array a && !f.FieldType.GetElementType().IsValueType && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
-                    {
-                        var na = (Array)a.Clone(); f.SetValue(this, na);
+                    var na = (Array)a.Clone(); f.SetValue(this, na);
+                    if (na.Rank == 1 && !a.GetType().GetElementType().IsValueType)
                         for (int i = 0; i < na.Length; i++) if (na.GetValue(i) is Object e && map.TryGetValue(e, out var ne)) na.SetValue(ne, i);
-                    }
-                    else if (v is IList l && v.GetType().IsGenericType && typeof(Object).IsAssignableFrom(v.GetType().GetGenericArguments()[0]))
+                }
+                else if (v.GetType().IsGenericType && v.GetType().Namespace == "System.Collections.Generic")
+                {
+                    var g = v.GetType().GetGenericTypeDefinition();
+                    if (g == typeof(List<>))
                     {
                         var nl = (IList)Activator.CreateInstance(v.GetType()); f.SetValue(this, nl);
-                        foreach (var e in l) nl.Add(e is Object eo && map.TryGetValue(eo, out var ne) ? ne : e);
+                        foreach (var e in (IList)v) nl.Add(e is Object eo && map.TryGetValue(eo, out var ne) ? ne : e);
                     }
+                    else if (g == typeof(Dictionary<,>) || g == typeof(HashSet<>)) f.SetValue(this, Activator.CreateInstance(v.GetType(), v));
                 }
+            }
         }
     }
 
