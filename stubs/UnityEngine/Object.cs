@@ -22,7 +22,8 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !this;
         public override string ToString() => $"{name} ({GetType().FullName})";
         internal static bool Alive(Object o) => o is not null && !o.m_Destroyed;
-        public static bool operator ==(Object a, Object b) { bool la = Alive(a), lb = Alive(b); return la && lb ? ReferenceEquals(a, b) : la == lb; }
+        /// <summary>As Unity: a destroyed object equals null; two references are equal only when they are the same object.</summary>
+        public static bool operator ==(Object a, Object b) => a is null ? !Alive(b) : b is null ? !Alive(a) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => Alive(o);
         internal virtual Object CloneObject() => (Object)MemberwiseClone();
