@@ -88,6 +88,8 @@ namespace DalvaRen.Engine3D
                 {
                     Reset();
                     slot = Allocate(tex.w, tex.h);
+                    // The other textures lost their places: the runtime atlas has them all made again.
+                    if (this == ins) PatternManager.ChangeRenderMode();
                 }
                 slot.tex = tex;
                 slots[tex] = slot;
