@@ -23,8 +23,17 @@ namespace Player
                 Console.WriteLine($"frame {Time.frameCount}: NES frame {last}");
             };
             Scene.Build(mode);
+            // --tree=N prints the scene's objects (the names `click` takes) at frame N.
+            var tree = args.FirstOrDefault(a => a.StartsWith("--tree="));
+            if (tree != null) PlayerLoopHost.afterUpdate += () => { if (Time.frameCount == int.Parse(tree.Substring(7))) foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>(true)) if (t.parent == null) Dump(t, ""); };
             PlayerLoopHost.Run();
             return 0;
+        }
+        static void Dump(Transform t, string indent)
+        {
+            if (t.name.StartsWith("Tile ") || t.name.StartsWith("Shape")) return;
+            Console.WriteLine(indent + t.name + (t.gameObject.activeSelf ? "" : " (off)") + " [" + string.Join(",", t.GetComponents<Component>().Select(c => c.GetType().Name)) + "]");
+            foreach (Transform c in t) Dump(c, indent + "  ");
         }
     }
 }

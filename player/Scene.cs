@@ -30,7 +30,11 @@ namespace Player
         static Transform prefabs;
 
         /// <summary>Builds the scene of that mode; Awake/OnEnable run when it is built, Start with the first frame.</summary>
-        public static void Build(Mode mode) => PlayerLoopHost.LoadScene(() => Create(mode));
+        public static void Build(Mode mode)
+        {
+            PlayerLoopHost.LoadScene(() => Create(mode));
+            foreach (var b in built.OfType<FileBrowser>()) b.Hide();
+        }
 
         static GameObject Go(string name, object parent = null, bool ui = false)
         {
@@ -80,6 +84,7 @@ namespace Player
             cam.rtPrefab = Go("RTCam", prefabs);
             Add<Camera>(cam.rtPrefab);
             Add<MeshRenderer>("Quad", cam.rtPrefab.transform);
+            Add<ScriptPad>(main).enabled = false;
             Add<LightControl>("Light");
             emu.speaker = Add<Speaker>("Speaker");
             emu.speaker.emu = emu;
@@ -96,14 +101,16 @@ namespace Player
             Add<Canvas>(canvas); Add<CanvasScaler>(canvas);
             if (mode == Mode.Rom) Desktop(canvas); else Library(canvas, mode);
             var buttons = Go("Buttons", canvas.transform);
-            foreach (var c in built.ToArray()) Wire(c, 0);
+            foreach (var c in built.Where(c => !(c is FileBrowser)).ToArray()) Wire(c, 0);
             Wire(built.OfType<GameDB>().First().profileDB, 0);
             foreach (var r in UnityEngine.Object.FindObjectsOfType<Renderer>(true)) if (r.sharedMaterial == null) r.sharedMaterial = new Material(Shader.Find("Standard"));
+            foreach (var i in UnityEngine.Object.FindObjectsOfType<InputUI>(true)) { Add<EventTrigger>(i.input.gameObject); Add<Image>(i.input.gameObject); }
+            foreach (var i in UnityEngine.Object.FindObjectsOfType<InputUIVR>(true)) { Add<EventTrigger>(i.input.gameObject); Add<Image>(i.input.gameObject); }
             foreach (var f in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>(true)) if (f.verticalScrollbar == null) f.verticalScrollbar = Go("Scrollbar", f).AddComponent<Scrollbar>();
-            foreach (var c in built.Where(c => c is MonoBehaviour && c.GetType().Assembly == typeof(Emulator).Assembly).ToArray())
+            foreach (var c in built.Where(c => c is Emulator || c.GetType().Namespace == "DalvaRen.UI" && !(c is FileBrowser)).ToArray())
                 foreach (var m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                    if ((m.Name.EndsWith("Click") || m.Name == "ExportScene") && m.GetParameters().Length == 0 && GameObject.Find(m.Name) == null)
-                        Add<Button>(m.Name, buttons.transform).onClick.AddListener(() => m.Invoke(c, null));
+                    if (m.GetParameters().Length == 0 && m.ReturnType == typeof(void) && !m.IsSpecialName)
+                        Add<Button>(GameObject.Find(m.Name) == null ? m.Name : c.GetType().Name + "." + m.Name, buttons).onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), c, m));
         }
 
         /// <summary>The desktop canvas: UIController with its menu tabs (one panel controller each), file browser and dialog.</summary>
@@ -112,7 +119,7 @@ namespace Player
             var ui = Add<UIController>(canvas);
             Add<VRRaycaster>(canvas);
             Add<CursorManager>(canvas);
-            ui.fileBrowser = Add<FileBrowser>("FileBrowser", canvas);
+            ui.fileBrowser = Add<FileBrowser>("FileBrowser", Go("BrowserPanel", canvas));
             ui.mainUI = (RectTransform)Go("MainUI", canvas.transform).transform;
             ui.menuPanel = Add<Tabs>("Menu", ui.mainUI);
             var tabs = new List<Tab>();
@@ -148,7 +155,13 @@ namespace Player
             var tabs = Add<Tabs>("Tabs", ui);
             tabs.TabObjects = new[] { "Games", "Load", "Save", "Setting", "About" }.Select(n => new Tab { Name = n, TabObject = Go(n, tabs) }).ToArray();
             Set(c, "tabMenu", tabs);
-            foreach (var g in new[] { "gameGrid", "loadGrid", "saveGrid" }) Set(c, g, Add<GameTileView>(g, tabs.TabObjects[g[0] == 'g' ? 0 : g[0] == 'l' ? 1 : 2].TabObject));
+            for (int i = 0; i < 3; i++)
+            {
+                var grid = Add<GameTileView>(new[] { "gameGrid", "loadGrid", "saveGrid" }[i], tabs.TabObjects[i].TabObject);
+                Set(c, grid.name, grid);
+                grid.DefaultItem = Add<GameSlotItem>(tabs.TabObjects[i].Name, grid);
+                grid.DefaultItem.gameGrid = grid;
+            }
             Add<VRSettingController>(tabs.TabObjects[3].TabObject);
             Set(c, "browser", Add<FileBrowser>("FileBrowser", Go("BrowserPanel", canvas)));
             var dialog = Add<VRDialog>("Dialog", ui);
@@ -167,7 +180,7 @@ namespace Player
             for (var t = o.GetType(); t != null && t.Assembly == asm; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                     var v = f.GetValue(o);
                     if (v is UnityEngine.Object uo ? uo : v != null) continue;
                     var ft = f.FieldType;
@@ -182,9 +195,9 @@ namespace Player
                         for (int i = 0; i < a.Length; i++) a.SetValue(Make(et, f.Name + i, holder, depth), i);
                         nv = a;
                     }
-                    else if (typeof(UnityEngine.Object).IsAssignableFrom(ft)) nv = Make(ft, f.Name, parent, depth);
+                    else if (typeof(UnityEngine.Object).IsAssignableFrom(ft)) nv = Make(ft, f.Name, f.Name.EndsWith("Prefab") ? prefabs : parent, depth);
                     else if (ft.IsClass && !ft.IsAbstract && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null
-                        && (ft.IsSerializable || typeof(IList).IsAssignableFrom(ft))) nv = Activator.CreateInstance(ft);
+                        && (ft.IsDefined(typeof(SerializableAttribute), false) || typeof(IList).IsAssignableFrom(ft))) nv = Activator.CreateInstance(ft);
                     else continue;
                     if (nv != null) f.SetValue(o, nv);
                 }
@@ -199,7 +212,7 @@ namespace Player
             if (typeof(Component).IsAssignableFrom(t))
             {
                 if (t.IsAbstract || parent == null) return null;
-                var c = Go(name, parent).AddComponent(t);
+                var c = Go(name, Go(name + " Panel", parent)).AddComponent(t);
                 if (depth < 3) Wire(c, depth + 1);
                 return c;
             }

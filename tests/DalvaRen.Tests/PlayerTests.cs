@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using DalvaRen.UI;
+using Player;
+using UnityEngine;
+using Xunit;
+
+namespace DalvaRen.Tests
+{
+    /// <summary>Runs the player's scene in-process on a tiny ROM (its NMI counts frames at $10), typing lines as stdin would.</summary>
+    [Collection("Player")]
+    public class PlayerTests : IDisposable
+    {
+        readonly string data = Path.Combine(Path.GetTempPath(), "dalvaren-player-" + Guid.NewGuid().ToString("N"));
+        readonly string rom;
+        readonly Lines lines = new Lines();
+
+        /// <summary>Standard input that never ends: the queued lines, then empty lines.</summary>
+        class Lines : TextReader
+        {
+            public readonly System.Collections.Generic.Queue<string> queue = new System.Collections.Generic.Queue<string>();
+            public override string ReadLine() => queue.Count > 0 ? queue.Dequeue() : "";
+        }
+
+        public PlayerTests()
+        {
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("DALVAREN_DATA", data);
+            var d = new byte[16 + 16384 + 8192];
+            new byte[] { 0x4E, 0x45, 0x53, 0x1A, 1, 1 }.CopyTo(d, 0);
+            new byte[]
+            {
+                0x78, 0xA2, 0xFF, 0x9A,                                                     // SEI; LDX #$FF; TXS
+                0xA9, 0x3F, 0x8D, 0x06, 0x20, 0xA9, 0x00, 0x8D, 0x06, 0x20,                 // PPU address $3F00
+                0xA9, 0x0F, 0x8D, 0x07, 0x20, 0xA9, 0x21, 0x8D, 0x07, 0x20,                 // palette 0F 21
+                0xA9, 0x20, 0x8D, 0x06, 0x20, 0xA9, 0x43, 0x8D, 0x06, 0x20, 0xA9, 0x01, 0x8D, 0x07, 0x20, // tile 1 at $2043
+                0xA9, 0x00, 0x8D, 0x05, 0x20, 0x8D, 0x05, 0x20,                             // scroll 0,0
+                0xA9, 0x80, 0x8D, 0x00, 0x20, 0xA9, 0x08, 0x8D, 0x01, 0x20,                 // NMI on, background on
+                0x4C, 0x39, 0xE0                                                            // JMP to itself
+            }.CopyTo(d, 16 + 8192);
+            new byte[] { 0xE6, 0x10, 0x40 }.CopyTo(d, 16 + 8192 + 0x100);                   // NMI: INC $10; RTI
+            new byte[] { 0x00, 0xE1, 0x00, 0xE0, 0x00, 0xE0 }.CopyTo(d, 16 + 16384 - 6);
+            d[16 + 16384 + 16] = 0x81;                                                      // tile 1: two pixels
+            File.WriteAllBytes(rom = Path.Combine(data, "tiny.nes"), d);
+        }
+
+        public void Dispose()
+        {
+            if (Engine.Ins != null && !Engine.Ins.quitting) { Emulator.Ins.Quit(); Until(() => PlayerLoopHost.quitting); }
+            PlayerLoopHost.Reset();
+        }
+
+        void Start(Mode mode)
+        {
+            PlayerLoopHost.Reset();
+            // The settings outlive a scene (as they outlive nothing in a real run): drop the listeners of the last one.
+            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+            Scene.Build(mode);
+            Input.reader = lines;
+            PlayerLoopHost.RunFrame();
+        }
+
+        /// <summary>Types the lines, one a frame.</summary>
+        void Type(params string[] input)
+        {
+            foreach (var l in input) { lines.queue.Enqueue(l); PlayerLoopHost.RunFrame(); Thread.Sleep(5); }
+        }
+
+        static void Until(Func<bool> done, int seconds = 20)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end) { PlayerLoopHost.RunFrame(); Thread.Sleep(5); }
+            Assert.True(done());
+        }
+
+        void Play()
+        {
+            Start(Mode.Rom);
+            Emulator.Ins.Open(rom);
+            Until(() => Engine.Ins.IsRunning && Engine.Ins.frameCounter > 10 && Engine.Ins.core.PeekMemory(0x10) > 5);
+        }
+
+        [Fact]
+        public void StartRunsFramesAndExitSavesSettings()
+        {
+            Play();
+            Type("LeftControl X");
+            Until(() => PlayerLoopHost.quitting);
+            Assert.True(File.Exists(Path.Combine(data, "setting.cfg")));
+            Assert.Empty(PlayerLoopHost.exceptions);
+        }
+
+        [Fact]
+        public void QuickSaveThenQuickLoadRestoresMemory()
+        {
+            Play();
+            Engine.Ins.core.WriteMemory(0x300, 1);
+            Type("LeftControl S");
+            Until(() => File.Exists(Path.Combine(data, Info.QuickSave)) && new FileInfo(Path.Combine(data, Info.QuickSave)).Length > 0);
+            Thread.Sleep(200);
+            Engine.Ins.core.WriteMemory(0x300, 2);
+            Type("", "LeftControl Q");
+            Until(() => Engine.Ins.core.PeekMemory(0x300) == 1);
+        }
+
+        [Fact]
+        public void CtrlDSaves3DN()
+        {
+            Play();
+            Type("LeftControl D");
+            Until(() => File.Exists(Path.Combine(data, "3dn", "tiny.3dn")));
+        }
+
+        [Fact]
+        public void ExportButtonWritesObjMtlPng()
+        {
+            Play();
+            Type("click ExportScene");
+            var dir = Path.Combine(data, "Export", "view1");
+            Until(() => Directory.Exists(dir) && new[] { ".obj", ".mtl", ".png" }.All(e => Directory.GetFiles(dir, "*" + e).Any(f => new FileInfo(f).Length > 0)));
+        }
+
+        [Fact]
+        public void ProfileModeImportsAndOpensAGame()
+        {
+            Play();
+            Type("LeftControl D");
+            var profile = Path.Combine(data, "3dn", "tiny.3dn");
+            Until(() => File.Exists(profile));
+            Emulator.Ins.Quit();
+            Until(() => PlayerLoopHost.quitting);
+            Start(Mode.Profile);
+            Assert.Equal(SettingManager.EngineModeEnum.PROFILE, SettingManager.EngineMode);
+            Type("", "click AddGameProfile");
+            VRUIController.Ins.browser.GotoDirectory(Path.GetDirectoryName(profile));
+            Type("click tiny.3dn", "click tiny.3dn", "click Tab Games", "click Games 0", "click Games 0");
+            VRUIController.Ins.browser.GotoDirectory(data);
+            Type("click tiny.nes", "click tiny.nes");
+            Until(() => Engine.Ins.IsRunning && Emulator.Ins.CurrentGame?.Title == "tiny");
+        }
+    }
+}
