@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Linq;
+using DalvaRen.Engine3D;
+using DalvaRen.UI;
+using Player;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace DalvaRen.Tests
+{
+    /// <summary>
+    /// The desktop front end as the player builds it (Scene.Build), driven by the input stand-in's lines.
+    /// </summary>
+    [Collection("Player")]
+    public class UITests : IDisposable
+    {
+        readonly string data = Path.Combine(Path.GetTempPath(), "dalvaren-ui-" + Guid.NewGuid().ToString("N"));
+
+        public UITests()
+        {
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("DALVAREN_DATA", data);
+            PlayerLoopHost.Reset();
+            PlayerLoopHost.frameStep = 1 / 60f;
+            // The settings outlive a scene: drop the listeners of the last one.
+            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+            Scene.Build(Mode.Rom);
+            Frames("", 40);
+        }
+
+        public void Dispose()
+        {
+            Quit();
+            PlayerLoopHost.Reset();
+            Directory.Delete(data, true);
+        }
+
+        static void Frames(string line, int count = 1)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Input.reader = new StringReader(line + "\n");
+                PlayerLoopHost.RunFrame();
+            }
+        }
+
+        static bool Until(Func<bool> done)
+        {
+            for (int i = 0; i < 1000 && !done(); i++)
+            {
+                Frames("");
+                System.Threading.Thread.Sleep(2);
+            }
+            return done();
+        }
+
+        /// <summary>Ctrl+X: the engine quits, settings are saved.</summary>
+        static void Quit()
+        {
+            if (Engine.Ins == null || Engine.Ins.quitting) return;
+            Frames("LeftControl X");
+            Assert.True(Until(() => PlayerLoopHost.quitting));
+        }
+
+        /// <summary>An NROM program that shows tile 1 (solid) over the whole background.</summary>
+        static byte[] Rom()
+        {
+            var d = new byte[16 + 16384 + 8192];
+            new byte[] { 0x4E, 0x45, 0x53, 0x1A, 1, 1 }.CopyTo(d, 0);
+            var code = new byte[]
+            {
+                0xAD, 0x02, 0x20,             // LDA $2002
+                0xA9, 0x3F, 0x8D, 0x06, 0x20, // palette address
+                0xA9, 0x00, 0x8D, 0x06, 0x20,
+                0xA9, 0x0F, 0x8D, 0x07, 0x20, 0xA9, 0x16, 0x8D, 0x07, 0x20, // black, red
+                0xA9, 0x20, 0x8D, 0x06, 0x20, 0xA9, 0x00, 0x8D, 0x06, 0x20, // nametable $2000
+                0xA9, 0x01, 0xA2, 0x00, 0xA0, 0x04,                         // 4 x 256 bytes of tile 1
+                0x8D, 0x07, 0x20, 0xE8, 0xD0, 0xFA, 0x88, 0xD0, 0xF7,
+                0xA9, 0x00, 0x8D, 0x05, 0x20, 0x8D, 0x05, 0x20,             // scroll 0, 0
+                0xA9, 0x80, 0x8D, 0x00, 0x20, 0xA9, 0x0A, 0x8D, 0x01, 0x20, // NMI on, background on
+                0x4C, 0x42, 0xE0,
+            };
+            code.CopyTo(d, 16 + 8192);
+            d[16 + 8192 + 0x100] = 0x40;
+            new byte[] { 0x00, 0xE1, 0x00, 0xE0, 0x00, 0xE1 }.CopyTo(d, 16 + 16384 - 6);
+            for (int i = 0; i < 8; i++) d[16 + 16384 + 16 + i] = 0xFF;
+            return d;
+        }
+
+        [Fact]
+        public void LoadRomBrowserListsAFolderAndOpensTheGame()
+        {
+            var roms = Path.Combine(data, "roms");
+            Directory.CreateDirectory(Path.Combine(roms, "more"));
+            File.WriteAllBytes(Path.Combine(roms, "t.nes"), Rom());
+            File.WriteAllText(Path.Combine(roms, "notes.txt"), "");
+            var browser = UIController.Ins.fileBrowser;
+            UIController.Ins.LoadRomButtonClick();
+            Assert.True(browser.transform.parent.gameObject.activeSelf);
+            browser.GotoDirectory(roms);
+            Assert.Equal(new[] { "more", "t.nes" }, browser.fileView.Items.Select(i => i.name));
+            Frames("click t.nes");
+            Assert.True(browser.transform.parent.gameObject.activeSelf);
+            Frames("click t.nes");
+            Assert.False(browser.transform.parent.gameObject.activeSelf);
+            Assert.True(Until(() => Engine.Ins.RomName == "t.nes" && Engine.Ins.frameCounter > 10));
+        }
+
+        [Fact]
+        public void SettingsToggleChangesTheSettingAndSettingCfg()
+        {
+            var was = SettingManager.Ins.SameBgPalette;
+            Frames("click sameBgPalette");
+            Assert.Equal(!was, SettingManager.Ins.SameBgPalette);
+            Quit();
+            SettingManager.Ins.SameBgPalette = was;
+            SettingManager.Ins.Load();
+            Assert.Equal(!was, SettingManager.Ins.SameBgPalette);
+        }
+
+        [Fact]
+        public void ConsoleRunsATypedLine()
+        {
+            UIController.Ins.menuPanel.SelectTab("Scripting");
+            var fields = UnityEngine.Object.FindObjectOfType<ScriptingController>().GetComponentsInChildren<TMP_InputField>(true);
+            TMP_InputField input = fields.First(f => f.name == "input"), view = fields.First(f => f.name == "view");
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(input.gameObject);
+            Frames("type print(6 * 7)");
+            Frames("Return");
+            Assert.True(Until(() => view.text.Contains("42")));
+            Assert.Equal("", input.text);
+        }
+
+        [Fact]
+        public void EditorApplyChangesTheSelectedShape()
+        {
+            var rom = Path.Combine(data, "t.nes");
+            File.WriteAllBytes(rom, Rom());
+            Emulator.Ins.Open(rom);
+            TileObject tile = null;
+            Assert.True(Until(() => (tile = UnityEngine.Object.FindObjectsOfType<TileObject>().FirstOrDefault(t => t.shape3D != null)) != null));
+            var editor = UnityEngine.Object.FindObjectOfType<EditorController>(true);
+            editor.OnModeChange((int)SelectionMode.Shape3D);
+            UIController.Ins.ClickOnTile(tile);
+            var shape = FrameManager.Ins.SelectedShape3D;
+            Assert.Same(tile.shape3D, shape);
+            Assert.Equal(shape.sizeZ.ToString(), editor.depth.text);
+            var want = shape.sizeZ + 3;
+            editor.depth.text = want.ToString();
+            Frames("click OnApplyClick");
+            Assert.Equal(want, shape.refPattern3D.sizeZ);
+        }
+    }
+}
