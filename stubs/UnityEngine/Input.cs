@@ -50,7 +50,6 @@ namespace UnityEngine
         public static event Action<string, int> onPointerClick;
         public static string inputString { get; private set; } = "";
         public static Vector3 mousePosition => s_Mouse;
-        public static bool mousePresent => true;
         public static bool anyKey => s_Now.Count > 0 || pointerClick != null;
 
         static KeyCode Click => pointerClick == null ? KeyCode.None : KeyCode.Mouse0 + pointerButton;
@@ -176,9 +175,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
     public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
-    public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } public bool convex { get; set; } }
 }

@@ -97,7 +97,6 @@ namespace UnityEngine
         bool m_Active = true;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }

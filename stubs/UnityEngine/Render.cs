@@ -74,9 +74,7 @@ namespace UnityEngine
         public void SetTriangles(List<int> tris, int submesh) => SetIndices(tris.ToArray(), MeshTopology.Triangles, submesh, true);
         public int[] GetIndices(int submesh) => (int[])m_Sub[submesh].idx.Clone();
         public void GetIndices(List<int> indices, int submesh) { indices.Clear(); indices.AddRange(m_Sub[submesh].idx); }
-        public MeshTopology GetTopology(int submesh) => m_Sub[submesh].topo;
         public SubMeshDescriptor GetSubMesh(int index) => new SubMeshDescriptor(0, m_Sub[index].idx.Length, m_Sub[index].topo);
-        public uint GetIndexCount(int submesh) => (uint)m_Sub[submesh].idx.Length;
         public void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { bounds = default; return; }
@@ -100,7 +98,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             m_Normals = n;
         }
-        public void UploadMeshData(bool markNoLongerReadable) { }
     }
 
     public sealed class Shader : Object
@@ -109,7 +106,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
         internal static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
         public int renderQueue { get; set; } = 2000;
-        public bool isSupported => true;
         /// <summary>Every name gives a shader (the same one for the same name).</summary>
         public static Shader Find(string name) { lock (s_Shaders) { if (!s_Shaders.TryGetValue(name, out var s)) s_Shaders[name] = s = new Shader { name = name }; return s; } }
         public static int PropertyToID(string name) { lock (s_Ids) { if (!s_Ids.TryGetValue(name, out var id)) s_Ids[name] = id = s_Ids.Count + 1; return id; } }
@@ -189,7 +185,6 @@ namespace UnityEngine
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public bool HasProperty(string name) => m_Bag.m_Props.ContainsKey(name);
         public bool HasProperty(int nameID) => HasProperty(Shader.IdToName(nameID));
-        public void CopyPropertiesFromMaterial(Material mat) { m_Bag.m_Props = new Dictionary<string, object>(mat.m_Bag.m_Props); }
         public void SetFloat(string name, float value) => m_Bag.SetFloat(name, value);
         public void SetFloat(int nameID, float value) => m_Bag.SetFloat(nameID, value);
         public void SetInt(string name, int value) => m_Bag.SetInt(name, value);
@@ -220,11 +215,8 @@ namespace UnityEngine
         MaterialPropertyBlock m_Block;
         bool m_Instanced;
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public bool receiveShadows { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Bounds bounds { get { var mf = GetComponent<MeshFilter>(); var m = mf != null ? mf.sharedMesh : null; return m == null ? new Bounds(transform.position, Vector3.zero) : new Bounds(transform.TransformPoint(m.bounds.center), Vector3.Scale(m.bounds.size, transform.lossyScale)); } }
         public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set { if (m_Materials.Length == 0) m_Materials = new Material[1]; else m_Materials = (Material[])m_Materials.Clone(); m_Materials[0] = value; m_Instanced = false; } }
         /// <summary>As in Unity, the first read gives this renderer its own copies of the materials.</summary>
@@ -243,7 +235,6 @@ namespace UnityEngine
         public void SetPropertyBlock(MaterialPropertyBlock properties) { if (properties == null) m_Block = null; else { m_Block = new MaterialPropertyBlock(); m_Block.CopyFrom(properties); } }
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) => SetPropertyBlock(properties);
         public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.Clear(); if (m_Block != null) dest.CopyFrom(m_Block); }
-        public bool HasPropertyBlock() => m_Block != null;
     }
     public class MeshRenderer : Renderer { }
     public sealed class MeshFilter : Component
@@ -262,13 +253,6 @@ namespace UnityEngine
     {
         Vector3[] m_Pos = new Vector3[0];
         public int positionCount { get => m_Pos.Length; set => Array.Resize(ref m_Pos, value); }
-        public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public void SetPosition(int index, Vector3 position) => m_Pos[index] = position;
     }
 
@@ -280,25 +264,17 @@ namespace UnityEngine
         internal override Object CloneObject() { var c = base.CloneObject(); s_All.Add((Camera)c); return c; }
         /// <summary>The first enabled camera whose GameObject is tagged MainCamera (a stand-in created by the player otherwise).</summary>
         public static Camera main => s_All.FirstOrDefault(c => Alive(c) && c.isActiveAndEnabled && c.gameObject.tag == "MainCamera");
-        public static Camera[] allCameras => s_All.Where(c => Alive(c) && c.isActiveAndEnabled).ToArray();
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public int cullingMask { get; set; } = -1;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; } = true;
-        public int targetDisplay { get; set; }
-        public bool stereoEnabled => false;
         public int pixelWidth => targetTexture != null ? targetTexture.width : (int)(Screen.width * rect.width);
         public int pixelHeight => targetTexture != null ? targetTexture.height : (int)(Screen.height * rect.height);
-        public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight);
         public float aspect { get => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; set { } }
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
         public Matrix4x4 projectionMatrix { get => Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane); set { } }
@@ -327,25 +303,16 @@ namespace UnityEngine
     {
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public int cullingMask { get; set; } = -1;
         public float shadowStrength { get; set; } = 1f;
         public float shadowBias { get; set; } = 0.05f;
         public float shadowNormalBias { get; set; } = 0.4f;
-        public float shadowNearPlane { get; set; } = 0.2f;
-        public float bounceIntensity { get; set; } = 1f;
     }
 
     public static class RenderSettings
     {
         public static Material skybox { get; set; }
         public static float ambientIntensity { get; set; } = 1f;
-        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-        public static Color ambientSkyColor { get => ambientLight; set => ambientLight = value; }
-        public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = Color.gray;
-        public static float fogDensity { get; set; } = 0.01f;
     }
 
     public static class Graphics
@@ -359,12 +326,6 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool overrideSorting { get; set; }
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool pixelPerfect { get; set; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
         public Canvas rootCanvas { get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) r = c; } return r; } }
     }
 

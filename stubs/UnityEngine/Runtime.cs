@@ -15,7 +15,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
@@ -53,11 +52,9 @@ namespace UnityEngine
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0";
-        public static string productName => "DalvaRen";
         public static event Func<bool> wantsToQuit;
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
@@ -133,7 +130,6 @@ namespace UnityEngine
         public static float shadowDistance { get; set; } = 150f;
         public static float shadowNearPlaneOffset { get; set; } = 3f;
         static int s_Level = 5;
-        public static int GetQualityLevel() => s_Level;
         public static void SetQualityLevel(int index) => s_Level = index;
     }
 
@@ -202,7 +198,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name => "Main";
-        public GameObject[] GetRootGameObjects() => GameObject.s_All.Where(g => g.transform.parent is null).ToArray();
     }
     public static class SceneManager
     {

@@ -29,7 +29,6 @@ namespace UnityEngine
         internal override Object CloneObject() { var t = (Texture2D)base.CloneObject(); t.m_Pixels = (Color32[])m_Pixels.Clone(); return t; }
         static Texture2D Solid(Color32 c) { var t = new Texture2D(4, 4); for (int i = 0; i < 16; i++) t.m_Pixels[i] = c; return t; }
         public static Texture2D blackTexture => Solid(new Color32(0, 0, 0, 255));
-        public static Texture2D whiteTexture => Solid(new Color32(255, 255, 255, 255));
 
         public Color GetPixel(int x, int y) => m_Pixels.Length == 0 ? default(Color) : m_Pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color; }
@@ -174,7 +173,6 @@ namespace UnityEngine
         public int antiAliasing { get; set; } = 1;
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { m_Width = width; m_Height = height; this.depth = depth; this.format = format; }
-        public bool IsCreated() => m_Created;
         bool m_Created;
         public bool Create() { m_Created = true; return true; }
         Color32[] m_Pixels;
