@@ -25,7 +25,9 @@ namespace Player
         static readonly Dictionary<string, int> lengths = new Dictionary<string, int>
         {
             { "camRigs", 3 }, { "panels", 5 }, { "padding", 5 }, { "tvs", 3 }, { "menuButtonImage", 2 }, { "sounds", 4 },
-            { "musics", 1 }, { "texts", 4 }, { "saveButtons", 5 },
+            { "musics", 1 }, { "texts", 4 }, { "saveButtons", 5 }, { "scale", 3 }, { "offset", 3 }, { "rotation", 3 }, { "pivot", 3 },
+            { "dAmp", 3 }, { "dPivot", 3 }, { "dSpeedX", 4 }, { "dSpeedY", 4 }, { "dSpeedZ", 4 }, { "dOffsetX", 4 }, { "dOffsetY", 4 },
+            { "dOffsetZ", 4 }, { "CData1", 4 }, { "CData2", 4 }, { "sizeButtons", 4 }, { "colorButtons", 4 },
         };
         static Transform prefabs;
 
@@ -100,10 +102,25 @@ namespace Player
             var canvas = Go("Canvas", null, true);
             Add<Canvas>(canvas); Add<CanvasScaler>(canvas);
             if (mode == Mode.Rom) Desktop(canvas); else Library(canvas, mode);
+            Add<HedgehogTeam.EasyTouch.EasyTouch>("EasyTouch");
             var buttons = Go("Buttons", canvas.transform);
             foreach (var c in built.Where(c => !(c is FileBrowser)).ToArray()) Wire(c, 0);
             Wire(built.OfType<GameDB>().First().profileDB, 0);
             foreach (var r in UnityEngine.Object.FindObjectsOfType<Renderer>(true)) if (r.sharedMaterial == null) r.sharedMaterial = new Material(Shader.Find("Standard"));
+            // Captions: a button's label; the pen size buttons show their sizes.
+            foreach (var b in UnityEngine.Object.FindObjectsOfType<Button>(true)) if (b.GetComponentInChildren<Text>(true) == null)
+                Go("Text", b).AddComponent<Text>().text = b.name.StartsWith("sizeButtons") ? (1 << int.Parse(b.name.Substring(11))).ToString() : b.name;
+            // The inspector's event wiring that the code does not do itself.
+            foreach (var (type, field, evt, method) in new[] { (typeof(EditorController), "mode", "onValueChanged", "OnModeChange"),
+                (typeof(EditorController), "deformToggle", "onValueChanged", "OnDeformChanged"), (typeof(EditorController), "texToggle", "onValueChanged", "OnTexChanged"),
+                (typeof(ScriptingController), "scriptList", "OnSelectString", "OnSelectScript") })
+                foreach (var c in built.Where(type.IsInstanceOfType))
+                {
+                    var src = type.GetField(field).GetValue(c);
+                    var ev = src.GetType().GetField(evt).GetValue(src);
+                    var add = ev.GetType().GetMethod("AddListener");
+                    add.Invoke(ev, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, c, type.GetMethod(method)) });
+                }
             foreach (var i in UnityEngine.Object.FindObjectsOfType<InputUI>(true)) { Add<EventTrigger>(i.input.gameObject); Add<Image>(i.input.gameObject); }
             foreach (var i in UnityEngine.Object.FindObjectsOfType<InputUIVR>(true)) { Add<EventTrigger>(i.input.gameObject); Add<Image>(i.input.gameObject); }
             foreach (var f in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>(true)) if (f.verticalScrollbar == null) f.verticalScrollbar = Go("Scrollbar", f).AddComponent<Scrollbar>();
