@@ -1,0 +1,254 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using DalvaRen.UI;
+using Player;
+using UnityEngine;
+using Xunit;
+
+namespace DalvaRen.Tests
+{
+    /// <summary>
+    /// The jobs as the player's desktop scene runs them, on a ROM whose NMI counts frames at $10, reads pad 1 into $11
+    /// (A in bit 7) and that plays a pulse tone.
+    /// </summary>
+    [Collection("Player")]
+    public class JobTests : IDisposable
+    {
+        readonly string data = Path.Combine(Path.GetTempPath(), "dalvaren-jobs-" + Guid.NewGuid().ToString("N"));
+        readonly string rom;
+
+        public JobTests()
+        {
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("DALVAREN_DATA", data);
+            var d = new byte[16 + 16384 + 8192];
+            new byte[] { 0x4E, 0x45, 0x53, 0x1A, 1, 1 }.CopyTo(d, 0);
+            new byte[]
+            {
+                0x78, 0xA2, 0xFF, 0x9A,                                                     // SEI; LDX #$FF; TXS
+                0xA9, 0x3F, 0x8D, 0x06, 0x20, 0xA9, 0x00, 0x8D, 0x06, 0x20,                 // PPU address $3F00
+                0xA9, 0x0F, 0x8D, 0x07, 0x20, 0xA9, 0x21, 0x8D, 0x07, 0x20,                 // palette 0F 21
+                0xA9, 0x20, 0x8D, 0x06, 0x20, 0xA9, 0x43, 0x8D, 0x06, 0x20, 0xA9, 0x01, 0x8D, 0x07, 0x20, // tile 1 at $2043
+                0xA9, 0x00, 0x8D, 0x05, 0x20, 0x8D, 0x05, 0x20,                             // scroll 0,0
+                0xA9, 0x01, 0x8D, 0x15, 0x40, 0xA9, 0xBF, 0x8D, 0x00, 0x40,                 // pulse 1 on, constant volume 15
+                0xA9, 0xFD, 0x8D, 0x02, 0x40, 0xA9, 0x00, 0x8D, 0x03, 0x40,                 // period $0FD
+                0xA9, 0x80, 0x8D, 0x00, 0x20, 0xA9, 0x08, 0x8D, 0x01, 0x20,                 // NMI on, background on
+                0x4C, 0x4D, 0xE0                                                            // JMP to itself
+            }.CopyTo(d, 16 + 8192);
+            new byte[]
+            {
+                0xE6, 0x10,                                                                 // INC $10
+                0xA9, 0x01, 0x8D, 0x16, 0x40, 0xA9, 0x00, 0x8D, 0x16, 0x40, 0xA2, 0x08,     // strobe; LDX #8
+                0xAD, 0x16, 0x40, 0x4A, 0x26, 0x11, 0xCA, 0xD0, 0xF7,                       // LDA $4016; LSR; ROL $11; DEX; BNE
+                0x40                                                                        // RTI
+            }.CopyTo(d, 16 + 8192 + 0x100);
+            new byte[] { 0x00, 0xE1, 0x00, 0xE0, 0x00, 0xE0 }.CopyTo(d, 16 + 16384 - 6);
+            d[16 + 16384 + 16] = 0x81;
+            File.WriteAllBytes(rom = Path.Combine(data, "jobs.nes"), d);
+            PlayerLoopHost.Reset();
+            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+            Scene.Build(Mode.Rom);
+            Frames("");
+            Emulator.Ins.Open(rom);
+            Until(() => Engine.Ins.IsRunning && Engine.Ins.frameCounter > 10 && Core.PeekMemory(0x10) > 5);
+        }
+
+        public void Dispose()
+        {
+            if (Engine.Ins != null && !Engine.Ins.quitting) { Emulator.Ins.Quit(); Until(() => PlayerLoopHost.quitting); }
+            PlayerLoopHost.Reset();
+        }
+
+        static ICore Core => Engine.Ins.core;
+
+        static void Frames(string line, int count = 1)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Input.reader = new StringReader(line + "\n");
+                PlayerLoopHost.RunFrame();
+            }
+        }
+
+        /// <summary>Runs frames (typing the line in each) until done, for at most 20 seconds.</summary>
+        static void Until(Func<bool> done, string line = "")
+        {
+            var end = DateTime.Now.AddSeconds(20);
+            while (!done() && DateTime.Now < end) { Frames(line); Thread.Sleep(5); }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void PauseFrameAdvanceResetPlayAndSpeed()
+        {
+            var emu = Emulator.Ins;
+            var engine = Engine.Ins;
+            emu.Pause();
+            Until(() => engine.IsPaused);
+            Thread.Sleep(100);
+            int frame = Core.FrameCounter;
+            Thread.Sleep(200);
+            Assert.Equal(frame, Core.FrameCounter);
+            emu.RunFrame(3);
+            Until(() => Core.FrameCounter == frame + 3);
+            Assert.True(engine.IsPaused);
+            emu.TogglePlayPause();
+            Until(() => engine.IsRunning && Core.FrameCounter > frame + 10);
+            emu.Reset();
+            Until(() => Core.FrameCounter < frame);
+            Assert.True(engine.IsRunning);
+            emu.FastForward();
+            Until(() => engine.Speed > 1);
+            Until(() => engine.Speed == 1);
+            var speed = SettingManager.Ins.GameSpeed;
+            Frames("F6");
+            Frames("");
+            Assert.Equal(speed + 1, SettingManager.Ins.GameSpeed);
+            Until(() => engine.Speed > 1);
+            Frames("F5");
+            Frames("");
+            Assert.Equal(speed, SettingManager.Ins.GameSpeed);
+            emu.Stop();
+            Until(() => engine.IsStopped);
+        }
+
+        [Fact]
+        public void RollBackGoesBackToAnEarlierSnapshot()
+        {
+            Until(() => HistoryManager.Ins.Count >= 3);
+            Core.WriteMemory(0x300, 9);
+            Emulator.Ins.RollBack();
+            Until(() => Core.PeekMemory(0x300) == 0 && Engine.Ins.IsRunning);
+        }
+
+        [Fact]
+        public void SaveStateFileLoadsBackThroughOpen()
+        {
+            Core.WriteMemory(0x300, 1);
+            Emulator.Ins.SaveState(Path.Combine(data, "state1"));
+            var sav = Path.Combine(data, "state1.sav");
+            Until(() => File.Exists(sav) && new FileInfo(sav).Length > 0);
+            Thread.Sleep(200);
+            Core.WriteMemory(0x300, 2);
+            int frame = Core.FrameCounter;
+            Emulator.Ins.Open(sav);
+            Until(() => Core.PeekMemory(0x300) == 1 && Engine.Ins.IsRunning);
+            Assert.True(Core.FrameCounter < frame);
+        }
+
+        [Fact]
+        public void ProfileSlotSavesLoadsAndDeletes()
+        {
+            Emulator.Ins.Save3DN();
+            var profile = Path.Combine(data, "3dn", "jobs.3dn");
+            Until(() => File.Exists(profile) && new FileInfo(profile).Length > 0);
+            Thread.Sleep(200);
+            GameDB.Ins.ImportProfile(profile);
+            var game = GameDB.Ins.GetList().Single(g => g.Title == "jobs");
+            game.romPath = rom;
+            Emulator.Ins.OpenGame(game);
+            Until(() => Emulator.Ins.CurrentGame == game && Engine.Ins.IsRunning && Core.FrameCounter > 10);
+            var slot = SaveStateDB.Ins["3"];
+            Core.WriteMemory(0x300, 1);
+            Emulator.Ins.SaveStateProfile(slot);
+            Until(() => File.Exists(slot.path) && new FileInfo(slot.path).Length > 0);
+            Thread.Sleep(200);
+            Assert.Equal(game.Id, slot.gameId);
+            Core.WriteMemory(0x300, 2);
+            Emulator.Ins.LoadStateProfile(slot);
+            Until(() => Core.PeekMemory(0x300) == 1 && Engine.Ins.IsRunning);
+            slot.Remove();
+            Assert.True(slot.Empty);
+            Assert.False(File.Exists(slot.path));
+        }
+
+        [Fact]
+        public void MoviePlaybackPressesThePadThenClears()
+        {
+            var fm2 = Path.Combine(data, "a.fm2");
+            File.WriteAllLines(fm2, new[] { "version 3" }.Concat(Enumerable.Repeat("|0|.......A|........||", 20000)));
+            var mode = SettingManager.Ins.MovieMode;
+            try
+            {
+                SettingManager.Ins.MovieMode = SettingManager.MovieModeT.PLAYBACK;
+                Assert.Equal(0, Core.PeekMemory(0x11));
+                Engine.Ins.SetCmd(Engine.CMD.LoadMovie, fm2);
+                Until(() => !Movie.Ins.IsEmpty && Engine.Ins.IsPaused);
+                Emulator.Ins.Play();
+                Until(() => Core.PeekMemory(0x11) == 0x80);
+                UIController.Ins.MovieClick();
+                Until(() => Movie.Ins.IsEmpty && Engine.Ins.IsPaused);
+                Emulator.Ins.Play();
+                Until(() => Core.PeekMemory(0x11) == 0);
+            }
+            finally
+            {
+                SettingManager.Ins.MovieMode = mode;
+            }
+        }
+
+        [Fact]
+        public void ListenRebindsAKeyThatThenReachesTheCore()
+        {
+            Until(() => Core.PeekMemory(0x11) == 0, "C");
+            Gamepads.Ins[0].Listen(0, (int)Gamepads.ActionIdent.A);
+            Frames("");
+            Frames("C");
+            Frames("");
+            Assert.False(Gamepads.Ins.IsListeningForBinding());
+            Until(() => Core.PeekMemory(0x11) == 0x80, "C");
+            Gamepads.Ins[0].Listen(0, (int)Gamepads.ActionIdent.A);
+            Frames("");
+            Frames("X");
+            Frames("");
+        }
+
+        [Fact]
+        public void PulseChannelReachesTheSpeaker()
+        {
+            float[] sound = null;
+            Until(() => (sound = PlayerLoopHost.PumpAudio()).Max() - sound.Min() > 0.1f);
+        }
+
+        [Fact]
+        public void CameraKeysToggleViewAndNotificationShows()
+        {
+            var cam = CameraControl.Ins;
+            bool tpv = cam.IsTPV;
+            Frames("F2");
+            Frames("");
+            Assert.Equal(!tpv, cam.IsTPV);
+            Frames("F2");
+            Frames("");
+            Assert.Equal(tpv, cam.IsTPV);
+            NotificationManager.Show("hello jobs");
+            Frames("");
+            Assert.True(NotificationManager.Ins.ui.activeSelf);
+        }
+
+        [Fact]
+        public void TexEditorPenStrokeChangesThePatternTexture()
+        {
+            Emulator.Ins.Pause();
+            Until(() => Engine.Ins.IsPaused);
+            TileObject tile = null;
+            Until(() => (tile = UnityEngine.Object.FindObjectsOfType<TileObject>().FirstOrDefault(t => t.shape3D != null)) != null);
+            UnityEngine.Object.FindObjectOfType<EditorController>(true).OnModeChange((int)Engine3D.SelectionMode.Shape3D);
+            UIController.Ins.ClickOnTile(tile);
+            var pattern = Engine3D.FrameManager.Ins.SelectedShape3D;
+            Assert.NotNull(pattern);
+            UIController.Ins.menuPanel.SelectTab("TexEditor");
+            var tex = UnityEngine.Object.FindObjectOfType<TexEditorController>();
+            tex.SyncToUI();
+            int Count(Engine3D.TextureData t) => Enumerable.Range(0, t.w * t.h).Count(i => t.GetPixel(i % t.w, i / t.w) == 3);
+            int before = Count(pattern.tex);
+            tex.OnColorClick(3);
+            Frames("click grid");
+            tex.SyncFromUI();
+            Assert.True(Count(pattern.tex) > before);
+        }
+    }
+}
