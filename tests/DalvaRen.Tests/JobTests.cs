@@ -116,11 +116,18 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
-        public void RollBackGoesBackToAnEarlierSnapshot()
+        public void RollBackAndHistoryPanelGoBackToAnEarlierSnapshot()
         {
             Until(() => HistoryManager.Ins.Count >= 3);
             Core.WriteMemory(0x300, 9);
             Emulator.Ins.RollBack();
+            Until(() => Core.PeekMemory(0x300) == 0 && Engine.Ins.IsRunning);
+            Until(() => HistoryManager.Ins.Count >= 2);
+            UIController.Ins.menuPanel.SelectTab("History");
+            var panel = UnityEngine.Object.FindObjectOfType<HistoryController>();
+            Assert.True(panel.button.interactable);
+            Core.WriteMemory(0x300, 9);
+            panel.button.onClick.Invoke();
             Until(() => Core.PeekMemory(0x300) == 0 && Engine.Ins.IsRunning);
         }
 
@@ -214,7 +221,7 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
-        public void CameraKeysToggleViewAndNotificationShows()
+        public void CameraKeysToggleAndResetViewAndNotificationShows()
         {
             var cam = CameraControl.Ins;
             bool tpv = cam.IsTPV;
@@ -224,9 +231,14 @@ namespace DalvaRen.Tests
             Frames("F2");
             Frames("");
             Assert.Equal(tpv, cam.IsTPV);
+            Camera.main.transform.localPosition = new Vector3(1, 2, 3);
+            Frames("F4");
+            Frames("");
+            Assert.Equal(Vector3.zero, Camera.main.transform.localPosition);
             NotificationManager.Show("hello jobs");
             Frames("");
             Assert.True(NotificationManager.Ins.ui.activeSelf);
+            Assert.Equal("hello jobs", NotificationManager.Ins.ui.GetComponentInChildren<UnityEngine.UI.Text>().text);
         }
 
         [Fact]
