@@ -214,6 +214,29 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
+        public void MouseZapperTriggerAndAimReachThePort()
+        {
+            var setting = SettingManager.Ins;
+            InputType p0 = setting.GetInputType(0), p1 = setting.GetInputType(1);
+            try
+            {
+                setting.SetInputType(InputType.Gamepad, InputType.Zapper);
+                Assert.Same(MouseZapper.Ins, Gamepads.Ins.Zapper);
+                Until(() => (Gamepads.Ins.GetInput(1) & 0x10) != 0, "mouse 100 100");
+                Until(() => (Gamepads.Ins.GetInput(1) & 0x10) == 0, "rclick none");
+                int x0 = 0, y0 = 0, x1 = 0, y1 = 0;
+                MouseZapper.Ins.GetMousePos(ref x0, ref y0);
+                Frames("mouse 900 500");
+                MouseZapper.Ins.GetMousePos(ref x1, ref y1);
+                Assert.True(x1 > x0 && y1 < y0);
+            }
+            finally
+            {
+                setting.SetInputType(p0, p1);
+            }
+        }
+
+        [Fact]
         public void PulseChannelReachesTheSpeaker()
         {
             float[] sound = null;
