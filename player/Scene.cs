@@ -107,9 +107,13 @@ namespace Player
             foreach (var c in built.Where(c => !(c is FileBrowser)).ToArray()) Wire(c, 0);
             Wire(built.OfType<GameDB>().First().profileDB, 0);
             foreach (var r in UnityEngine.Object.FindObjectsOfType<Renderer>(true)) if (r.sharedMaterial == null) r.sharedMaterial = new Material(Shader.Find("Standard"));
-            // Captions: a button's label; the pen size buttons show their sizes.
-            foreach (var b in UnityEngine.Object.FindObjectsOfType<Button>(true)) if (b.GetComponentInChildren<Text>(true) == null)
-                Go("Text", b).AddComponent<Text>().text = b.name.StartsWith("sizeButtons") ? (1 << int.Parse(b.name.Substring(11))).ToString() : b.name;
+            // Captions: a button's label; the pen size buttons show their sizes. Each button draws with an Image, as in the editor.
+            foreach (var b in UnityEngine.Object.FindObjectsOfType<Button>(true))
+            {
+                if (b.image == null) b.targetGraphic = b.gameObject.AddComponent<Image>();
+                if (b.GetComponentInChildren<Text>(true) == null)
+                    Go("Text", b).AddComponent<Text>().text = b.name.StartsWith("sizeButtons") ? (1 << int.Parse(b.name.Substring(11))).ToString() : b.name;
+            }
             // The inspector's event wiring that the code does not do itself.
             foreach (var (type, field, evt, method) in new[] { (typeof(EditorController), "mode", "onValueChanged", "OnModeChange"),
                 (typeof(EditorController), "deformToggle", "onValueChanged", "OnDeformChanged"), (typeof(EditorController), "texToggle", "onValueChanged", "OnTexChanged"),

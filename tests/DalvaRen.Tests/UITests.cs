@@ -117,6 +117,9 @@ namespace DalvaRen.Tests
             Frames("click sameBgPalette");
             Assert.Equal(!was, SettingManager.Ins.SameBgPalette);
             Quit();
+            // Read back with no scene listening, as at the next start.
+            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
             SettingManager.Ins.SameBgPalette = was;
             SettingManager.Ins.Load();
             Assert.Equal(!was, SettingManager.Ins.SameBgPalette);
@@ -143,6 +146,11 @@ namespace DalvaRen.Tests
             Emulator.Ins.Open(rom);
             TileObject tile = null;
             Assert.True(Until(() => (tile = UnityEngine.Object.FindObjectsOfType<TileObject>().FirstOrDefault(t => t.shape3D != null)) != null));
+            // Paused first, as the editor is used: the frames stop changing the shown shapes.
+            Emulator.Ins.Pause();
+            Assert.True(Until(() => Emulator.Ins.engine.IsPaused));
+            Frames("");
+            tile = UnityEngine.Object.FindObjectsOfType<TileObject>().First(t => t.shape3D != null);
             var editor = UnityEngine.Object.FindObjectOfType<EditorController>(true);
             editor.OnModeChange((int)SelectionMode.Shape3D);
             UIController.Ins.ClickOnTile(tile);
