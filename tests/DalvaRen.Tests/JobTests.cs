@@ -198,6 +198,26 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
+        public void RecordingKeepsThePressedPadForPlayback()
+        {
+            var mode = SettingManager.Ins.MovieMode;
+            try
+            {
+                SettingManager.Ins.MovieMode = SettingManager.MovieModeT.RECORDING;
+                Until(() => Engine.Ins.IsPaused);
+                Emulator.Ins.Play();
+                Until(() => Core.PeekMemory(0x11) == 0x80, "X");
+                Assert.False(Movie.Ins.IsEmpty);
+                SettingManager.Ins.MovieMode = SettingManager.MovieModeT.PLAYBACK;
+                Assert.Contains(Enumerable.Range(0, Engine.Ins.frameCounter), f => (Movie.Ins.GetInputs(f) & (int)NesButton.A) != 0);
+            }
+            finally
+            {
+                SettingManager.Ins.MovieMode = mode;
+            }
+        }
+
+        [Fact]
         public void ListenRebindsAKeyThatThenReachesTheCore()
         {
             Until(() => Core.PeekMemory(0x11) == 0, "C");
