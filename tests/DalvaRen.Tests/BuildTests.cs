@@ -5,6 +5,16 @@ using Xunit;
 
 namespace DalvaRen.Tests
 {
+    static class TestSettings
+    {
+        /// <summary>The settings outlive a scene: drops the listeners of the last one.</summary>
+        public static void DropListeners()
+        {
+            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+        }
+    }
+
     public class BuildTests
     {
         [Fact]

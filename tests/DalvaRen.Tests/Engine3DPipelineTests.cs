@@ -15,9 +15,7 @@ namespace DalvaRen.Tests
 
         public Engine3DPipelineTests()
         {
-            // The settings outlive a scene: drop the listeners of the last one.
-            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+            TestSettings.DropListeners();
             if (typeof(Crypto).GetProperty("Ins", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
             {
                 var crypto = new GameObject("crypto").AddComponent<Crypto>();

@@ -48,8 +48,7 @@ namespace DalvaRen.Tests
             d[16 + 16384 + 16] = 0x81;
             File.WriteAllBytes(rom = Path.Combine(data, "jobs.nes"), d);
             PlayerLoopHost.Reset();
-            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+            TestSettings.DropListeners();
             Scene.Build(Mode.Rom);
             Frames("");
             Emulator.Ins.Open(rom);

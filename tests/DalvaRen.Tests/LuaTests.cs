@@ -15,9 +15,7 @@ namespace DalvaRen.Tests
 
         public LuaTests()
         {
-            // The settings outlive a scene: drop the listeners of the last one.
-            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+            TestSettings.DropListeners();
             ScriptManager.Ins.Clear();
             Script.onNewOutput += output = s => log.Add("out:" + s);
             Script.onNewInput += input = s => log.Add("in:" + s);

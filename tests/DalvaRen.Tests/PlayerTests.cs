@@ -56,9 +56,7 @@ namespace DalvaRen.Tests
         void Start(Mode mode)
         {
             PlayerLoopHost.Reset();
-            // The settings outlive a scene (as they outlive nothing in a real run): drop the listeners of the last one.
-            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+            TestSettings.DropListeners();
             Scene.Build(mode);
             Input.reader = lines;
             PlayerLoopHost.RunFrame();

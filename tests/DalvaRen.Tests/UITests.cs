@@ -25,9 +25,7 @@ namespace DalvaRen.Tests
             Environment.SetEnvironmentVariable("DALVAREN_DATA", data);
             PlayerLoopHost.Reset();
             PlayerLoopHost.frameStep = 1 / 60f;
-            // The settings outlive a scene: drop the listeners of the last one.
-            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+            TestSettings.DropListeners();
             Scene.Build(Mode.Rom);
             Frames("", 40);
         }
@@ -118,8 +116,7 @@ namespace DalvaRen.Tests
             Assert.Equal(!was, SettingManager.Ins.SameBgPalette);
             Quit();
             // Read back with no scene listening, as at the next start.
-            typeof(SettingManager).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(SettingManager.Ins, (System.ComponentModel.PropertyChangedEventHandler)delegate { });
+            TestSettings.DropListeners();
             SettingManager.Ins.SameBgPalette = was;
             SettingManager.Ins.Load();
             Assert.Equal(!was, SettingManager.Ins.SameBgPalette);
