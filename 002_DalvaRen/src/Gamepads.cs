@@ -591,7 +591,7 @@ namespace DalvaRen
             players[0].Process();
             players[1].Process();
 
-            // This combined state only includes players in Keyboard input mode.
+            // This combined state only includes players whose port takes a pad (not the light gun).
             State = 0;
             var setting = SettingManager.Ins;
             if (setting.GetInputType(0) == DalvaRen.InputType.Gamepad)
