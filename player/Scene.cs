@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using DalvaRen;
+using DalvaRen.Engine3D;
 using DalvaRen.UI;
 using DalvaRen.Utils;
 using CurvedUI;
@@ -30,6 +31,44 @@ namespace Player
             { "dOffsetZ", 4 }, { "CData1", 4 }, { "CData2", 4 }, { "sizeButtons", 4 }, { "colorButtons", 4 },
         };
         static Transform prefabs;
+        static readonly (Type type, string field, string method)[] handlers =
+        {
+            (typeof(EditorController), "mode", "OnModeChange"), (typeof(EditorController), "deformToggle", "OnDeformChanged"),
+            (typeof(EditorController), "texToggle", "OnTexChanged"), (typeof(ScriptingController), "scriptList", "OnSelectScript"),
+            (typeof(SettingController), "framerate", "FrameRateChanged"), (typeof(SettingController), "vSync", "VSyncChanged"),
+            (typeof(SettingController), "vrMode", "VRDropdownChanged"), (typeof(SettingController), "tolerance", "ToleranceChanged"),
+            (typeof(SettingController), "autoLayering", "AutoLayeringChanged"), (typeof(SettingController), "scanDirection", "ScanDirectionChanged"),
+            (typeof(SettingController), "movieMode", "MovieModeChanged"), (typeof(SettingController), "volume", "SoundSliderChanged"),
+            (typeof(SettingController), "gameSpeed", "SpeedSliderChanged"), (typeof(RenderController), "dirX", "LightDirChanged"),
+            (typeof(RenderController), "dirY", "LightDirChanged"), (typeof(RenderController), "dirZ", "LightDirChanged"),
+            (typeof(RenderController), "lightIntensity", "IntensityChanged"), (typeof(RenderController), "defLayer", "DefLayerChanged"),
+            (typeof(RenderController), "clipping", "ClippingChanged"), (typeof(RenderController), "clippingValue", "ClippingValueChanged"),
+            (typeof(RenderController), "layer", "LayerChanged"), (typeof(RenderController), "depthLayerValue", "DepthLayerValueChanged"),
+            (typeof(RenderController), "alignmenLayerValue", "AlignmentLayerValueChanged"), (typeof(RenderController), "renderMode", "RenderModeChanged"),
+            (typeof(RenderController), "bgColor", "BgColorChanged"), (typeof(RenderController), "shadow", "ShadowChanged"),
+            (typeof(InputController), "player", "OnPlayerChanged"), (typeof(InputController), "type", "OnTypeChanged"),
+            (typeof(TexEditorController), "mode", "OnModeChanged"),
+        };
+        /// <summary>Dropdown options by "Controller.field": the enum names or the setting's values that the index stands for.
+        /// Nothing reads ScanDirection, GraphicQuality or ResScaleIndex, so those have none.</summary>
+        static readonly Dictionary<string, string[]> options = new Dictionary<string, string[]>
+        {
+            { "SettingController.vrMode", Enum.GetNames(typeof(VRRuntime)) }, { "SettingController.vSync", new[] { "0", "1", "2" } },
+            { "SettingController.movieMode", Enum.GetNames(typeof(SettingManager.MovieModeT)) }, { "SettingController.skybox", new[] { "-1", "0", "1", "2" } },
+            { "RenderController.defLayer", Enum.GetNames(typeof(ZLayer))[2..6] }, { "RenderController.layer", Enum.GetNames(typeof(ZLayer))[1..6] },
+            { "RenderController.clipping", new[] { "0", "1", "2", "3" } }, { "RenderController.alignmenLayerValue", Enum.GetNames(typeof(Alignment))[..3] },
+            { "RenderController.renderMode", Enum.GetNames(typeof(RenderAlgo)) }, { "EditorController.layer", Enum.GetNames(typeof(ZLayer))[..6] },
+            { "EditorController.renderAtr", new[] { "0", "1", "2" } }, { "EditorController.geo", Enum.GetNames(typeof(Geo3DType)) },
+            { "EditorController.mode", Enum.GetNames(typeof(SelectionMode)) }, { "TexEditorController.mode", Enum.GetNames(typeof(ColorFormat)) },
+            { "TexEditorController.emptyColor", new[] { "0", "1", "2", "3" } },
+            { "InputController.player", new[] { "0", "1" } }, { "InputController.type", Enum.GetNames(typeof(Gamepads.InputType)) },
+            { "VRSettingController.renderMode", Enum.GetNames(typeof(RenderAlgo)) }, { "VRSettingController.skybox", new[] { "-1", "0", "1", "2" } },
+            { "VRSettingController.runtime", Enum.GetNames(typeof(VRRuntime)) }, { "VRSettingController.controlMethod", new[] { "0", "1" } },
+            { "VRSettingController.player", new[] { "0", "1" } }, { "VRSettingController.inputType", Enum.GetNames(typeof(Gamepads.InputType)) },
+            { "VRSettingController.renderMethod", new[] { "0", "1" } }, { "VRSettingController.frameRate", new[] { "60", "90", "120" } },
+            { "VRSettingController.tvMode", new[] { nameof(TVType.NTSC), nameof(TVType.PAL), nameof(TVType.DENDY) } }, { "VRSettingController.tvBox", new[] { "0", "1", "2", "3" } },
+            { "VRUIController.sorting", new[] { "0", "1" } },
+        };
 
         /// <summary>Builds the scene of that mode; Awake/OnEnable run when it is built, Start with the first frame.</summary>
         public static void Build(Mode mode)
@@ -107,6 +146,14 @@ namespace Player
             foreach (var c in built.Where(c => !(c is FileBrowser)).ToArray()) Wire(c, 0);
             Wire(built.OfType<GameDB>().First().profileDB, 0);
             foreach (var r in UnityEngine.Object.FindObjectsOfType<Renderer>(true)) if (r.sharedMaterial == null) r.sharedMaterial = new Material(Shader.Find("Standard"));
+            // The texture editor's tool and replacement colour buttons pass their index.
+            foreach (var t in built.OfType<TexEditorController>().ToArray())
+                for (int i = 0; i < 4; i++)
+                {
+                    int index = i;
+                    Add<Button>("OnToolChanged" + i, t).onClick.AddListener(() => t.OnToolChanged(index));
+                    Add<Button>("OnNewColorClick" + i, t).onClick.AddListener(() => t.OnNewColorClick(index));
+                }
             // Captions: a button's label; the pen size buttons show their sizes. Each button draws with an Image, as in the editor.
             foreach (var b in UnityEngine.Object.FindObjectsOfType<Button>(true))
             {
@@ -114,21 +161,33 @@ namespace Player
                 if (b.GetComponentInChildren<Text>(true) == null)
                     Go("Text", b).AddComponent<Text>().text = b.name.StartsWith("sizeButtons") ? (1 << int.Parse(b.name.Substring(11))).ToString() : b.name;
             }
-            // The inspector's event wiring that the code does not do itself.
-            foreach (var (type, field, evt, method) in new[] { (typeof(EditorController), "mode", "onValueChanged", "OnModeChange"),
-                (typeof(EditorController), "deformToggle", "onValueChanged", "OnDeformChanged"), (typeof(EditorController), "texToggle", "onValueChanged", "OnTexChanged"),
-                (typeof(ScriptingController), "scriptList", "OnSelectString", "OnSelectScript") })
+            // The inspector's event wiring that the code does not do itself: a text field's end of edit, the value change of
+            // the other controls, a list's selection.
+            foreach (var (type, field, method) in handlers)
                 foreach (var c in built.Where(type.IsInstanceOfType))
                 {
                     var src = type.GetField(field).GetValue(c);
-                    var ev = src.GetType().GetField(evt).GetValue(src);
+                    var ev = new[] { "onEndEdit", "onValueChanged", "OnSelectString" }.Select(n => src.GetType().GetField(n)).First(f => f != null).GetValue(src);
                     var add = ev.GetType().GetMethod("AddListener");
                     add.Invoke(ev, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, c, type.GetMethod(method)) });
                 }
+            // The dropdowns that the code does not fill get the options their index stands for.
+            foreach (var c in built)
+                foreach (var f in c.GetType().GetFields().Where(f => f.FieldType == typeof(Dropdown)))
+                    if (options.TryGetValue(c.GetType().Name + "." + f.Name, out var names) && f.GetValue(c) is Dropdown d && d.options.Count == 0) d.AddOptions(names.ToList());
+            // The item templates' buttons, wired once: each copy's buttons call its own item. A save slot's remove button is
+            // always shown (Update shows `delete` only for a removable game), so the slot leaves it unassigned.
+            foreach (var item in built.OfType<GameSlotItem>())
+            {
+                item.importSS.onClick.AddListener(item.ImportSS);
+                if (item is SaveStateSlotItem slot) { slot.delete.onClick.AddListener(slot.OnRemoveClick); slot.delete = null; }
+                else item.delete.onClick.AddListener(item.OnRemoveClick);
+            }
+            foreach (var a in built.OfType<AudioManager>()) a.soundVolume = a.musicVolume = 1;
             foreach (var i in UnityEngine.Object.FindObjectsOfType<InputUI>(true)) { Add<EventTrigger>(i.input.gameObject); Add<Image>(i.input.gameObject); }
             foreach (var i in UnityEngine.Object.FindObjectsOfType<InputUIVR>(true)) { Add<EventTrigger>(i.input.gameObject); Add<Image>(i.input.gameObject); }
             foreach (var f in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>(true)) if (f.verticalScrollbar == null) f.verticalScrollbar = Go("Scrollbar", f).AddComponent<Scrollbar>();
-            foreach (var c in built.Where(c => c is Emulator || c.GetType().Namespace == "DalvaRen.UI" && !(c is FileBrowser)).ToArray())
+            foreach (var c in built.Where(c => c is Emulator || c.GetType().Namespace == "DalvaRen.UI" && !(c is FileBrowser || c is ListViewItem)).ToArray())
                 foreach (var m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                     if (m.GetParameters().Length == 0 && m.ReturnType == typeof(void) && !m.IsSpecialName)
                         Add<Button>(GameObject.Find(m.Name) == null ? m.Name : c.GetType().Name + "." + m.Name, buttons).onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), c, m));
@@ -145,7 +204,7 @@ namespace Player
             ui.menuPanel = Add<Tabs>("Menu", ui.mainUI);
             var tabs = new List<Tab>();
             foreach (var t in new[] { typeof(SettingController), typeof(RenderController), typeof(InputController), typeof(HistoryController),
-                typeof(ScriptingController), typeof(EditorController), typeof(TexEditorController), typeof(About) })
+                typeof(ScriptingController), typeof(EditorController), typeof(About) })
             {
                 var name = t.Name.Replace("Controller", "");
                 var panel = Go(name, ui.menuPanel);
@@ -154,7 +213,16 @@ namespace Player
                 tabs.Add(new Tab { Name = name, TabObject = panel });
             }
             ui.menuPanel.TabObjects = tabs.ToArray();
-            ui.shapeManager = ui.menuPanel.GetComponentInChildren<EditorController>();
+            ui.shapeManager = ui.menuPanel.GetComponentInChildren<EditorController>(true);
+            // The menu's own vrMode and renderMode dropdowns are the Setting and Render panels' ones.
+            var setting = ui.menuPanel.GetComponentInChildren<SettingController>(true);
+            var render = ui.menuPanel.GetComponentInChildren<RenderController>(true);
+            Wire(setting, 0);
+            Wire(render, 0);
+            Set(ui, "vrMode", setting.vrMode);
+            Set(ui, "renderMode", render.renderMode);
+            // The texture editor lies in the Editor panel, which shows it by its texToggle once it has woken with the panel.
+            built.Add(Go("TexEditor", ui.shapeManager).AddComponent<TexEditorController>());
             ui.dialog = Add<Dialog>("Dialog", canvas);
             ui.dialog.gameObject.SetActive(false);
             var rect = Add<LineRenderer>("SelectionRect", canvas);
@@ -180,8 +248,15 @@ namespace Player
             {
                 var grid = Add<GameTileView>(new[] { "gameGrid", "loadGrid", "saveGrid" }[i], tabs.TabObjects[i].TabObject);
                 Set(c, grid.name, grid);
-                grid.DefaultItem = Add<GameSlotItem>(tabs.TabObjects[i].Name, grid);
+                grid.DefaultItem = i == 0 ? Add<GameSlotItem>(tabs.TabObjects[i].Name, grid) : Add<SaveStateSlotItem>(tabs.TabObjects[i].Name, grid);
                 grid.DefaultItem.gameGrid = grid;
+            }
+            if (c is NOVRUIController novr)
+            {
+                // Its sort dropdown is the scene's: no field holds it, and its change is what fills the games list.
+                var sorting = Add<Dropdown>("sorting", tabs.TabObjects[0].TabObject);
+                sorting.AddOptions(new List<string> { "0", "1" });
+                sorting.onValueChanged.AddListener(novr.OnSortOptionChanged);
             }
             Add<VRSettingController>(tabs.TabObjects[3].TabObject);
             Set(c, "browser", Add<FileBrowser>("FileBrowser", Go("BrowserPanel", canvas)));
@@ -233,7 +308,7 @@ namespace Player
             if (typeof(Component).IsAssignableFrom(t))
             {
                 if (t.IsAbstract || parent == null) return null;
-                var c = Go(name, Go(name + " Panel", parent)).AddComponent(t);
+                var c = Go(name, Go(name + " Panel", parent, typeof(UIBehaviour).IsAssignableFrom(t) || t.Namespace == typeof(UIController).Namespace)).AddComponent(t);
                 if (depth < 3) Wire(c, depth + 1);
                 return c;
             }

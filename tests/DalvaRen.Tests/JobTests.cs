@@ -284,25 +284,19 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
-        public void TexEditorPenStrokeChangesThePatternTexture()
+        public void TexEditorInTheEditorPanelFillsTheShapeTexture()
         {
-            Emulator.Ins.Pause();
+            void Type(params string[] lines) { foreach (var line in lines) { Frames(line); Frames(""); } }
+            Type("click Tab Editor", "click mode", "click Item 1: Shape3D", "click MenuButtonClick");
+            var tile = UnityEngine.Object.FindObjectsOfType<TileObject>().First(t => t.shape3D != null);
+            Type("click " + tile.name);
             Until(() => Engine.Ins.IsPaused);
-            TileObject tile = null;
-            Until(() => (tile = UnityEngine.Object.FindObjectsOfType<TileObject>().FirstOrDefault(t => t.shape3D != null)) != null);
-            UnityEngine.Object.FindObjectOfType<EditorController>(true).OnModeChange((int)Engine3D.SelectionMode.Shape3D);
-            UIController.Ins.ClickOnTile(tile);
-            var pattern = Engine3D.FrameManager.Ins.SelectedShape3D;
-            Assert.NotNull(pattern);
-            UIController.Ins.menuPanel.SelectTab("TexEditor");
-            var tex = UnityEngine.Object.FindObjectOfType<TexEditorController>();
-            tex.SyncToUI();
+            var pattern = Engine3D.FrameManager.Ins.SelectedShape3D.refPattern3D;
             int Count(Engine3D.TextureData t) => Enumerable.Range(0, t.w * t.h).Count(i => t.GetPixel(i % t.w, i / t.w) == 3);
             int before = Count(pattern.tex);
-            tex.OnColorClick(3);
-            Frames("click grid");
-            tex.SyncFromUI();
-            Assert.True(Count(pattern.tex) > before);
+            // The pointer over the grid's second row: colour 3, the fill tool, a press, Apply.
+            Type("click texToggle", "mouse 645 500", "click colorButtons3", "click OnToolChanged1", "click grid", "click OnApplyClick");
+            Assert.True(Count(pattern.tex) > before + 1);
         }
     }
 }
