@@ -201,13 +201,26 @@ namespace UnityEngine
             return s_All.FirstOrDefault(g => Alive(g) && g.name == name && g.activeInHierarchy);
         }
 
+        /// <summary>As Unity: OnDisable through the tree, then OnDestroy (each object's components, then its children's),
+        /// all while the hierarchy is whole; then the objects are gone and the root leaves its parent.</summary>
         internal void DestroyTree()
         {
             if (m_Destroyed) return;
-            bool was = activeInHierarchy;
-            foreach (Transform ch in m_Transform.m_Children.ToArray()) ch.gameObject.DestroyTree();
-            foreach (var c in m_Components.ToArray().Reverse()) if (!(c is Transform)) c.DestroyComponent(was);
+            if (activeInHierarchy) Activate(false);
+            DestroyComponents();
+            Drop();
             m_Transform.SetParentRaw(null);
+        }
+
+        void DestroyComponents()
+        {
+            foreach (var c in m_Components.ToArray().Reverse()) if (!(c is Transform)) c.DestroyComponent(false);
+            foreach (Transform ch in m_Transform.m_Children.ToArray()) ch.gameObject.DestroyComponents();
+        }
+
+        void Drop()
+        {
+            foreach (Transform ch in m_Transform.m_Children) ch.gameObject.Drop();
             m_Transform.m_Destroyed = true;
             m_Destroyed = true;
             s_All.Remove(this);
