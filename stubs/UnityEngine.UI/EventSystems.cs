@@ -190,10 +190,8 @@ namespace UnityEngine.EventSystems
         /// <summary>The UI object under the pointer this frame: the click target when it is an active UI object.</summary>
         public static GameObject PointerTarget()
         {
-            var name = Input.pointerClick;
-            if (string.IsNullOrEmpty(name)) return null;
-            var go = GameObject.Find(name);
-            return go != null && go.activeInHierarchy && go.transform is RectTransform ? go : null;
+            var go = Input.pointerObject;
+            return go != null && go.transform is RectTransform ? go : null;
         }
 
         public bool IsPointerOverGameObject() { return PointerTarget() != null; }

@@ -44,6 +44,8 @@ namespace UnityEngine
         public static string currentLine { get; private set; }
         /// <summary>Name of the object pressed by `click NAME` / `rclick NAME` this frame, else null (UI and physics picking report it).</summary>
         public static string pointerClick { get; private set; }
+        /// <summary>The active object that this frame's click names, matched by its name as written (a `/` is part of the name, not a path).</summary>
+        public static GameObject pointerObject => pointerClick == null ? null : GameObject.s_All.FirstOrDefault(g => Object.Alive(g) && g.name == pointerClick && g.activeInHierarchy);
         /// <summary>Mouse button of the click this frame (0 for click, 1 for rclick).</summary>
         public static int pointerButton { get; private set; }
         /// <summary>Raised at the start of each frame that has a click, with the target name and the button.</summary>
@@ -154,8 +156,7 @@ namespace UnityEngine
         static bool Pick(Ray ray, int mask, out RaycastHit hit)
         {
             hit = default;
-            if (Input.pointerClick == null) return false;
-            var go = GameObject.Find(Input.pointerClick);
+            var go = Input.pointerObject;
             if (go == null || go.transform is RectTransform || (mask & (1 << go.layer)) == 0) return false;
             var t = go.transform;
             hit = new RaycastHit { collider = go.GetComponent<Collider>(), transform = t, point = t.position, normal = -ray.direction, distance = Vector3.Distance(ray.origin, t.position) };
