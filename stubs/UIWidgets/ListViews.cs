@@ -1,5 +1,6 @@
 // Stand-in for UIWidgets' list views (ListViewItem, ListViewBase, ListView of strings, TileView<TComponent,TItem>):
-// items are copies of DefaultItem made for DataSource, a click selects an item (single selection), events are raised.
+// items are copies of DefaultItem made for DataSource (a ListView's, objects named after its strings), a click selects an
+// item (single selection), events are raised.
 using System;
 using System.Collections.Generic;
 using EasyLayoutNS;
@@ -177,7 +178,8 @@ namespace UIWidgets
 
     public class ListViewStringEvent : UnityEvent<int, string> { }
 
-    /// <summary>A list of strings; Select raises OnSelectString with the index and the string.</summary>
+    /// <summary>A list of strings, each shown by an item under Container (or the list) named after its string, which a
+    /// click selects; Select raises OnSelectString with the index and the string.</summary>
     public class ListView : ListViewBase
     {
         public ListViewStringEvent OnSelectString = new ListViewStringEvent();
@@ -189,11 +191,23 @@ namespace UIWidgets
         {
             Deselect(SelectedIndex);
             strings.Clear();
+            foreach (var item in Items)
+            {
+                RemoveCallback(item);
+                Destroy(item.gameObject);
+            }
+            Items.Clear();
         }
 
         public int Add(string item)
         {
             strings.Add(item);
+            var go = new GameObject(item, typeof(RectTransform));
+            go.transform.SetParent(Container != null ? Container : transform, false);
+            var view = go.AddComponent<ListViewItem>();
+            view.Index = Items.Count;
+            Items.Add(view);
+            AddCallback(view);
             return strings.Count - 1;
         }
 
