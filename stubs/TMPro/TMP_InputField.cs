@@ -20,6 +20,7 @@ namespace TMPro
         public bool isFocused { get; private set; }
         public int caretPosition { get; set; }
         private string m_Text = "";
+        private bool m_AllSelected;
         /// <summary>Assigned text is taken as given (validation applies to typed characters).</summary>
         public string text
         {
@@ -35,11 +36,12 @@ namespace TMPro
         }
         public void SetTextWithoutNotify(string input) { m_Text = input ?? ""; }
         /// <summary>While focused, the frame's typed text (the input stand-in's `type TEXT`) is added through
-        /// onValidateInput; Return submits.</summary>
+        /// onValidateInput, replacing the text while it is all selected; Return submits.</summary>
         private void Update()
         {
             if (!isFocused) return;
             var s = m_Text;
+            if (m_AllSelected && Input.inputString.Length > 0) { s = ""; m_AllSelected = false; }
             foreach (var ch in Input.inputString)
             {
                 var c = onValidateInput != null ? onValidateInput(s, s.Length, ch) : ch;
@@ -49,14 +51,26 @@ namespace TMPro
             caretPosition = m_Text.Length;
             if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) OnSubmit(new BaseEventData(EventSystem.current));
         }
-        public void ActivateInputField() { isFocused = true; }
+        /// <summary>Gaining the focus selects the whole text, as Unity does, so typing replaces it.</summary>
+        public void ActivateInputField()
+        {
+            if (!isFocused) m_AllSelected = true;
+            isFocused = true;
+        }
         public void DeactivateInputField()
         {
             if (!isFocused) return;
             isFocused = false;
             onEndEdit?.Invoke(m_Text);
         }
-        public override void OnSelect(BaseEventData eventData) { isFocused = true; }
+        public override void OnSelect(BaseEventData eventData) { ActivateInputField(); }
+        /// <summary>A press in a field that has the focus already ends the selection (the caret goes to the end).</summary>
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            bool focused = isFocused;
+            base.OnPointerDown(eventData);
+            if (focused) m_AllSelected = false;
+        }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); }
         public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
         /// <summary>Enter: ends the edit, then raises onSubmit (whose listener may activate the field again).</summary>

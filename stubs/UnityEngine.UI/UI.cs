@@ -213,6 +213,7 @@ namespace UnityEngine.UI
         public int characterLimit { get; set; }
         public bool readOnly { get; set; }
         private string m_Text = "";
+        private bool m_AllSelected;
         public bool isFocused { get; private set; }
         public string text { get { return m_Text; } set { SetText(value, true); } }
         public void SetTextWithoutNotify(string input) { SetText(input, false); }
@@ -235,7 +236,14 @@ namespace UnityEngine.UI
             if (textComponent != null) textComponent.text = value;
             if (send) onValueChanged?.Invoke(value);
         }
-        public override void OnSelect(BaseEventData eventData) { isFocused = true; }
+        public override void OnSelect(BaseEventData eventData) { ActivateInputField(); }
+        /// <summary>A press in a field that has the focus already ends the selection (the caret goes to the end).</summary>
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            bool focused = isFocused;
+            base.OnPointerDown(eventData);
+            if (focused) m_AllSelected = false;
+        }
         public override void OnDeselect(BaseEventData eventData)
         {
             if (!isFocused) return;
@@ -249,11 +257,12 @@ namespace UnityEngine.UI
         }
         public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
         /// <summary>While focused, the frame's typed text (the input stand-in's `type TEXT`) is added through
-        /// onValidateInput; Return ends the edit.</summary>
+        /// onValidateInput, replacing the text while it is all selected; Return ends the edit.</summary>
         private void Update()
         {
             if (!isFocused || readOnly) return;
             var s = m_Text;
+            if (m_AllSelected && Input.inputString.Length > 0) { s = ""; m_AllSelected = false; }
             foreach (var ch in Input.inputString)
             {
                 var c = onValidateInput != null ? onValidateInput(s, s.Length, ch) : ch;
@@ -262,7 +271,12 @@ namespace UnityEngine.UI
             text = s;
             if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) OnSubmit(new BaseEventData(EventSystem.current));
         }
-        public void ActivateInputField() { isFocused = true; }
+        /// <summary>Gaining the focus selects the whole text, as Unity does, so typing replaces it.</summary>
+        public void ActivateInputField()
+        {
+            if (!isFocused) m_AllSelected = true;
+            isFocused = true;
+        }
         public void DeactivateInputField()
         {
             if (!isFocused) return;
