@@ -146,6 +146,15 @@ namespace UnityEngine.UI
             set { this.value = Mathf.Lerp(m_Min, m_Max, value); }
         }
         public void SetValueWithoutNotify(float input) { Set(input, false); }
+        /// <summary>While the slider is selected (a click selects it), each press of Left/Right moves it by a tenth of
+        /// its range (by 1 with wholeNumbers), as Unity's keyboard navigation does.</summary>
+        private void Update()
+        {
+            if (EventSystem.current == null || EventSystem.current.currentSelectedGameObject != gameObject || !IsInteractable()) return;
+            var step = wholeNumbers ? 1f : (m_Max - m_Min) * 0.1f;
+            if (Input.GetKeyDown(KeyCode.RightArrow)) value += step;
+            else if (Input.GetKeyDown(KeyCode.LeftArrow)) value -= step;
+        }
         private void Set(float input, bool send)
         {
             var v = Mathf.Clamp(input, Mathf.Min(m_Min, m_Max), Mathf.Max(m_Min, m_Max));
