@@ -292,7 +292,8 @@ namespace UnityEngine
             }
         }
         /// <summary>After the shallow copy of Instantiate: references into the copied tree point at the copies, arrays, lists,
-        /// dictionaries and sets are the clone's own, and UnityEvents are new (runtime listeners are not copied, as in Unity).</summary>
+        /// dictionaries and sets are the clone's own, and UnityEvents are new with the persistent listeners, remapped into the
+        /// copy (runtime listeners are not copied, as in Unity).</summary>
         internal void RemapFields(Dictionary<Object, Object> map)
         {
             if (this is Transform) return;
@@ -301,7 +302,7 @@ namespace UnityEngine
                 var v = f.GetValue(this);
                 if (v == null) continue;
                 if (v is Object o) { if (map.TryGetValue(o, out var n)) f.SetValue(this, n); }
-                else if (v is Events.UnityEventBase) f.SetValue(this, Activator.CreateInstance(v.GetType()));
+                else if (v is Events.UnityEventBase unityEvent) f.SetValue(this, unityEvent.CloneFor(map));
                 else if (v is Array a)
                 {
                     var na = (Array)a.Clone(); f.SetValue(this, na);
