@@ -201,13 +201,26 @@ namespace UnityEngine
             return s_All.FirstOrDefault(g => Alive(g) && g.name == name && g.activeInHierarchy);
         }
 
+        /// <summary>As Unity: OnDisable through the tree, then OnDestroy (each object's components, then its children's),
+        /// all while the hierarchy is whole; then the objects are gone and the root leaves its parent.</summary>
         internal void DestroyTree()
         {
             if (m_Destroyed) return;
-            bool was = activeInHierarchy;
-            foreach (Transform ch in m_Transform.m_Children.ToArray()) ch.gameObject.DestroyTree();
-            foreach (var c in m_Components.ToArray().Reverse()) if (!(c is Transform)) c.DestroyComponent(was);
+            if (activeInHierarchy) Activate(false);
+            DestroyComponents();
+            Drop();
             m_Transform.SetParentRaw(null);
+        }
+
+        void DestroyComponents()
+        {
+            foreach (var c in m_Components.ToArray().Reverse()) if (!(c is Transform)) c.DestroyComponent(false);
+            foreach (Transform ch in m_Transform.m_Children.ToArray()) ch.gameObject.DestroyComponents();
+        }
+
+        void Drop()
+        {
+            foreach (Transform ch in m_Transform.m_Children) ch.gameObject.Drop();
             m_Transform.m_Destroyed = true;
             m_Destroyed = true;
             s_All.Remove(this);
@@ -279,7 +292,8 @@ namespace UnityEngine
             }
         }
         /// <summary>After the shallow copy of Instantiate: references into the copied tree point at the copies, arrays, lists,
-        /// dictionaries and sets are the clone's own, and UnityEvents are new (runtime listeners are not copied, as in Unity).</summary>
+        /// dictionaries and sets are the clone's own, and UnityEvents are new with the persistent listeners, remapped into the
+        /// copy (runtime listeners are not copied, as in Unity).</summary>
         internal void RemapFields(Dictionary<Object, Object> map)
         {
             if (this is Transform) return;
@@ -288,7 +302,7 @@ namespace UnityEngine
                 var v = f.GetValue(this);
                 if (v == null) continue;
                 if (v is Object o) { if (map.TryGetValue(o, out var n)) f.SetValue(this, n); }
-                else if (v is Events.UnityEventBase) f.SetValue(this, Activator.CreateInstance(v.GetType()));
+                else if (v is Events.UnityEventBase unityEvent) f.SetValue(this, unityEvent.CloneFor(map));
                 else if (v is Array a)
                 {
                     var na = (Array)a.Clone(); f.SetValue(this, na);
