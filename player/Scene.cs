@@ -11,6 +11,7 @@ using DalvaRen.UI;
 using DalvaRen.Utils;
 using CurvedUI;
 using UIWidgets;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -175,13 +176,13 @@ namespace Player
             foreach (var c in built)
                 foreach (var f in c.GetType().GetFields().Where(f => f.FieldType == typeof(Dropdown)))
                     if (options.TryGetValue(c.GetType().Name + "." + f.Name, out var names) && f.GetValue(c) is Dropdown d && d.options.Count == 0) d.AddOptions(names.ToList());
-            // The item templates' buttons, wired once: each copy's buttons call its own item. A save slot's remove button is
-            // always shown (Update shows `delete` only for a removable game), so the slot leaves it unassigned.
+            // The item templates' buttons, wired once as persistent listeners: each copy's buttons call its own item. A save
+            // slot's remove button is always shown (Update shows `delete` only for a removable game), so the slot leaves it unassigned.
             foreach (var item in built.OfType<GameSlotItem>())
             {
-                item.importSS.onClick.AddListener(item.ImportSS);
-                if (item is SaveStateSlotItem slot) { slot.delete.onClick.AddListener(slot.OnRemoveClick); slot.delete = null; }
-                else item.delete.onClick.AddListener(item.OnRemoveClick);
+                UnityEventTools.AddPersistentListener(item.importSS.onClick, item.ImportSS);
+                if (item is SaveStateSlotItem slot) { UnityEventTools.AddPersistentListener(slot.delete.onClick, slot.OnRemoveClick); slot.delete = null; }
+                else UnityEventTools.AddPersistentListener(item.delete.onClick, item.OnRemoveClick);
             }
             foreach (var a in built.OfType<AudioManager>()) a.soundVolume = a.musicVolume = 1;
             foreach (var i in UnityEngine.Object.FindObjectsOfType<InputUI>(true)) { Add<EventTrigger>(i.input.gameObject); Add<Image>(i.input.gameObject); }

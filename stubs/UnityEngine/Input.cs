@@ -44,8 +44,10 @@ namespace UnityEngine
         public static string currentLine { get; private set; }
         /// <summary>Name of the object pressed by `click NAME` / `rclick NAME` this frame, else null (UI and physics picking report it).</summary>
         public static string pointerClick { get; private set; }
-        /// <summary>The active object that this frame's click names, matched by its name as written (a `/` is part of the name, not a path).</summary>
-        public static GameObject pointerObject => pointerClick == null ? null : GameObject.s_All.FirstOrDefault(g => Object.Alive(g) && g.name == pointerClick && g.activeInHierarchy);
+        /// <summary>The active object that this frame's click names, matched by its name as written (a `/` is part of the name),
+        /// else by its path from the root (`Canvas/MainUI/...`) where two objects share a name.</summary>
+        public static GameObject pointerObject => pointerClick == null ? null : GameObject.s_All.FirstOrDefault(g => Object.Alive(g) && g.name == pointerClick && g.activeInHierarchy)
+            ?? (pointerClick.Contains('/') ? GameObject.Find(pointerClick) : null);
         /// <summary>Mouse button of the click this frame (0 for click, 1 for rclick).</summary>
         public static int pointerButton { get; private set; }
         /// <summary>Raised at the start of each frame that has a click, with the target name and the button.</summary>

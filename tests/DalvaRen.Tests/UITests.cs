@@ -109,17 +109,31 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
-        public void SettingsToggleChangesTheSettingAndSettingCfg()
+        public void SettingsPanelControlsReachSettingCfg()
         {
-            var was = SettingManager.Ins.SameBgPalette;
-            Frames("click sameBgPalette");
-            Assert.Equal(!was, SettingManager.Ins.SameBgPalette);
+            var s = SettingManager.Ins;
+            bool bg = s.SameBgPalette;
+            float volume = s.Volume;
+            // The frame rate field is shown while VSync is off; a typed text that is not a number is ignored.
+            // KeypadEnter ends an edit (Return is also the pad's Start, which closes the menu).
+            foreach (var line in new[] { "click sameBgPalette", "click framerate", "type 75", "KeypadEnter", "click framerate", "type fast", "KeypadEnter",
+                "click tolerance", "type -3", "KeypadEnter", "click vSync", "click Item 1: 1", "click movieMode", "click Item 2: RECORDING", "click volume", "Left" })
+            {
+                Frames(line);
+                Frames("");
+            }
+            Assert.Equal(SettingManager.MovieModeT.RECORDING, s.MovieMode);
+            s.MovieMode = SettingManager.MovieModeT.NONE; // not in setting.cfg: the next scene would keep it
+            Assert.True(s.Volume < volume);
+            volume = s.Volume;
             Quit();
             // Read back with no scene listening, as at the next start.
             TestSettings.DropListeners();
-            SettingManager.Ins.SameBgPalette = was;
-            SettingManager.Ins.Load();
-            Assert.Equal(!was, SettingManager.Ins.SameBgPalette);
+            s.SameBgPalette = bg;
+            s.FrameRate = s.SpriteTolerance = s.VSync = 0;
+            s.Volume = 1;
+            s.Load();
+            Assert.Equal((!bg, 75, 3, 1, volume), (s.SameBgPalette, s.FrameRate, s.SpriteTolerance, s.VSync, s.Volume));
         }
 
         [Fact]
