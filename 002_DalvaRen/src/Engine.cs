@@ -408,7 +408,7 @@ namespace DalvaRen
             switch (oldCmd)
             {
                 case CMD.None: RunFrame(); break;
-                case CMD.RollBack: Rollback(); break;
+                case CMD.RollBack: Rollback(HistoryManager.Ins.Rollback); break;
                 // A second FastForward while one is running does not make it longer.
                 case CMD.FastForward:
                     if (fastForward == 0)
@@ -430,7 +430,7 @@ namespace DalvaRen
                 case CMD.SaveStateProfile: SaveStateProfile(); break;
                 case CMD.ChangeRenderMode:ChangeRenderMode();break;
                 case CMD.ChangeCore:ChangeCore();break;
-                case CMD.Rollback:Rollback();break;
+                case CMD.Rollback:Rollback(HistoryManager.Ins.RollbackTo);break;
                 case CMD.LoadMovie:LoadMovie();break;
                 case CMD.UnLoadMovie:UnLoadMovie();break;
             }
@@ -474,11 +474,12 @@ namespace DalvaRen
             SetCore(int.Parse(param));
         }
 
-        void Rollback()
+        void Rollback(Func<int, byte[]> restore)
         {
-            // Param holds the history index as text. int.Parse throws if it is not a number.
+            // Param holds, as text, the snapshots to go back (RollBack) or the history index, 0 = oldest
+            // (Rollback). int.Parse throws if it is not a number.
             var index = int.Parse(param);
-            var data = HistoryManager.Ins.Rollback(index);
+            var data = restore(index);
             if (data != null)
             {
                 string romName;

@@ -80,8 +80,8 @@ namespace DalvaRen
 
         public byte[] Rollback(int frameCount)
         {
-            // frameCount is in snapshots, not frames: 0 selects the newest, 1 the one before.
-            return RollbackTo(count - 1 - frameCount);
+            // frameCount is in snapshots, not frames: 1 selects the newest, 2 the one before.
+            return RollbackTo(count - frameCount);
         }
 
         public byte[] RollbackTo(int index)
@@ -89,15 +89,15 @@ namespace DalvaRen
             // Negative indexes are not rejected here.
             if (index < count)
             {
-                int back = count - 1 - index;
+                int back = count - index;
                 tail = (tail + states.Length - back) % states.Length;
-                for (int i = 1; i < count - 1 - index; i++)
+                for (int i = 1; i < back; i++)
                 {
                     states[(tail + i) % states.Length] = null;
                 }
-                // Later snapshots are discarded, so the next capture continues from the restored
-                // point.
-                count = index + 1;
+                // Later snapshots are discarded and tail points at the restored one, so the next
+                // capture, taken at the restored frame, replaces it and continues from there.
+                count = index;
                 return states[tail];
             }
             return null;

@@ -115,19 +115,26 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
-        public void RollBackAndHistoryPanelGoBackToAnEarlierSnapshot()
+        public void HistoryPanelAndRollBackRestoreTheSnapshotTheyName()
         {
+            // Snapshots are taken every 60 core frames from frame 0: index 1 (0 = oldest) holds frame 60.
             Until(() => HistoryManager.Ins.Count >= 3);
-            Core.WriteMemory(0x300, 9);
-            Emulator.Ins.RollBack();
-            Until(() => Core.PeekMemory(0x300) == 0 && Engine.Ins.IsRunning);
-            Until(() => HistoryManager.Ins.Count >= 2);
+            Emulator.Ins.Pause();
+            Until(() => Engine.Ins.IsPaused);
             UIController.Ins.menuPanel.SelectTab("History");
             var panel = UnityEngine.Object.FindObjectOfType<HistoryController>();
-            Assert.True(panel.button.interactable);
-            Core.WriteMemory(0x300, 9);
+            panel.slider.value = 1;
             panel.button.onClick.Invoke();
-            Until(() => Core.PeekMemory(0x300) == 0 && Engine.Ins.IsRunning);
+            Until(() => Core.FrameCounter < 120);
+            Assert.InRange(Core.FrameCounter, 60, 90);
+            // The roll back key goes two snapshots back: the one before the newest.
+            Until(() => HistoryManager.Ins.Count >= 3);
+            Emulator.Ins.Pause();
+            Until(() => Engine.Ins.IsPaused);
+            int frame = Core.FrameCounter, before = 60 * (HistoryManager.Ins.Count - 2);
+            Emulator.Ins.RollBack();
+            Until(() => Core.FrameCounter < frame);
+            Assert.InRange(Core.FrameCounter, before, before + 30);
         }
 
         [Fact]
