@@ -255,7 +255,9 @@ namespace DalvaRen
                 {
                     Debug.Log("Failed to load runtime " + platforms[VrRuntime]);
                     // On failure the setting falls back to whatever device actually loaded,
-                    // keeping VrRuntime consistent with the hardware.
+                    // keeping VrRuntime consistent with the hardware. Its rig is switched on
+                    // first: the scene scale change that follows reads Camera.main.
+                    camRigs[CurrentDeviceIndex()].SetActive(true);
                     SettingManager.Ins.SetRuntime(CurrentDeviceIndex());
                 }
             }
