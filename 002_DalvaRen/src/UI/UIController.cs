@@ -254,15 +254,19 @@ public class UIController : MonoBehaviour {
 
   /// <summary>
   /// Loads and saves again every .3dn file in the 3D data folder. RomName is set before each load,
-  /// and the engine is reset first so data from one file does not carry into the next.
+  /// and the engine is reset first so data from one file does not carry into the next. The running
+  /// game's RomName and profile come back at the end, so a later save writes its own file.
   /// </summary>
   private void Convert() {
+    var romName = Info.RomName;
     foreach (var file in Directory.GetFiles(Info.Path3DN, "*.3dn", SearchOption.TopDirectoryOnly)) {
       Engine3D.Engine3D.Reset();
       Info.RomName = Path.GetFileName(file);
       Engine3D.Engine3D.Load3DN();
       Engine3D.Engine3D.Save3DN();
     }
+    Info.RomName = romName;
+    Engine3D.Engine3D.Load3DN();
   }
 
   public void SaveStateButtonClick() {
