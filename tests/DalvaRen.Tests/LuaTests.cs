@@ -121,6 +121,8 @@ namespace DalvaRen.Tests
                 engine.SetCmd(Engine.CMD.Quit);
                 engine.signal.Set();
                 engine.thread.Join(5000);
+                // The engine thread's exit posts Application.Quit to the main thread: run it here, not in the next scene.
+                UnityThreadHelper.Dispatcher.ProcessTasks();
             }
         }
 
