@@ -270,7 +270,7 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
-        public void CameraKeysToggleAndResetViewAndNotificationShows()
+        public void CameraKeysToggleAndResetViewAndAnInvalidRomIsNotifiedInRed()
         {
             var cam = CameraControl.Ins;
             bool tpv = cam.IsTPV;
@@ -284,10 +284,12 @@ namespace DalvaRen.Tests
             Frames("F4");
             Frames("");
             Assert.Equal(Vector3.zero, Camera.main.transform.localPosition);
-            NotificationManager.Show("hello jobs");
-            Frames("");
-            Assert.True(NotificationManager.Ins.ui.activeSelf);
-            Assert.Equal("hello jobs", NotificationManager.Ins.ui.GetComponentInChildren<UnityEngine.UI.Text>().text);
+            var notRom = Path.Combine(data, "readme.txt");
+            File.WriteAllText(notRom, "not a cartridge");
+            Emulator.Ins.Open(notRom);
+            var text = NotificationManager.Ins.ui.GetComponentInChildren<UnityEngine.UI.Text>(true);
+            Until(() => NotificationManager.Ins.ui.activeSelf && text.text == "Invalid rom file.");
+            Assert.Equal(Color.red, text.color);
         }
 
         [Fact]
