@@ -115,19 +115,26 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
-        public void RollBackAndHistoryPanelGoBackToAnEarlierSnapshot()
+        public void HistoryPanelAndRollBackRestoreTheSnapshotTheyName()
         {
+            // Snapshots are taken every 60 core frames from frame 0: index 1 (0 = oldest) holds frame 60.
             Until(() => HistoryManager.Ins.Count >= 3);
-            Core.WriteMemory(0x300, 9);
-            Emulator.Ins.RollBack();
-            Until(() => Core.PeekMemory(0x300) == 0 && Engine.Ins.IsRunning);
-            Until(() => HistoryManager.Ins.Count >= 2);
+            Emulator.Ins.Pause();
+            Until(() => Engine.Ins.IsPaused);
             UIController.Ins.menuPanel.SelectTab("History");
             var panel = UnityEngine.Object.FindObjectOfType<HistoryController>();
-            Assert.True(panel.button.interactable);
-            Core.WriteMemory(0x300, 9);
+            panel.slider.value = 1;
             panel.button.onClick.Invoke();
-            Until(() => Core.PeekMemory(0x300) == 0 && Engine.Ins.IsRunning);
+            Until(() => Core.FrameCounter < 120);
+            Assert.InRange(Core.FrameCounter, 60, 90);
+            // The roll back key goes two snapshots back: the one before the newest.
+            Until(() => HistoryManager.Ins.Count >= 3);
+            Emulator.Ins.Pause();
+            Until(() => Engine.Ins.IsPaused);
+            int frame = Core.FrameCounter, before = 60 * (HistoryManager.Ins.Count - 2);
+            Emulator.Ins.RollBack();
+            Until(() => Core.FrameCounter < frame);
+            Assert.InRange(Core.FrameCounter, before, before + 30);
         }
 
         [Fact]
@@ -263,7 +270,7 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
-        public void CameraKeysToggleAndResetViewAndNotificationShows()
+        public void CameraKeysToggleAndResetViewAndAnInvalidRomIsNotifiedInRed()
         {
             var cam = CameraControl.Ins;
             bool tpv = cam.IsTPV;
@@ -277,10 +284,12 @@ namespace DalvaRen.Tests
             Frames("F4");
             Frames("");
             Assert.Equal(Vector3.zero, Camera.main.transform.localPosition);
-            NotificationManager.Show("hello jobs");
-            Frames("");
-            Assert.True(NotificationManager.Ins.ui.activeSelf);
-            Assert.Equal("hello jobs", NotificationManager.Ins.ui.GetComponentInChildren<UnityEngine.UI.Text>().text);
+            var notRom = Path.Combine(data, "readme.txt");
+            File.WriteAllText(notRom, "not a cartridge");
+            Emulator.Ins.Open(notRom);
+            var text = NotificationManager.Ins.ui.GetComponentInChildren<UnityEngine.UI.Text>(true);
+            Until(() => NotificationManager.Ins.ui.activeSelf && text.text == "Invalid rom file.");
+            Assert.Equal(Color.red, text.color);
         }
 
         [Fact]
