@@ -50,6 +50,11 @@ namespace Player
             (typeof(InputController), "player", "OnPlayerChanged"), (typeof(InputController), "type", "OnTypeChanged"),
             (typeof(TexEditorController), "mode", "OnModeChanged"),
         };
+        static readonly Dictionary<string, (float, float, bool)> sliders = new Dictionary<string, (float, float, bool)>
+        {
+            { "HistoryController.slider", (0, 1, true) }, { "SettingController.gameSpeed", (-8, 8, true) }, { "VRSettingController.gameSpeed", (-8, 8, true) },
+            { "RenderController.lightIntensity", (0.5f, 1.5f, false) }, { "VRSettingController.intensity", (0, 100, true) }, { "VRSettingController.volume", (0, 100, true) },
+        };
         /// <summary>Dropdown options by "Controller.field": the enum names or the setting's values that the index stands for.
         /// Nothing reads ScanDirection, GraphicQuality or ResScaleIndex, so those have none.</summary>
         static readonly Dictionary<string, string[]> options = new Dictionary<string, string[]>
@@ -162,6 +167,11 @@ namespace Player
                 if (b.GetComponentInChildren<Text>(true) == null)
                     Go("Text", b).AddComponent<Text>().text = b.name.StartsWith("sizeButtons") ? (1 << int.Parse(b.name.Substring(11))).ToString() : b.name;
             }
+            // The sliders' ranges that the code reads: history indices, the F5/F6 game speed, the VR panel's percentages.
+            foreach (var c in built)
+                foreach (var f in c.GetType().GetFields().Where(f => f.FieldType == typeof(Slider)))
+                    if (sliders.TryGetValue(c.GetType().Name + "." + f.Name, out var range) && f.GetValue(c) is Slider slider)
+                        (slider.minValue, slider.maxValue, slider.wholeNumbers) = range;
             // The inspector's event wiring that the code does not do itself: a text field's end of edit, the value change of
             // the other controls, a list's selection.
             foreach (var (type, field, method) in handlers)
