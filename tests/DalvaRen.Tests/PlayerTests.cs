@@ -48,8 +48,7 @@ namespace DalvaRen.Tests
 
         public void Dispose()
         {
-            // A command sent while a load runs is dropped when it ends (Engine.WaitLoading), so quit after it.
-            if (Engine.Ins != null && !Engine.Ins.quitting) { Until(() => !Engine.Ins.IsLoading); Emulator.Ins.Quit(); Until(() => PlayerLoopHost.quitting); }
+            if (Engine.Ins != null && !Engine.Ins.quitting) { Emulator.Ins.Quit(); Until(() => PlayerLoopHost.quitting); }
             PlayerLoopHost.Reset();
         }
 
