@@ -30,17 +30,6 @@ namespace UnityEngine.Events
         protected void RemoveCall(Delegate d) { int i = m_Calls.LastIndexOf(d); if (i >= 0) m_Calls.RemoveAt(i); }
         /// <summary>As Unity: the listeners added in code; persistent ones stay.</summary>
         public void RemoveAllListeners() => m_Calls.Clear();
-        protected void Fire(params object[] args)
-        {
-            foreach (var d in Calls())
-            {
-                switch (d)
-                {
-                    case UnityAction a: a(); break;
-                    default: d.DynamicInvoke(args); break;
-                }
-            }
-        }
     }
 
     [Serializable]
