@@ -656,11 +656,12 @@ namespace DalvaRen
 
         void WaitLoading()
         {
-            // Blocks this thread until pattern loading reports full progress. A command queued
-            // during the wait stays queued and runs next, so a quit sent while loading is kept.
+            // Blocks this thread until pattern loading reports full progress. It then clears any
+            // command queued during the wait.
             while (PatternManager.Progress < 1f)
                 Thread.Sleep(100);
             GCCollect();
+            cmd = CMD.None;
         }
 
         public static void GCCollect()

@@ -48,7 +48,8 @@ namespace DalvaRen.Tests
 
         public void Dispose()
         {
-            if (Engine.Ins != null && !Engine.Ins.quitting) { Emulator.Ins.Quit(); Until(() => PlayerLoopHost.quitting); }
+            // A command sent while a load runs is dropped when it ends (Engine.WaitLoading), so quit after it.
+            if (Engine.Ins != null && !Engine.Ins.quitting) { Until(() => !Engine.Ins.IsLoading); Emulator.Ins.Quit(); Until(() => PlayerLoopHost.quitting); }
             PlayerLoopHost.Reset();
         }
 
