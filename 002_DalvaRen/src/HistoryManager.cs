@@ -80,8 +80,8 @@ namespace DalvaRen
 
         public byte[] Rollback(int frameCount)
         {
-            // frameCount is in snapshots, not frames: 1 selects the newest, 2 the one before.
-            return RollbackTo(count - frameCount);
+            // frameCount is in snapshots, not frames: 0 selects the newest, 1 the one before.
+            return RollbackTo(count - 1 - frameCount);
         }
 
         public byte[] RollbackTo(int index)
