@@ -116,7 +116,7 @@ namespace DalvaRen.UI
                 {
                     if (tex.GetPixel(i, j) == pc)
                     {
-                        tex.SetPixel(i, j, dc.color);
+                        tex.SetPixel(i, j, dc.newColor);
                     }
                 }
             }
