@@ -108,14 +108,17 @@ namespace DalvaRen.UI
             sortIndex = 0;
             gameGrid.getData = sortOptions[sortIndex];
             gameGrid.onOpen += OnSelectGame;
+            gameGrid.Reload();
 
             // The load grid hides empty slots, while the save grid lists every slot so any slot
             // can be overwritten.
             loadGrid.getData = () => { return SaveStateDB.Ins.SaveList.Where(t => !t.Empty); };
             loadGrid.onOpen += OnLoadSS;
+            loadGrid.Reload();
 
             saveGrid.getData = () => { return SaveStateDB.Ins.SaveList; };
             saveGrid.onOpen += OnSaveSS;
+            saveGrid.Reload();
 
 
             // A CurvedUIRaycaster is also a GraphicRaycaster, so the type test must come first or
