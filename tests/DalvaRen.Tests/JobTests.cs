@@ -127,11 +127,11 @@ namespace DalvaRen.Tests
             panel.button.onClick.Invoke();
             Until(() => Core.FrameCounter < 120);
             Assert.InRange(Core.FrameCounter, 60, 90);
-            // The roll back key goes two snapshots back: the one before the newest.
-            Until(() => HistoryManager.Ins.Count >= 3);
+            // The roll back key goes back two snapshots before the newest.
+            Until(() => HistoryManager.Ins.Count >= 4);
             Emulator.Ins.Pause();
             Until(() => Engine.Ins.IsPaused);
-            int frame = Core.FrameCounter, before = 60 * (HistoryManager.Ins.Count - 2);
+            int frame = Core.FrameCounter, before = 60 * (HistoryManager.Ins.Count - 3);
             Emulator.Ins.RollBack();
             Until(() => Core.FrameCounter < frame);
             Assert.InRange(Core.FrameCounter, before, before + 30);
@@ -301,11 +301,16 @@ namespace DalvaRen.Tests
             Type("click " + tile.name);
             Until(() => Engine.Ins.IsPaused);
             var pattern = Engine3D.FrameManager.Ins.SelectedShape3D.refPattern3D;
-            int Count(Engine3D.TextureData t) => Enumerable.Range(0, t.w * t.h).Count(i => t.GetPixel(i % t.w, i / t.w) == 3);
+            int Count(Engine3D.TextureData t, int color = 3) => Enumerable.Range(0, t.w * t.h).Count(i => t.GetPixel(i % t.w, i / t.w) == color);
             int before = Count(pattern.tex);
             // The pointer over the grid's second row: colour 3, the fill tool, a press, Apply.
             Type("click texToggle", "mouse 645 500", "click colorButtons3", "click OnToolChanged1", "click grid", "click OnApplyClick");
-            Assert.True(Count(pattern.tex) > before + 1);
+            int filled = Count(pattern.tex);
+            Assert.True(filled > before + 1);
+            // The replace tool turns every pixel of the pressed colour into the replacement colour, not the pen's.
+            Type("click OnNewColorClick2", "click OnToolChanged2", "click grid", "click OnApplyClick");
+            Assert.Equal(0, Count(pattern.tex));
+            Assert.Equal(filled, Count(pattern.tex, 2));
         }
     }
 }

@@ -140,5 +140,35 @@ namespace DalvaRen.Tests
             Type("click tiny.nes", "click tiny.nes");
             Until(() => Engine.Ins.IsRunning && Emulator.Ins.CurrentGame?.Title == "tiny");
         }
+
+        [Fact]
+        public void NoVRListsTheGamesAtStartAndSavesAndLoadsASlot()
+        {
+            Play();
+            Type("LeftControl D");
+            var profile = Path.Combine(data, "3dn", "tiny.3dn");
+            Until(() => File.Exists(profile));
+            File.Copy(profile, Path.Combine(data, "CustomProfiles", "tiny.3dn"));
+            Emulator.Ins.Quit();
+            Until(() => PlayerLoopHost.quitting);
+            Start(Mode.NoVR);
+            Assert.Equal("tiny", (GameObject.Find("Games 0").GetComponent<GameSlotItem>().item as Game)?.Title);
+            Type("click Games 0", "click Games 0");
+            NOVRUIController.Ins.browser.GotoDirectory(data);
+            Type("click tiny.nes", "click tiny.nes");
+            Until(() => Engine.Ins.IsRunning && Engine.Ins.core.PeekMemory(0x10) > 5);
+            // The first save slot; its folder is the first scene's of this process (SaveStateDB.SavFolder is static).
+            var sav = SaveStateDB.Ins["1"].path;
+            File.Delete(sav);
+            Engine.Ins.core.WriteMemory(0x300, 1);
+            Type("Escape", "");
+            Until(() => Engine.Ins.IsPaused);
+            Type("", "click Tab Save", "click Save 0", "click Save 0");
+            Until(() => File.Exists(sav) && new FileInfo(sav).Length > 0);
+            Thread.Sleep(200);
+            Engine.Ins.core.WriteMemory(0x300, 2);
+            Type("click Tab Load", "click Load 0", "click Load 0");
+            Until(() => Engine.Ins.core.PeekMemory(0x300) == 1);
+        }
     }
 }
