@@ -128,20 +128,43 @@ namespace UIWidgets
 
     public class ColorPickerChangeEvent : UnityEvent<Color32> { }
 
+    /// <summary>Its input is the library picker's hex block: a text field named "hex" whose end of edit takes RRGGBB or
+    /// RRGGBBAA (a leading # is allowed) as the colour; other text is ignored.</summary>
     public class ColorPicker : MonoBehaviour
     {
         public ColorPickerChangeEvent OnChange = new ColorPickerChangeEvent();
         private Color32 color = new Color32(255, 255, 255, 255);
+        private InputField hex;
         public Color32 Color32
         {
             get { return color; }
             set
             {
                 color = value;
+                if (hex != null) hex.SetTextWithoutNotify(ToHex(color));
                 OnChange.Invoke(color);
             }
         }
         public Color Color { get { return color; } set { Color32 = value; } }
+
+        private void Awake()
+        {
+            var go = new GameObject("hex", typeof(RectTransform));
+            go.transform.SetParent(transform, false);
+            hex = go.AddComponent<InputField>();
+            hex.SetTextWithoutNotify(ToHex(color));
+            hex.onEndEdit.AddListener(text =>
+            {
+                text = text.TrimStart('#');
+                if ((text.Length == 6 || text.Length == 8) && uint.TryParse(text, System.Globalization.NumberStyles.HexNumber, null, out var v))
+                {
+                    if (text.Length == 6) v = v << 8 | 0xFF;
+                    Color32 = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+                }
+            });
+        }
+
+        private static string ToHex(Color32 c) => string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
     }
 
     public enum PaginatorDirection { Auto, Horizontal, Vertical }
@@ -184,7 +207,8 @@ namespace UIWidgets
 
     public class TabSelectEvent : UnityEvent<int> { }
 
-    /// <summary>Shows the selected tab's object and hides the others; a Button named "Tab NAME" per tab selects it.</summary>
+    /// <summary>Shows the selected tab's object and hides the others (the first tab once it starts); a Button named
+    /// "Tab NAME" per tab selects it.</summary>
     public class Tabs : MonoBehaviour
     {
         public Tab[] TabObjects = new Tab[0];
@@ -203,19 +227,23 @@ namespace UIWidgets
                 var name = tab.Name;
                 go.AddComponent<Button>().onClick.AddListener(() => SelectTab(name));
             }
+            if (TabObjects.Length > 0) SelectTab(TabObjects[0].Name);
         }
 
         protected virtual void Start() { Init(); }
 
+        /// <summary>Every tab object is deactivated first, then the chosen one activated, so selecting the tab shown
+        /// enables it again.</summary>
         public void SelectTab(string tabName)
         {
             Init();
             int index = Array.FindIndex(TabObjects, t => t.Name == tabName);
             if (index < 0) throw new ArgumentException("Tab with name \"" + tabName + "\" not found.");
-            for (int i = 0; i < TabObjects.Length; i++)
+            foreach (var tab in TabObjects)
             {
-                if (TabObjects[i].TabObject != null) TabObjects[i].TabObject.SetActive(i == index);
+                if (tab.TabObject != null) tab.TabObject.SetActive(false);
             }
+            if (TabObjects[index].TabObject != null) TabObjects[index].TabObject.SetActive(true);
             SelectedTab = TabObjects[index];
             OnTabSelect.Invoke(index);
         }

@@ -266,16 +266,18 @@ namespace UnityEngine.UI
         }
         public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
         /// <summary>While focused, the frame's typed text (the input stand-in's `type TEXT`) is added through
-        /// onValidateInput, replacing the text while it is all selected; Return ends the edit.</summary>
+        /// onValidateInput; the first accepted one replaces the text while it is all selected; Return ends the edit.</summary>
         private void Update()
         {
             if (!isFocused || readOnly) return;
             var s = m_Text;
-            if (m_AllSelected && Input.inputString.Length > 0) { s = ""; m_AllSelected = false; }
             foreach (var ch in Input.inputString)
             {
-                var c = onValidateInput != null ? onValidateInput(s, s.Length, ch) : ch;
-                if (c != 0) s += c;
+                var kept = m_AllSelected ? "" : s;
+                var c = onValidateInput != null ? onValidateInput(kept, kept.Length, ch) : ch;
+                if (c == 0) continue;
+                s = kept + c;
+                m_AllSelected = false;
             }
             text = s;
             if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) OnSubmit(new BaseEventData(EventSystem.current));
