@@ -55,8 +55,10 @@ namespace Player
             { "HistoryController.slider", (0, 1, true) }, { "SettingController.gameSpeed", (-8, 8, true) }, { "VRSettingController.gameSpeed", (-8, 8, true) },
             { "RenderController.lightIntensity", (0.5f, 1.5f, false) }, { "VRSettingController.intensity", (0, 100, true) }, { "VRSettingController.volume", (0, 100, true) },
         };
-        /// <summary>Dropdown options by "Controller.field": the enum names or the setting's values that the index stands for.
-        /// Nothing reads ScanDirection, GraphicQuality or ResScaleIndex, so those have none.</summary>
+        /// <summary>Dropdown options by "Controller.field": the enum names or the setting's values that the index stands for
+        /// (GraphicQuality: the quality levels QualitySettings takes; ResScaleIndex: SettingManager's resolution scales).
+        /// Nothing reads ScanDirection, so it has none.</summary>
+        static readonly string[] qualities = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         static readonly Dictionary<string, string[]> options = new Dictionary<string, string[]>
         {
             { "SettingController.vrMode", Enum.GetNames(typeof(VRRuntime)) }, { "SettingController.vSync", new[] { "0", "1", "2" } },
@@ -73,7 +75,8 @@ namespace Player
             { "VRSettingController.player", new[] { "0", "1" } }, { "VRSettingController.inputType", Enum.GetNames(typeof(Gamepads.InputType)) },
             { "VRSettingController.renderMethod", new[] { "0", "1" } }, { "VRSettingController.frameRate", new[] { "60", "90", "120" } },
             { "VRSettingController.tvMode", new[] { nameof(TVType.NTSC), nameof(TVType.PAL), nameof(TVType.DENDY) } }, { "VRSettingController.tvBox", new[] { "0", "1", "2", "3" } },
-            { "VRUIController.sorting", new[] { "0", "1" } },
+            { "VRUIController.sorting", new[] { "0", "1" } }, { "VRSettingController.quality", qualities },
+            { "VRSettingController.resScale", new[] { "1", "2/3", "1/2", "1/3", "1/4" } },
         };
 
         /// <summary>Builds the scene of that mode; Awake/OnEnable run when it is built, Start with the first frame.</summary>
@@ -230,6 +233,10 @@ namespace Player
             var render = ui.menuPanel.GetComponentInChildren<RenderController>(true);
             Wire(setting, 0);
             Wire(render, 0);
+            // The Setting panel's quality dropdown is the scene's: no field holds it.
+            var quality = Add<Dropdown>("quality", setting);
+            quality.AddOptions(qualities.ToList());
+            quality.onValueChanged.AddListener(setting.GraphicQualityChanged);
             Set(ui, "vrMode", setting.vrMode);
             Set(ui, "renderMode", render.renderMode);
             // The texture editor lies in the Editor panel, which shows it by its texToggle once it has woken with the panel.
