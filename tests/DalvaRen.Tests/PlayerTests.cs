@@ -82,6 +82,18 @@ namespace DalvaRen.Tests
             Until(() => Engine.Ins.IsRunning && Engine.Ins.frameCounter > 10 && Engine.Ins.core.PeekMemory(0x10) > 5);
         }
 
+        /// <summary>Plays the ROM, saves its .3dn by Ctrl+D and quits; gives the .3dn's path.</summary>
+        string Save3DNAndQuit()
+        {
+            Play();
+            Type("LeftControl D");
+            var profile = Path.Combine(data, "3dn", "tiny.3dn");
+            Until(() => File.Exists(profile));
+            Emulator.Ins.Quit();
+            Until(() => PlayerLoopHost.quitting);
+            return profile;
+        }
+
         [Fact]
         public void StartRunsFramesAndExitSavesSettings()
         {
@@ -125,12 +137,7 @@ namespace DalvaRen.Tests
         [Fact]
         public void ProfileModeImportsAndOpensAGame()
         {
-            Play();
-            Type("LeftControl D");
-            var profile = Path.Combine(data, "3dn", "tiny.3dn");
-            Until(() => File.Exists(profile));
-            Emulator.Ins.Quit();
-            Until(() => PlayerLoopHost.quitting);
+            var profile = Save3DNAndQuit();
             Start(Mode.Profile);
             Assert.Equal(SettingManager.EngineModeEnum.PROFILE, SettingManager.EngineMode);
             Type("", "click AddGameProfile");
@@ -144,13 +151,7 @@ namespace DalvaRen.Tests
         [Fact]
         public void NoVRListsTheGamesAtStartAndSavesAndLoadsASlot()
         {
-            Play();
-            Type("LeftControl D");
-            var profile = Path.Combine(data, "3dn", "tiny.3dn");
-            Until(() => File.Exists(profile));
-            File.Copy(profile, Path.Combine(data, "CustomProfiles", "tiny.3dn"));
-            Emulator.Ins.Quit();
-            Until(() => PlayerLoopHost.quitting);
+            File.Copy(Save3DNAndQuit(), Path.Combine(data, "CustomProfiles", "tiny.3dn"));
             Start(Mode.NoVR);
             Assert.Equal("tiny", (GameObject.Find("Games 0").GetComponent<GameSlotItem>().item as Game)?.Title);
             Type("click Games 0", "click Games 0");
