@@ -55,10 +55,11 @@ namespace Player
             { "HistoryController.slider", (0, 1, true) }, { "SettingController.gameSpeed", (-8, 8, true) }, { "VRSettingController.gameSpeed", (-8, 8, true) },
             { "RenderController.lightIntensity", (0.5f, 1.5f, false) }, { "VRSettingController.intensity", (0, 100, true) }, { "VRSettingController.volume", (0, 100, true) },
         };
-        /// <summary>Dropdown options by "Controller.field": the enum names or the setting's values that the index stands for
-        /// (GraphicQuality: the quality levels QualitySettings takes; ResScaleIndex: SettingManager's resolution scales).
-        /// Nothing reads ScanDirection, so it has none.</summary>
+        /// <summary>The quality levels that QualitySettings takes, by GraphicQuality.</summary>
         static readonly string[] qualities = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
+        /// <summary>Dropdown options by "Controller.field": the enum names or the setting's values that the index stands for
+        /// (ResScaleIndex: SettingManager's resolution scales).
+        /// Nothing reads ScanDirection, so it has none.</summary>
         static readonly Dictionary<string, string[]> options = new Dictionary<string, string[]>
         {
             { "SettingController.vrMode", Enum.GetNames(typeof(VRRuntime)) }, { "SettingController.vSync", new[] { "0", "1", "2" } },

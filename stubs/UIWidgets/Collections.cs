@@ -227,10 +227,15 @@ namespace UIWidgets
                 var name = tab.Name;
                 go.AddComponent<Button>().onClick.AddListener(() => SelectTab(name));
             }
-            if (TabObjects.Length > 0) SelectTab(TabObjects[0].Name);
         }
 
-        protected virtual void Start() { Init(); }
+        /// <summary>Shows the first tab, unless a tab was selected before.</summary>
+        protected virtual void Start()
+        {
+            if (inited) return;
+            Init();
+            if (TabObjects.Length > 0) SelectTab(TabObjects[0].Name);
+        }
 
         /// <summary>Every tab object is deactivated first, then the chosen one activated, so selecting the tab shown
         /// enables it again.</summary>
