@@ -394,7 +394,7 @@ namespace DalvaRen.DefaultCore
                     value = ZeroPageX();
                     break;
                 case 0x2D:
-                    cycle += 9L;
+                    cycle += 12L;
                     arg = FetchWord();
                     value = Absolute();
                     break;
@@ -940,7 +940,7 @@ namespace DalvaRen.DefaultCore
                     value = ZeroPageX();
                     break;
                 case 0x4D:
-                    cycle += 9L;
+                    cycle += 12L;
                     arg = FetchWord();
                     value = Absolute();
                     break;
