@@ -158,31 +158,36 @@ namespace DalvaRen.Tests
             Assert.Equal(3, core.PeekMemory(0x10));
         }
 
-        [Fact]
-        public void UxRomSwitchesBanks()
+        [Theory]
+        [InlineData(2, 0x12)]                                           // UxROM: 16K bank 2
+        [InlineData(27, 0x11)]                                          // VRC boards: 8K bank 2
+        [InlineData(116, 0x11)]
+        public void PrgBankWriteSwitchesBanks(int mapper, int expected)
         {
-            var rom = Rom(Loop(0xA9, 0x02, 0x8D, 0x00, 0x80, 0xAD, 0x00, 0x80, 0x85, 0x00), mapper: 2, prgBanks: 4);
+            var rom = Rom(Loop(0xA9, 0x02, 0x8D, 0x00, 0x80, 0xAD, 0x00, 0x80, 0x85, 0x00), mapper: mapper, prgBanks: 4);
             for (int b = 0; b < 3; b++) rom[16 + b * 16384] = (byte)(0x10 + b);
             var core = Boot(rom);
             Assert.Equal(0x10, core.PeekMemory(0x8000));
             core.RunFrame();
-            Assert.Equal(0x12, core.PeekMemory(0x00));
-            Assert.Equal(0x12, core.PeekMemory(0x8000));
+            Assert.Equal(expected, core.PeekMemory(0x00));
+            Assert.Equal(expected, core.PeekMemory(0x8000));
         }
 
         [Fact]
         public void Mmc3SwitchesBanksAndGuardsWorkRam()
         {
             var rom = Rom(Loop(
-                0xA9, 0x06, 0x8D, 0x00, 0x80, 0xA9, 0x03, 0x8D, 0x01, 0x80, // R6 = 8K bank 3 at $8000
+                0xA9, 0x06, 0x8D, 0x00, 0x80, 0xA9, 0x01, 0x8D, 0x01, 0x80, // R6 = 8K bank 1 at $8000
                 0xA9, 0x00, 0x8D, 0x01, 0xA0,                           // $A001 = 0: work RAM off
                 0xA9, 0x55, 0x8D, 0x00, 0x60, 0xAD, 0x00, 0x60, 0x85, 0x00,
                 0xA9, 0x80, 0x8D, 0x01, 0xA0,                           // work RAM on
-                0xA9, 0x66, 0x8D, 0x00, 0x60, 0xAD, 0x00, 0x60, 0x85, 0x01), mapper: 4, prgBanks: 4);
-            rom[16 + 3 * 8192] = 0x33;
+                0xA9, 0x66, 0x8D, 0x00, 0x60, 0xAD, 0x00, 0x60, 0x85, 0x01), mapper: 4, prgBanks: 3);
+            rom[16 + 8192] = 0x33;
+            rom[16 + 4 * 8192] = 0x44;                                  // second-to-last 8K bank of 48K
             var core = Boot(rom);
             core.RunFrame();
             Assert.Equal(0x33, core.PeekMemory(0x8000));
+            Assert.Equal(0x44, core.PeekMemory(0xC000));
             Assert.NotEqual(0x55, core.PeekMemory(0x00));
             Assert.Equal(0x66, core.PeekMemory(0x01));
         }
@@ -198,6 +203,46 @@ namespace DalvaRen.Tests
                 irq: new byte[] { 0xE6, 0x10, 0x8D, 0x03, 0xF0, 0x40 }, mapper: 23, prgBanks: 4));
             core.RunFrame();
             Assert.InRange(core.PeekMemory(0x10), 105, 125);
+        }
+
+        [Fact]
+        public void Mmc5CombinedChrRegisterKeepsEightKMode()
+        {
+            var rom = Rom(Loop(0xA9, 0x01, 0x8D, 0x28, 0x51), mapper: 5, prgBanks: 2); // $5128 = 1 in 8K mode
+            rom[16 + 32768 + 1024] = 0x11;
+            rom[16 + 32768 + 4096] = 0x22;
+            var core = Boot(rom);
+            core.RunFrame();
+            Assert.Equal((0, 0x22), (core.bus.mapper.ReadChr(0x0000), core.bus.mapper.ReadChr(0x1000)));
+        }
+
+        [Fact]
+        public void Mapper15UnromModeFixesLastBankOfItsBlock()
+        {
+            var rom = Rom(Loop(0xA9, 0x01, 0x8D, 0x01, 0x80), mapper: 15, prgBanks: 16); // mode 1, bank 1
+            for (int b = 0; b < 16; b++)
+            {
+                Array.Copy(rom, 16 + 15 * 16384, rom, 16 + b * 16384, 16384);
+                rom[16 + b * 16384] = (byte)b;
+            }
+            var core = Boot(rom);
+            core.RunFrame();
+            Assert.Equal((1, 7), (core.PeekMemory(0x8000), core.PeekMemory(0xC000)));
+        }
+
+        [Theory]
+        [InlineData(0x78, 0)]                                           // SEI: the IRQ waits
+        [InlineData(0x58, 2)]                                           // CLI: every 101 scanlines
+        public void BandaiTimerIrqHonoursMaskAndLatch(byte flagOp, int irqs)
+        {
+            var core = Boot(Rom(Loop(
+                flagOp, 0xA9, 0x40, 0x8D, 0x17, 0x40,                   // no APU frame IRQ
+                0xA9, 0x08, 0x8D, 0x01, 0x20,                           // background on
+                0xA9, 0x64, 0x8D, 0x0B, 0x80,                           // latch 100
+                0xA9, 0x01, 0x8D, 0x0A, 0x80),                          // enable
+                irq: new byte[] { 0xE6, 0x10, 0xA9, 0x01, 0x8D, 0x0A, 0x80, 0x40 }, mapper: 16, prgBanks: 2));
+            core.RunFrame();
+            Assert.Equal(irqs, core.PeekMemory(0x10));
         }
 
         [Fact]

@@ -19,12 +19,12 @@ namespace DalvaRen.DefaultCore
                 switch (address & 0x03)
                 {
                     case 0:
-                        Switch16kPrg(start,0);
-                        Switch16kPrg(start+1,1);
+                        Switch16kPrg(start & 0x3E,0);
+                        Switch16kPrg(start | 1,1);
                         break;
                     case 1:
                         Switch16kPrg(start,0);
-                        Switch16kPrg(cartrige.prg_rom_pages - 1,1);
+                        Switch16kPrg(start | 7,1);
                         break;
                     case 2:
                         // Bit 7 selects the 8K half of the 16K bank, mirrored into all four slots.

@@ -74,7 +74,11 @@ namespace DalvaRen.DefaultCore
 
               break;
             case 0xA:
+              // Enabling loads the counter from the latch; any write acknowledges the IRQ.
               timer_irq_enabled = ((data & 1) != 0);
+              timer_irq_counter_16 = timer_irq_Latch_16;
+              irq_pending = false;
+              cpu.IrqSync();
               break;
             case 0xB: //Low Byte
               // The 16-bit reload value is written one byte at a time; each write keeps the other
@@ -105,8 +109,8 @@ namespace DalvaRen.DefaultCore
             Switch8kChr(0);
         }
         /// <summary>
-        /// Called per timer tick; when the count reaches zero the IRQ is taken at once and the
-        /// timer disables itself until re-enabled.
+        /// Called per timer tick; when the count reaches zero the IRQ is raised and the timer
+        /// disables itself until re-enabled.
         /// </summary>
         public override void TickTimer()
         {
@@ -114,15 +118,9 @@ namespace DalvaRen.DefaultCore
             {
                 if (timer_irq_counter_16 == 0)
                 {
-                    // Interrupt entry done directly on the CPU: push PC and status, mask IRQs,
-                    // jump through the vector at $FFFE.
-                    cpu.Push16(cpu.pc);
-                    cpu.PushStatus();
-                    cpu.iFlag = true;
-                    cpu.pc = bus.ReadMemory16(0xfffe); //IRQ
+                    irq_pending = true;
+                    cpu.IrqSync();
                     timer_irq_enabled = false;
-                    // The latch is copied only after firing, so a new latch value takes effect
-                    // from the next run.
                     timer_irq_counter_16 = timer_irq_Latch_16;
                 }
                 else

@@ -34,7 +34,7 @@ namespace DalvaRen.DefaultCore
         void UpdatePrg()
         {
             // Slot 3 (0xE000) is computed from prg_roms_4Kpages, unlike DoCommand, which uses
-            // prg_rom_pages * 4 - 1. Keep both in mind when changing either.
+            // prg_rom_pages * 2 - 1. Keep both in mind when changing either.
             Switch8kPrg((cartrige.prg_roms_4Kpages - 2) >> 1, 3);
             Switch8kPrg(banks[7], 1);
 
@@ -194,13 +194,13 @@ namespace DalvaRen.DefaultCore
             // again, so they hold even after a bank 6 or 7 write.
             if (prgConfig == 0)
             {
-                Switch8kPrg((cartrige.prg_rom_pages * 4) - 2, 2);
+                Switch8kPrg((cartrige.prg_rom_pages * 2) - 2, 2);
             }
             else
             {
-                Switch8kPrg((cartrige.prg_rom_pages * 4) - 2, 0);
+                Switch8kPrg((cartrige.prg_rom_pages * 2) - 2, 0);
             }
-            Switch8kPrg((cartrige.prg_rom_pages * 4) - 1, 3);
+            Switch8kPrg((cartrige.prg_rom_pages * 2) - 1, 3);
 
         }
         public override void SaveState(BinaryWriter writer)

@@ -108,8 +108,10 @@ namespace DalvaRen.DefaultCore
                     break;
                 //$0000-$03FF and $1000-$13FF
                 case 0x5128:
-                    Switch1kChr(data, 0);
-                    Switch1kChr(data, 4);
+                    if (chr_bank_size == 0x3) {
+                        Switch1kChr(data, 0);
+                        Switch1kChr(data, 4);
+                    }
                     break;
                 //$0400-$07FF and $1400-$17FF, or $0000-$07FF and $1000-$17FF
                 case 0x5129:

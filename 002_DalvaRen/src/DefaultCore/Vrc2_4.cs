@@ -103,11 +103,11 @@ namespace DalvaRen.DefaultCore
                     break;
                 case 27:
                     extrabig_chr = true;
-                    remap = addr => addr;
+                    remap = AddrA0A1;
                     type = 4;
                     break;
                 case 116:
-                    remap = addr => addr;
+                    remap = AddrA0A1;
                     type = 2;
                     break;
                 // VRC6 numbers leave type and remap unset, so a write would call a null remap
