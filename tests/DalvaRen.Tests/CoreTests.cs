@@ -246,6 +246,35 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
+        public void StatusReadClearsVblank()
+        {
+            var core = Boot(Rom(Loop(0x2C, 0x02, 0x20, 0x10, 0xFB, 0xAD, 0x02, 0x20, 0x85, 0x00))); // wait for v-blank, read again
+            core.RunFrame();
+            core.RunFrame();
+            Assert.Equal(0, core.PeekMemory(0x00));
+        }
+
+        [Fact]
+        public void LeftClippingLeavesSpriteZeroHitRightOfColumnEight()
+        {
+            int Polls(byte mask)
+            {
+                var rom = Rom(Loop(
+                    0x2C, 0x02, 0x20,                                   // takes the hit flag left from power-on
+                    0xA9, 0x00, 0x8D, 0x03, 0x20,                       // OAM address 0
+                    0xA9, 0x20, 0x8D, 0x04, 0x20, 0xA9, 0x01, 0x8D, 0x04, 0x20, // sprite 0: y 32, tile 1
+                    0xA9, 0x00, 0x8D, 0x04, 0x20, 0xA9, 0xC8, 0x8D, 0x04, 0x20, // attributes 0, x 200
+                    0xA9, mask, 0x8D, 0x01, 0x20,
+                    0xE6, 0x00, 0x2C, 0x02, 0x20, 0x50, 0xF9));          // INC $00 until the hit
+                for (int i = 0; i < 16; i++) rom[16 + 16384 + 16 + i] = 0xFF;
+                var core = Boot(rom);
+                core.RunFrame();
+                return core.PeekMemory(0x00);
+            }
+            Assert.Equal(Polls(0x1E), Polls(0x18));                     // clipping off, on
+        }
+
+        [Fact]
         public void UnofficialTopSkipsItsOperand()
         {
             var core = Boot(Rom(Loop(0xA9, 0x42, 0xFC, 0x00, 0x02, 0x85, 0x00))); // LDA #$42; NOP $0200,X; STA $00

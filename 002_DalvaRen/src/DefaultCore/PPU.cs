@@ -233,6 +233,7 @@ namespace DalvaRen.DefaultCore
             regW = 0;
 
             if (NMI_occurred) data |= 0b10000000;
+            NMI_occurred = false;
             // hitTime holds the CPU cycle of the sprite-zero hit. Once the hit is reported,
             // hitTime becomes MaxValue-1 so it is not reported again. It also no longer equals
             // MaxValue, which is what RunScanline checks before running detection, so detection
@@ -632,7 +633,7 @@ namespace DalvaRen.DefaultCore
             int xMax = Mathf.Min(254, spriteRam[0x3] + 7);
             int fineY;
 
-            if (!noBackgroundClipping || !noSpriteClipping) xMin = (Mathf.Min(xMin, 8));
+            if (!noBackgroundClipping || !noSpriteClipping) xMin = (Mathf.Max(xMin, 8));
             fineY = currentScanline - spriteRam[0];
 
             int address, y;
@@ -673,7 +674,7 @@ namespace DalvaRen.DefaultCore
             regV = current;
             for (int k = xMin; k <= xMax; k++)
             {
-                if (bgLow.Bit(k - xMin) || bgHigh.Bit(k - xMin))
+                if (bgLow.Bit(k - spriteRam[0x3]) || bgHigh.Bit(k - spriteRam[0x3]))
                 {
                     // The hit is reported at refCycle plus the pixel column with bit 3 cleared,
                     // plus 2.
