@@ -149,6 +149,28 @@ namespace DalvaRen.Tests
         }
 
         [Fact]
+        public void ProfileModeKeepsAPointerRaycasterAfterARuntimeChange()
+        {
+            Start(Mode.Profile);
+            // The flat start keeps the normal raycaster; OpenVR takes the curved one (no headset here: it then fails to load).
+            Type("", "click Tab Setting", "click runtime", "click Item 1: OpenVR", "", "", "", "", "", "", "", "");
+            var ui = VRUIController.Ins.transform.GetChild(0);
+            Assert.Contains(ui.GetComponents<UnityEngine.UI.GraphicRaycaster>(), r => r.enabled);
+        }
+
+        [Fact]
+        public void PaginatorPadsFromTheSymmetricLayoutMargin()
+        {
+            Start(Mode.Profile);
+            var grid = GameObject.Find("gameGrid").GetComponent<GameTileView>();
+            grid.Layout = grid.gameObject.AddComponent<EasyLayoutNS.EasyLayout>();
+            grid.Layout.Margin = new Vector2(5, 7);
+            grid.gameObject.AddComponent<PaginatorFix>().ListView = grid;
+            Type("", "", "", "");
+            Assert.Equal(7f, grid.Layout.MarginBottom);
+        }
+
+        [Fact]
         public void NoVRListsTheGamesAtStartAndSavesAndLoadsASlot()
         {
             File.Copy(Save3DNAndQuit(), Path.Combine(data, "CustomProfiles", "tiny.3dn"));

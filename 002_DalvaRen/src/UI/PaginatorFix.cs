@@ -54,10 +54,6 @@ public class PaginatorFix : MonoBehaviour
 
         Layout = ListView.Layout;
 
-        // The original end margin is kept so the padding added later is always counted from it,
-        // not stacked on top.
-        defaultMargin = ListView.IsHorizontal() ? Layout.MarginRight : Layout.MarginBottom;
-
         // A symmetric layout is split into four separate margins so only the end margin can be
         // changed.
         if (Layout.Symmetric)
@@ -71,6 +67,10 @@ public class PaginatorFix : MonoBehaviour
             Layout.MarginTop = m.y;
             Layout.MarginBottom = m.y;
         }
+
+        // The original end margin is kept so the padding added later is always counted from it,
+        // not stacked on top.
+        defaultMargin = ListView.IsHorizontal() ? Layout.MarginRight : Layout.MarginBottom;
 
         UpdateMargin();
 

@@ -197,7 +197,7 @@ namespace DalvaRen.UI
 
             uiSetting = ui.GetComponent<CurvedUISettings>();
             uiCanvas = ui.GetComponent<Canvas>();
-            // The UI carries both raycasters; VrRuntimeChanged keeps one and removes the other.
+            // The UI carries both raycasters; VrRuntimeChanged enables one and disables the other.
             foreach (var raycaster in ui.GetComponents<GraphicRaycaster>())
             {
                 if (raycaster is CurvedUIRaycaster)
@@ -333,14 +333,14 @@ namespace DalvaRen.UI
 
             if (VrRuntime == 0)
             {
-				// Destroy removes the unused raycaster for good, leaving one to handle pointer
-				// hits.
-				Destroy(curvedRaycaster);
+				// The unused raycaster is only disabled, so a later runtime change can enable it
+				// again; one is left to handle pointer hits.
+				curvedRaycaster.enabled = false;
                 normalRaycaster.enabled = true;
             }
             else
             {
-                Destroy(normalRaycaster);
+                normalRaycaster.enabled = false;
                 curvedRaycaster.enabled = true;
             }
 
