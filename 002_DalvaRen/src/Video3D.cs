@@ -127,7 +127,7 @@ namespace DalvaRen
             QualitySettings.vSyncCount          = SettingManager.Ins.VSync;
             QualitySettings.antiAliasing      = 0;
             QualitySettings.anisotropicFiltering = AnisotropicFiltering.Enable;
-            QualitySettings.vSyncCount          = -1;
+            QualitySettings.vSyncCount          = SettingManager.Ins.VSync;
             Application.targetFrameRate         = -1;
         }
 

@@ -112,6 +112,7 @@ namespace DalvaRen.Tests
         public void SettingsPanelControlsReachSettingCfg()
         {
             var s = SettingManager.Ins;
+            Assert.Equal(s.VSync, QualitySettings.vSyncCount); // the stored VSync is applied at start
             bool bg = s.SameBgPalette;
             float volume = s.Volume;
             // The frame rate field is shown while VSync is off; a typed text that is not a number is ignored.
@@ -134,6 +135,30 @@ namespace DalvaRen.Tests
             s.Volume = 1;
             s.Load();
             Assert.Equal((!bg, 75, 3, 1, volume), (s.SameBgPalette, s.FrameRate, s.SpriteTolerance, s.VSync, s.Volume));
+        }
+
+        [Fact]
+        public void InputPanelLeavesTheFocusOnTheTypeDropdown()
+        {
+            UIController.Ins.menuPanel.SelectTab("Input");
+            var type = UnityEngine.Object.FindObjectOfType<InputController>().type;
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(type.gameObject);
+            Frames("", 2);
+            Assert.Same(type.gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+        }
+
+        [Fact]
+        public void DropboxOpensOnceAndNotWhileNotInteractable()
+        {
+            var drop = new GameObject("drop", typeof(RectTransform)).AddComponent<Dropbox>();
+            drop.transform.SetParent(UIController.Ins.transform, false);
+            drop.AddOptions(new System.Collections.Generic.List<string> { "a", "b" });
+            drop.interactable = false;
+            drop.OnPointerClick(null);
+            drop.interactable = true;
+            drop.OnSubmit(null);
+            drop.OnSubmit(null);
+            Assert.NotNull(UIController.Ins.transform.Find("Dropdown List/Item 1: b"));
         }
 
         [Fact]

@@ -21,6 +21,8 @@ namespace DalvaRen.UI {
 		public void Show() {
 			base.Show();
 			UnityEngine.Transform panel = transform.Find("Dropdown List");
+			// No list child: base Show opened nothing (not interactable) or the list is already open and moved.
+			if (panel == null) return;
 			Canvas dropple = panel.GetComponent<Canvas>();
 			// Cached once for all dropdowns, on the assumption that every dropdown shares one root
 			// canvas holding the blocker.

@@ -104,7 +104,7 @@ namespace DalvaRen.UI
 
             // Once listening ends, for example after a binding is captured, the highlight is
             // cleared. Selection moves to the player dropdown, which deselects the row.
-            if (!Gamepads.Ins[playerIndex].IsListeningForBinding)
+            if (inputIndex != -1 && !Gamepads.Ins[playerIndex].IsListeningForBinding)
             {
                 inputIndex = -1;
                 player.Select();
