@@ -362,9 +362,8 @@ namespace DalvaRen
             InitRenderTexture();
             RtCam.gameObject.SetActive(true);
             MainCam.targetTexture = renderTexture;
-            // Subtraction assumes UI is currently in the mask; repeating this without
-            // UseDirectRenderMethod in between would remove a different bit.
-            MainCam.cullingMask -= LayerMask.GetMask("UI");
+            // UI is drawn by the extra camera, so the main camera leaves it out.
+            MainCam.cullingMask &= ~LayerMask.GetMask("UI");
             uiCanvas.worldCamera = RtCam;
         }
         void UseDirectRenderMethod()
@@ -444,7 +443,7 @@ namespace DalvaRen
             {
                 // Setting changes may arrive off the main thread, so each reaction is posted
                 // there.
-                Misc.RunInMainThread(()=>{StopCoroutine(SetVRRuntime());StartCoroutine(SetVRRuntime());});
+                Misc.RunInMainThread(()=>{StopCoroutine("SetVRRuntime");StartCoroutine("SetVRRuntime");});
             }
             else if (args.PropertyName == "MirroringId")
             {

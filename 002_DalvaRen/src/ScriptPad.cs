@@ -153,7 +153,8 @@ namespace DalvaRen
             {
                 GetStateOpenVR(SteamVR_Input_Sources.LeftHand, ref leftHand);
                 GetStateOpenVR(SteamVR_Input_Sources.RightHand, ref rightHand);
-                GetStateOpenVR(SteamVR_Input_Sources.Head, ref head);
+                if (hmdEstimator != null)
+                    GetStateOpenVR(SteamVR_Input_Sources.Head, ref head);
             }
             else if(SettingManager.Ins.VrRuntime == 2)
             {

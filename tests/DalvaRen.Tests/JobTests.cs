@@ -284,12 +284,44 @@ namespace DalvaRen.Tests
             Frames("F4");
             Frames("");
             Assert.Equal(Vector3.zero, Camera.main.transform.localPosition);
+            // Drawing through the render texture leaves only the UI layer out of the main camera, however often it is set.
+            var s = SettingManager.Ins;
+            int mask = cam.MainCam.cullingMask, scale = s.ResScaleIndex;
+            s.RenderMethod = 1;
+            Frames("");
+            int rtMask = cam.MainCam.cullingMask;
+            s.ResScaleIndex = scale == 0 ? 1 : 0;
+            Frames("");
+            Assert.Equal(rtMask, cam.MainCam.cullingMask);
+            s.RenderMethod = 0;
+            s.ResScaleIndex = scale;
+            Frames("");
+            Assert.Equal(mask, cam.MainCam.cullingMask);
             var notRom = Path.Combine(data, "readme.txt");
             File.WriteAllText(notRom, "not a cartridge");
             Emulator.Ins.Open(notRom);
             var text = NotificationManager.Ins.ui.GetComponentInChildren<UnityEngine.UI.Text>(true);
             Until(() => NotificationManager.Ins.ui.activeSelf && text.text == "Invalid rom file.");
             Assert.Equal(Color.red, text.color);
+        }
+
+        [Fact]
+        public void ScriptPadUnderOpenVRWithoutAHeadEstimatorKeepsRunning()
+        {
+            var rig = CameraControl.Ins.MainCam.transform.parent;
+            foreach (var hand in new[] { Valve.VR.SteamVR_Input_Sources.LeftHand, Valve.VR.SteamVR_Input_Sources.RightHand })
+            {
+                var pose = new GameObject(hand.ToString()).AddComponent<Valve.VR.SteamVR_Behaviour_Pose>();
+                pose.inputSource = hand;
+                pose.transform.SetParent(rig, false);
+            }
+            SettingManager.Ins.SetRuntime(1);
+            var pad = UnityEngine.Object.FindObjectOfType<ScriptPad>(true);
+            pad.enabled = true;
+            Frames("", 2);
+            pad.enabled = false;
+            SettingManager.Ins.SetRuntime(0);
+            Assert.DoesNotContain(PlayerLoopHost.exceptions, e => e.StackTrace.Contains("ScriptPad"));
         }
 
         [Fact]
@@ -306,6 +338,10 @@ namespace DalvaRen.Tests
             // The pointer over the grid's second row: colour 3, the fill tool, a press, Apply.
             Type("click texToggle", "mouse 645 500", "click colorButtons3", "click OnToolChanged1", "click grid", "click OnApplyClick");
             int filled = Count(pattern.tex);
+            // A redraw destroys the texture it replaces.
+            var shown = UnityEngine.Object.FindObjectOfType<TexEditorController>().img.sprite.texture;
+            Type("click grid");
+            Assert.True(shown == null);
             Assert.True(filled > before + 1);
             // The replace tool turns every pixel of the pressed colour into the replacement colour, not the pen's.
             Type("click OnNewColorClick2", "click OnToolChanged2", "click grid", "click OnApplyClick");

@@ -210,10 +210,12 @@ namespace DalvaRen.UI
 
         void OnSizeChanged(string value)
         {
-            // int.Parse throws on empty or non-numeric text, which can happen while the field is
-            // being edited.
-            penTool.sizeX = int.Parse(sizeX.text);
-            penTool.sizeY = int.Parse(sizeY.text);
+            // Empty or non-numeric text, which can happen while the field is being edited, keeps
+            // the last size.
+            if (int.TryParse(sizeX.text, out int x))
+                penTool.sizeX = x;
+            if (int.TryParse(sizeY.text, out int y))
+                penTool.sizeY = y;
         }
 
         public static Color32 GetRealColor(int index)
@@ -368,8 +370,13 @@ namespace DalvaRen.UI
                 return;
             }
 
-            // A new Texture2D and Sprite are created on every redraw, and bound mode draws with
-            // the fixed defColors instead of the shape's palette.
+            // A new Texture2D and Sprite are created on every redraw, the last ones destroyed, and
+            // bound mode draws with the fixed defColors instead of the shape's palette.
+            if (tex != null)
+            {
+                Destroy(img.sprite);
+                Destroy(tex);
+            }
             tex = texData.ToTexture(pattern3D.shape.palIndex, bindColor.isOn ? defColors : null, 220);
             tex.Apply();
             img.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
