@@ -20,6 +20,9 @@ namespace DalvaRen
         private void Awake()
         {
             cam = GetComponent<Camera>();
+            // A texture left by an earlier recorder is released before the field takes the new one.
+            if (renderTex != null)
+                renderTex.Release();
             renderTex = new RenderTexture(SizeX, SizeY, 24, RenderTextureFormat.ARGB32);
             renderTex.Create();
             cam.targetTexture = renderTex;

@@ -10,6 +10,11 @@ namespace OculusSampleFramework{
             OVRManager.InputFocusLost+=new System.Action(OnInputFocusLost);
         }
 
+        private void OnDestroy(){
+            OVRManager.InputFocusAcquired-=OnInputFocusAcquired;
+            OVRManager.InputFocusLost-=OnInputFocusLost;
+        }
+
         private void OnInputFocusLost(){
             // Scaled time stops, but Update still runs with deltaTime 0.
             UnityEngine.Time.timeScale=0.0f;

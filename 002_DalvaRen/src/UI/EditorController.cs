@@ -401,7 +401,7 @@ namespace DalvaRen.UI
         //button listener
         private void ClonePattern()
         {
-            if (FrameManager.Ins.Mode == SelectionMode.Shape3D)
+            if (FrameManager.Ins.Mode == SelectionMode.Shape3D && FrameManager.Ins.SelectedShape3D != null)
             {
                 var original = FrameManager.Ins.SelectedShape3D.refPattern;
                 original.Clone(FrameManager.Ins.SelectedShape3D.refPattern3D);

@@ -104,12 +104,13 @@ namespace DalvaRen.UI
         #region 公共回调
         /// <summary>
         /// All three axis fields are re-parsed on any edit; the RealNumber validator limits the
-        /// typed characters, but a text such as "-" or an empty field still makes float.Parse
-        /// throw.
+        /// typed characters, and a text such as "-" or an empty field leaves the direction as it
+        /// is.
         /// </summary>
         public void LightDirChanged(string value)
         {
-            SettingManager.Ins.Light.Direction = new Vector3(float.Parse(dirX.text), float.Parse(dirY.text), float.Parse(dirZ.text));
+            if (float.TryParse(dirX.text, out float x) && float.TryParse(dirY.text, out float y) && float.TryParse(dirZ.text, out float z))
+                SettingManager.Ins.Light.Direction = new Vector3(x, y, z);
         }
         public void DefLayerChanged(int value)
         {
@@ -129,7 +130,8 @@ namespace DalvaRen.UI
         }
         public void ClippingValueChanged(string str)
         {
-            SettingManager.Ins.Clipping[clipping.value] = float.Parse(str);
+            if (float.TryParse(str, out float v))
+                SettingManager.Ins.Clipping[clipping.value] = v;
         }
         /// <summary>
         /// Switching layer refreshes both offset and alignment from the newly chosen layer, reading
@@ -146,7 +148,8 @@ namespace DalvaRen.UI
         }
         public void DepthLayerValueChanged(string str)
         {
-            SettingManager.Ins.Layer[layer.value + 1].Offset = float.Parse(str);
+            if (float.TryParse(str, out float v))
+                SettingManager.Ins.Layer[layer.value + 1].Offset = v;
         }
         public void AlignmentLayerValueChanged(int value)
         {

@@ -261,7 +261,7 @@ namespace DalvaRen.UI
                 }
                 else
                 {
-                    ScrollToEnd();
+                    view.verticalScrollbar.value = 1;
                 }
             });
         }

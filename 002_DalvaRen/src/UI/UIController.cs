@@ -135,6 +135,10 @@ public class UIController : MonoBehaviour {
     EasyTouch.On_SwipeEnd -= OnSwipeEnd;
   }
 
+  private void OnDestroy() {
+    SettingManager.Ins.PropertyChanged -= OnSettingChanged;
+  }
+
   // Use this for initialization
   private IEnumerator Start() {
     emu = Emulator.Ins;

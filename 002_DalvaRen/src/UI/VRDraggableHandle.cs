@@ -18,6 +18,10 @@ public class VRDraggableHandle : MonoBehaviour, IDragHandler {
     SettingManager.Ins.PropertyChanged += OnSettingChanged;
   }
 
+  void OnDestroy() {
+    SettingManager.Ins.PropertyChanged -= OnSettingChanged;
+  }
+
 
   private void OnSettingChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args){
     if (args.PropertyName == "VrRuntimeId"){

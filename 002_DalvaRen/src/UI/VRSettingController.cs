@@ -163,6 +163,7 @@ namespace DalvaRen.UI
             // one handler per click.
             colorButton.onClick.RemoveAllListeners();
             picker.OnChange.RemoveAllListeners();
+            stopBindingButton.onClick.RemoveAllListeners();
         }
 
         void UpdateBgColor()
@@ -537,9 +538,8 @@ namespace DalvaRen.UI
         public void OnRenderMethodChanged(int value)
         {
             SettingManager.Ins.RenderMethod = value;
-            // Same rule as AdjustRuntime, minus the runtime check, which this dropdown's
-            // visibility already implies.
-            resScale.transform.parent.gameObject.SetActive(SettingManager.Ins.RenderMethod ==1);
+            // Same rule as AdjustRuntime.
+            resScale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0 && SettingManager.Ins.RenderMethod ==1);
 
             AudioManager.Ins.FireEvent(SoundEvent.ItemSelect);
             LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponent<RectTransform>());
