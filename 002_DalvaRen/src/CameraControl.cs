@@ -170,7 +170,7 @@ namespace DalvaRen
             rot[0].content = rot[1].content = new Vector3(0.81f, 0.81f, 0f);
             // Distance at which a half height of 104 units fills half the vertical field of view,
             // then scaled with the scene.
-            Distance = 104f / Mathf.Atan(Mathf.Deg2Rad * Camera.main.fieldOfView / 2f) * Video3D.Ins.SceneScale;
+            Distance = 104f / Mathf.Tan(Mathf.Deg2Rad * Camera.main.fieldOfView / 2f) * Video3D.Ins.SceneScale;
             target[0].content = videoRoot;
             target[1].content = videoRoot;
             Camera.main.transform.localRotation = Quaternion.identity;

@@ -336,7 +336,7 @@ namespace DalvaRen.Tests
             int Count(Engine3D.TextureData t, int color = 3) => Enumerable.Range(0, t.w * t.h).Count(i => t.GetPixel(i % t.w, i / t.w) == color);
             int before = Count(pattern.tex);
             // The pointer over the grid's second row: colour 3, the fill tool, a press, Apply.
-            Type("click texToggle", "mouse 645 500", "click colorButtons3", "click OnToolChanged1", "click grid", "click OnApplyClick");
+            Type("click texToggle", "mouse 670 540", "click colorButtons3", "click OnToolChanged1", "click grid", "click OnApplyClick");
             int filled = Count(pattern.tex);
             // A redraw destroys the texture it replaces.
             var shown = UnityEngine.Object.FindObjectOfType<TexEditorController>().img.sprite.texture;
