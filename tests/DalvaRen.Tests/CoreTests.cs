@@ -244,5 +244,85 @@ namespace DalvaRen.Tests
             core.RunFrame();                                            // no rom: nothing runs
             Assert.Equal(0, core.FrameCounter);
         }
+    
+
+        [Theory]
+        [InlineData(18, 0xF002, 0, MIRRORING.HORIZONTAL, 0x2000)]
+        [InlineData(18, 0xF002, 1, MIRRORING.VERTICAL, 0x2000)]
+        [InlineData(18, 0xF002, 3, MIRRORING.ONE_SCREEN, 0x2400)]
+        [InlineData(64, 0xA000, 0, MIRRORING.VERTICAL, 0x2000)]
+        [InlineData(64, 0xA000, 1, MIRRORING.HORIZONTAL, 0x2000)]
+        [InlineData(71, 0x9000, 0x00, MIRRORING.ONE_SCREEN, 0x2000)]
+        [InlineData(71, 0x9000, 0x10, MIRRORING.ONE_SCREEN, 0x2400)]
+        public void MapperMirroringRegister(int mapper, int address, int data, MIRRORING mirroring, int nametable)
+        {
+            var core = Boot(Rom(Loop(), mapper: mapper, prgBanks: 4));
+            core.WriteMemory((ushort)address, (byte)data);
+            Assert.Equal((mirroring, nametable), (core.cartrige.mirroring, core.cartrige.mirroringBase));
+        }
+
+        /// <summary>
+        /// Marks the first byte of each 8K PRG bank but the last (0x10 + bank) and of each 1K CHR
+        /// page (0x20 + page).
+        /// </summary>
+        static byte[] MarkBanks(byte[] rom, int prgBanks)
+        {
+            for (int b = 0; b < prgBanks * 2 - 1; b++) rom[16 + b * 8192] = (byte)(0x10 + b);
+            for (int p = 0; 16 + prgBanks * 16384 + p * 1024 < rom.Length; p++) rom[16 + prgBanks * 16384 + p * 1024] = (byte)(0x20 + p);
+            return rom;
+        }
+
+        [Fact]
+        public void Mapper18KeepsBanksApartAndTimesIrqFromReload()
+        {
+            var core = Boot(MarkBanks(Rom(Loop(
+                0xA9, 0x03, 0x8D, 0x00, 0xE0, 0xA9, 0x02, 0x8D, 0x01, 0xE0, // reload $0123
+                0xA9, 0x01, 0x8D, 0x02, 0xE0,
+                0xA9, 0x05, 0x8D, 0x00, 0xF0, 0x8D, 0x01, 0xF0,             // restart; 8-bit, on
+                0xA9, 0x08, 0x8D, 0x01, 0x20),                              // background on
+                irq: new byte[] { 0xE6, 0x10, 0xA9, 0x05, 0x8D, 0x00, 0xF0, 0x8D, 0x01, 0xF0, 0x40 },
+                mapper: 18, prgBanks: 4, chrBanks: 2), 4));
+            core.RunFrame();
+            core.RunFrame();
+            int irqs = core.PeekMemory(0x10);
+            core.RunFrame();
+            Assert.InRange(core.PeekMemory(0x10) - irqs, 6, 7);          // every $23 + 1 lines
+
+            core.WriteMemory(0x9000, 3);                                // PRG slot 2, low half
+            core.WriteMemory(0xA002, 5); core.WriteMemory(0xA003, 0);   // CHR page 1 = 5
+            core.WriteMemory(0x9001, 0);
+            core.WriteMemory(0xA000, 1);                                // CHR page 0, low half
+            core.WriteMemory(0x8002, 2); core.WriteMemory(0x8003, 0);   // PRG slot 1 = 2
+            core.WriteMemory(0xA001, 0);
+            Assert.Equal(0x13, core.PeekMemory(0xC000));
+            Assert.Equal(0x12, core.PeekMemory(0xA000));
+            Assert.Equal(0x21, core.bus.mapper.ReadChr(0x0000));
+            Assert.Equal(0x25, core.bus.mapper.ReadChr(0x0400));
+        }
+
+        [Fact]
+        public void Mapper32DecodesRegisterRangesAndFixesSecondLastBank()
+        {
+            var core = Boot(MarkBanks(Rom(Loop(), mapper: 32, prgBanks: 4, chrBanks: 2), 4));
+            core.WriteMemory(0x8000, 3);
+            core.WriteMemory(0xA000, 4);
+            core.WriteMemory(0xB003, 5);
+            Assert.Equal(0x13, core.PeekMemory(0x8000));
+            Assert.Equal(0x14, core.PeekMemory(0xA000));
+            Assert.Equal(0x25, core.bus.mapper.ReadChr(0x0C00));
+            core.WriteMemory(0x9000, 3);                                // mode 1, horizontal
+            core.WriteMemory(0x8000, 2);
+            Assert.Equal(MIRRORING.HORIZONTAL, core.cartrige.mirroring);
+            Assert.Equal(0x16, core.PeekMemory(0x8000));
+            Assert.Equal(0x12, core.PeekMemory(0xC000));
+        }
+
+        [Fact]
+        public void Mapper41TakesHighChrBitsFromValueBits3And4()
+        {
+            var core = Boot(MarkBanks(Rom(Loop(), mapper: 41, prgBanks: 2, chrBanks: 8), 2));
+            core.WriteMemory(0x8000, 0x09);                             // CHR bank 4 + 1
+            Assert.Equal(0x20 + 5 * 8, core.bus.mapper.ReadChr(0x0000));
+        }
     }
 }

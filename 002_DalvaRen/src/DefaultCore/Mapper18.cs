@@ -66,34 +66,31 @@ namespace DalvaRen.DefaultCore
                         bus.mem.isWRamDisable = !cartrige.save_ram_present;
                         break;
                     case 0xA000:
-                        // Graphics bank numbers are kept in the same array slots that the program
-                        // registers use (x[3], x[4], x[5]), so a graphics write here changes the
-                        // stored value that a later 0x8003, 0x9000 or 0x9001 write reads back.
-                        x[3] &= (0xF0);
-                        x[3] |= (byte)((data & 0x0F));
+                        x[11] &= (0xF0);
+                        x[11] |= (byte)((data & 0x0F));
                         break;
                     case 0xA001:
-                        x[3] &= (0x0F);
-                        x[3] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[3], 0);
+                        x[11] &= (0x0F);
+                        x[11] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[11], 0);
                         break;
                     case 0xA002:
-                        x[4] &= (0xF0);
-                        x[4] |= (byte)((data & 0x0F));
+                        x[12] &= (0xF0);
+                        x[12] |= (byte)((data & 0x0F));
                         break;
                     case 0xA003:
-                        x[4] &= (0x0F);
-                        x[4] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[4], 1);
+                        x[12] &= (0x0F);
+                        x[12] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[12], 1);
                         break;
                     case 0xB000:
-                        x[5] &= (0xF0);
-                        x[5] |= (byte)((data & 0x0F));
+                        x[13] &= (0xF0);
+                        x[13] |= (byte)((data & 0x0F));
                         break;
                     case 0xB001:
-                        x[5] &= (0x0F);
-                        x[5] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[5], 2);
+                        x[13] &= (0x0F);
+                        x[13] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(x[13], 2);
                         break;
                     case 0xB002:
                         x[6] &= (0xF0);
@@ -159,23 +156,21 @@ namespace DalvaRen.DefaultCore
                         latch |= (ushort)((data & 0x0F) << 12);
                         break;
                     case 0xF000:
-
+                        timer = latch;
                         // Bit 0 is inverted relative to 0xF001: writing 1 here clears the timer
                         // flag and writing 0 sets it.
                         timer_irq_enabled = (data & 0x01) == 0;
                         break;
                     case 0xF001:
                         timer_irq_enabled = (data & 0x01) != 0;
-                        // Only bits 1 to 3 are kept, so irq_width is always an even value from 0
-                        // to 14.
-                        irq_width = data & 0x0E;
+                        // Bits 1 to 3 pick the width: 1 is 12-bit, 2 or 3 is 8-bit and 4 to 7 is
+                        // 4-bit.
+                        irq_width = (data >> 1) & 0x07;
                         break;
                     case 0xF002:
                         {
-                            // The mirroring choice comes from the two low address bits; since this
-                            // case is reached only for address 0xF002, alt is always 2 and the
-                            // result is always one-screen at 0x2000.
-                            int alt = address & 3;
+                            // The two low bits of the value pick the mirroring.
+                            int alt = data & 3;
                             switch (alt)
                             {
                                 case 0:
@@ -188,16 +183,14 @@ namespace DalvaRen.DefaultCore
                                 case 3:
                                 default:
                                     cartrige.mirroring = MIRRORING.ONE_SCREEN;
-                                    cartrige.mirroringBase = 0x2000;
+                                    cartrige.mirroringBase = alt == 3 ? 0x2400 : 0x2000;
                                     break;
                             }
                         }
                         break;
                 }
             }
-            // Runs after every write, including writes below 0x8000. Because irq_width is always
-            // even, only cases 0, 2, 4 and 6 can match, and values 8 and above leave the timer
-            // unmasked.
+            // Runs after every write, including writes below 0x8000; 0 leaves all 16 bits.
             switch (irq_width)
             {
                 case 0:
@@ -245,7 +238,7 @@ namespace DalvaRen.DefaultCore
                     timer_irq_enabled = false;
                     
                 }
-                else timer -= latch;
+                else timer--;
             }
         }
         public override void SaveState(BinaryWriter writer)

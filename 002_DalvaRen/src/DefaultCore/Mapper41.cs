@@ -15,10 +15,9 @@ namespace DalvaRen.DefaultCore
                 // The address alone picks the 32 KB bank (low 3 bits) and the mirroring (bit 5).
                 Switch32kPrg(address & 7);
                 cartrige.mirroring = ((address & 0x20) != 0) ? MIRRORING.HORIZONTAL : MIRRORING.VERTICAL;
-                // Value bits 3-4 move to bank bits 6-7 here; data & 0x18 shifted by 3 can reach
-                // 0xC0.
+                // Value bits 3-4 move to bank bits 2-3, above the two low bits.
                 chr_high = (byte)(data & 0x18);
-                chr_high <<= 3;
+                chr_high >>= 1;
                 // The low graphics bits are updated only when address bit 2 is clear; otherwise
                 // the previous chr_low is kept.
                 if ((address & 0x4) == 0)

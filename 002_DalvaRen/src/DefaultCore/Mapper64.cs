@@ -148,15 +148,15 @@ namespace DalvaRen.DefaultCore
             }
             else if (address == 0xA000)
             {
-                // Bit 0 set selects vertical mirroring and clear selects horizontal; all other
+                // Bit 0 set selects horizontal mirroring and clear selects vertical; all other
                 // bits are ignored.
                 if ((data & 0x01) == 0x01)
                 {
-                    cartrige.mirroring = MIRRORING.VERTICAL;
+                    cartrige.mirroring = MIRRORING.HORIZONTAL;
                 }
                 else
                 {
-                    cartrige.mirroring = MIRRORING.HORIZONTAL;
+                    cartrige.mirroring = MIRRORING.VERTICAL;
                 }
             }
         }

@@ -31,14 +31,14 @@ namespace DalvaRen.DefaultCore
                     case 0x9000:
                         cartrige.mirroring = MIRRORING.ONE_SCREEN;
                         
-                        // The sense here is reversed from Mapper7: bit 4 set gives 0x2000.
+                        // As in Mapper7, bit 4 set gives 0x2400.
                         if ((data & 0x10) != 0)
                         {
-                            cartrige.mirroringBase = 0x2000;
+                            cartrige.mirroringBase = 0x2400;
                         }
                         else
                         {
-                            cartrige.mirroringBase = 0x2400;
+                            cartrige.mirroringBase = 0x2000;
                         }
                         break;
                 }
