@@ -50,7 +50,8 @@ namespace DalvaRen
 
         private void Awake()
         {
-            BackTexture = Texture2D.blackTexture;
+            // Cover art is loaded into it, so it is not the engine's shared black texture.
+            BackTexture = new Texture2D(2, 2);
             Ins = this;
             CustomProfileFullPath = System.IO.Path.Combine(Info.DataPath, "CustomProfiles");
             if (!System.IO.Directory.Exists(CustomProfileFullPath))
@@ -219,10 +220,12 @@ namespace DalvaRen
                     if (!g.profile.IsBuiltIn)
                     {
                         var op = (CustomProfile)g.profile;
-                        // The old file is deleted before copying; if both paths are equal the copy
-                        // still restores it from the source.
-                        System.IO.File.Delete(op.path);
-                        System.IO.File.Copy(path, dest, true);
+                        // The old file is deleted before copying, unless it is the source; a source
+                        // that already is the destination is not copied onto itself.
+                        if (op.path != path)
+                            System.IO.File.Delete(op.path);
+                        if (dest != path)
+                            System.IO.File.Copy(path, dest, true);
                         op.path = dest;
                         Debug.Log("Profile " + g.Title + " has just been updated.");
                     }
@@ -346,9 +349,8 @@ namespace DalvaRen
             {
                 if (oldCoverArtPath == null)
                 {
-                    // Uses the indexer, which throws on an unknown id, unlike CoverArtPath's
-                    // TryGetValue.
-                    var profile = GameDB.Ins.Profiles[id];
+                    // An unknown id (its profile file is gone) leaves the path null, like CoverArtPath.
+                    GameDB.Ins.Profiles.TryGetValue(id, out var profile);
                     if (profile != null)
                     {
                         StringBuilder sb = new StringBuilder(profile.Id);
@@ -452,6 +454,8 @@ namespace DalvaRen
             Graphics.Blit(source, temp);
             dest.ReadPixels(new Rect(0, 0, dest.width, dest.height), 0, 0);
             dest.Apply();
+            RenderTexture.active = null;
+            temp.Release();
             return dest;
         }
 
@@ -613,8 +617,9 @@ namespace DalvaRen
 
         public int State
         {
-            // Interlocked is used so another thread reads a whole mask while Process writes it.
-            get { return System.Threading.Interlocked.Exchange(ref state, state); }
+            // Interlocked is used so another thread reads a whole mask while Process writes it; the
+            // read compares with 0 and so never writes back an older mask.
+            get { return System.Threading.Interlocked.CompareExchange(ref state, 0, 0); }
             private set { System.Threading.Interlocked.Exchange(ref state, value); }
         }
 
