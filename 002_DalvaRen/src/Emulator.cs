@@ -95,9 +95,9 @@ namespace DalvaRen
         }
         public void Open(string path)
         {
-            // Chooses by extension: ".sav" loads a state, anything else is treated as a ROM. A
-            // path with no extension makes Substring(1) throw.
-            if (Path.GetExtension(path).Substring(1) == "sav")
+            // Chooses by extension: ".sav" loads a state, anything else (no extension too) is
+            // treated as a ROM.
+            if (Path.GetExtension(path) == ".sav")
             {
                 engine.SetCmd(Engine.CMD.LoadState, path);
             }

@@ -892,6 +892,8 @@ namespace DalvaRen
                 Debug.Log(e.Message);
                 NotificationManager.Show(e.Message, NotificationManager.MsgType.Error);
                 Stop();
+                // Rethrown so the caller does not go on to play a game that was not loaded.
+                throw;
             }
         }
 
