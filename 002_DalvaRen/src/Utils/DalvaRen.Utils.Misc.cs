@@ -22,24 +22,23 @@ namespace DalvaRen.Utils
         }
         
         /// <summary>
-        /// One flag shared by every caller. It is volatile so the waiting loop sees the write made
-        /// on the main thread.
+        /// Each call waits on a flag of its own, set once its action has finished (or thrown); it
+        /// is read with Volatile so the waiting loop sees the write made on the main thread.
         /// </summary>
-        private static volatile bool sync;
         public static void SyncRunInMainThread(this Action a, int step = 0)
         {
             if (!UnityThreadHelper.IsMainThread())
             {
-                sync = false;
+                bool sync = false;
                 UnityThreadHelper.Dispatcher?.Dispatch(() =>
                 {
-                    a.Invoke();
-                    sync = true;
+                    try { a.Invoke(); }
+                    finally { Volatile.Write(ref sync, true); }
                 });
 
                 // Blocks the calling thread until the action has finished. A step of 0 just yields
                 // the time slice.
-                while (!sync)
+                while (!Volatile.Read(ref sync))
                     Thread.Sleep(step);
             }
             else
