@@ -86,8 +86,9 @@ namespace DalvaRen
 
         public byte[] RollbackTo(int index)
         {
-            // Negative indexes are not rejected here.
-            if (index < count)
+            // An index outside 0..count-1 (such as one going back past the oldest snapshot) is
+            // rejected, so the snapshots and count are kept.
+            if (index >= 0 && index < count)
             {
                 int back = count - index;
                 tail = (tail + states.Length - back) % states.Length;
