@@ -675,7 +675,7 @@ namespace DalvaRen.Engine3D
             for (int i = 0; i < normals.Length; ++i)
             {
                 nn = mf.transform.TransformDirection(normals[i]);
-                nn.x = -nn.x;
+                nn.z = -nn.z;
                 if (!normalDict.TryGetValue(nn, out v))
                 {
                     var vIndex = normalDict.Count + 1;

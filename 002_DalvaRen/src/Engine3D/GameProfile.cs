@@ -173,7 +173,7 @@ namespace DalvaRen.Engine3D{
             setting = null;
             // Temporary patterns join the main list so they also get their AfterDeser call.
             patterns.AddRange(tempPatterns);
-            PatternManager.totalPattern3DCount = patterns.Count+ tempPatterns.Count;
+            PatternManager.totalPattern3DCount = patterns.Count;
             foreach (var pattern in patterns)
             {
                 pattern.AfterDeser();

@@ -62,12 +62,10 @@ namespace DalvaRen.Utils
             float d = A1B1 * A2 - A1 * A2B2;
 
             float num = b2c1 * A1;
-            float offset = same_sign(num, d) ? d * 0.5f : -d * 0.5f;
-            intersection.x = p1.x + (num + offset) / d;
+            intersection.x = p1.x + num / d;
 
             num = b2c1 * A1B1;
-            offset = same_sign(num, d) ? d * 0.5f : -d * 0.5f;
-            intersection.y = p1.y + (num + offset) / d;
+            intersection.y = p1.y + num / d;
 
             return true;
         }
