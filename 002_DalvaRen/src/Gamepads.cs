@@ -305,9 +305,10 @@ namespace DalvaRen
         {
             get
             {
-                // Exchanging state with itself reads it through an interlocked operation, so
-                // readers on other threads see the value the frame loop wrote.
-                return System.Threading.Interlocked.Exchange(ref state, state);
+                // A compare-exchange with 0 reads it through an interlocked operation without
+                // writing an older value back, so readers on other threads see the value the
+                // frame loop wrote.
+                return System.Threading.Interlocked.CompareExchange(ref state, 0, 0);
             }
             private set
             {
@@ -436,7 +437,7 @@ namespace DalvaRen
         {
             get
             {
-                return System.Threading.Interlocked.Exchange(ref state, state);
+                return System.Threading.Interlocked.CompareExchange(ref state, 0, 0);
             }
             private set
             {
@@ -592,16 +593,18 @@ namespace DalvaRen
             players[1].Process();
 
             // This combined state only includes players whose port takes a pad (not the light gun).
-            State = 0;
+            // It is built in a local first, so a reader never sees it half made.
+            int s = 0;
             var setting = SettingManager.Ins;
             if (setting.GetInputType(0) == DalvaRen.InputType.Gamepad)
             {
-                State |= players[0].State;
+                s |= players[0].State;
             }
             if (setting.GetInputType(1) == DalvaRen.InputType.Gamepad)
             {
-                State |= players[1].State;
+                s |= players[1].State;
             }
+            State = s;
         }
 
         public bool Pressed(NesButton b)

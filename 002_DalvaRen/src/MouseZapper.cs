@@ -20,9 +20,9 @@ namespace DalvaRen
         {
             get
             {
-                // Exchanging state with itself gives an atomic read across the main and engine
-                // threads.
-                return Interlocked.Exchange(ref state, state);
+                // A compare-exchange with 0 gives an atomic read across the main and engine
+                // threads, without writing an older value back.
+                return Interlocked.CompareExchange(ref state, 0, 0);
             }
             private set
             {

@@ -80,6 +80,7 @@ namespace DalvaRen
                         address.LoadAssetAsync<TextAsset>().Completed += handle => {
                             Misc.RunInMainThread(() => {
                                 data = handle.Result.bytes;
+                                address.ReleaseAsset();
                                 init = true;
                             });
                         };

@@ -35,7 +35,7 @@ namespace DalvaRen
         /// </summary>
         public int State
         {
-            get => Interlocked.Exchange(ref state, state);
+            get => Interlocked.CompareExchange(ref state, 0, 0);
             private set => Interlocked.Exchange(ref state, value);
         }
 
