@@ -117,6 +117,12 @@ namespace DalvaRen.Tests
         [Fact]
         public void HistoryPanelAndRollBackRestoreTheSnapshotTheyName()
         {
+            // With fewer than three snapshots the roll back key has none to go back to: they are kept.
+            int count = HistoryManager.Ins.Count;
+            Assert.InRange(count, 1, 2);
+            Emulator.Ins.RollBack();
+            Thread.Sleep(200);
+            Assert.True(HistoryManager.Ins.Count >= count);
             // Snapshots are taken every 60 core frames from frame 0: index 1 (0 = oldest) holds frame 60.
             Until(() => HistoryManager.Ins.Count >= 3);
             Emulator.Ins.Pause();
@@ -150,6 +156,19 @@ namespace DalvaRen.Tests
             Emulator.Ins.Open(sav);
             Until(() => Core.PeekMemory(0x300) == 1 && Engine.Ins.IsRunning);
             Assert.True(Core.FrameCounter < frame);
+            // A ROM file with no extension opens as a ROM.
+            var noExt = Path.Combine(data, "jobs");
+            File.Copy(rom, noExt);
+            Emulator.Ins.Open(noExt);
+            Until(() => Engine.Ins.RomPath == noExt && Engine.Ins.IsRunning);
+            // A state file whose body is corrupt leaves the game stopped, not playing a closed ROM.
+            var bytes = File.ReadAllBytes(sav);
+            File.WriteAllBytes(sav, bytes.Take(bytes[0] + 1).Concat(Enumerable.Repeat((byte)0xFF, 200)).ToArray());
+            Emulator.Ins.Open(sav);
+            Until(() => Engine.Ins.IsStopped);
+            Until(() => !Engine.Ins.IsLoading);
+            Thread.Sleep(200);
+            Assert.True(Engine.Ins.IsStopped);
         }
 
         [Fact]
@@ -160,6 +179,12 @@ namespace DalvaRen.Tests
             Until(() => File.Exists(profile) && new FileInfo(profile).Length > 0);
             Thread.Sleep(200);
             GameDB.Ins.ImportProfile(profile);
+            // Importing the stored copy itself keeps it.
+            var stored = Path.Combine(GameDB.CustomProfileFullPath, "jobs.3dn");
+            GameDB.Ins.ImportProfile(stored);
+            Assert.True(File.Exists(stored));
+            // What JsonUtility calls on each saved rom.json entry, here one whose profile file is gone.
+            new GameConfig { id = "gone" }.OnAfterDeserialize();
             var game = GameDB.Ins.GetList().Single(g => g.Title == "jobs");
             game.romPath = rom;
             Emulator.Ins.OpenGame(game);

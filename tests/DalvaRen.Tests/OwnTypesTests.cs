@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using DalvaRen.Utils;
 using UnityEngine;
 using Xunit;
 
@@ -47,6 +50,44 @@ namespace DalvaRen.Tests
                 SettingManager.Ins.MovieMode = mode;
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void AccEstimatorGivesTheAccelerationOfTheNewestSamples()
+        {
+            PlayerLoopHost.Reset();
+            PlayerLoopHost.RunFrame();
+            // As ScriptPad feeds it, one velocity a frame; the velocity grows by 1 a frame.
+            var estimator = new AccEstimator();
+            for (int i = 0; i < 6; i++)
+                estimator.AddSample(new Vector3(i, 0, 0));
+            Assert.Equal(1 / Time.deltaTime, estimator.GetAcceleration().x, 2);
+        }
+
+        [Fact]
+        public void SyncRunInMainThreadWaitsForItsOwnActionEvenWhenOneThrows()
+        {
+            PlayerLoopHost.Reset();
+            PlayerLoopHost.RunFrame();
+            Task<T> Worker<T>(Func<T> f) => Task.Factory.StartNew(f, TaskCreationOptions.LongRunning);
+            void Frames(Func<bool> done) { var end = DateTime.Now.AddSeconds(10); while (!done() && DateTime.Now < end) PlayerLoopHost.RunFrame(); }
+            // A second worker thread's call made while the first one's action runs on the main thread.
+            bool ran = false;
+            Task<bool> second = null;
+            var first = Worker(() =>
+            {
+                Misc.SyncRunInMainThread(() =>
+                {
+                    second = Worker(() => { Misc.SyncRunInMainThread(() => { Thread.Sleep(100); ran = true; }); return ran; });
+                    Thread.Sleep(100);
+                });
+                return true;
+            });
+            Frames(() => first.IsCompleted && second?.IsCompleted == true);
+            Assert.True(second.Result);
+            var failing = Worker(() => { Misc.SyncRunInMainThread(() => throw new InvalidOperationException()); return true; });
+            Frames(() => failing.IsCompleted);
+            Assert.True(failing.IsCompleted);
         }
 
         [Fact]

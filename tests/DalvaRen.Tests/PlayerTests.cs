@@ -129,9 +129,15 @@ namespace DalvaRen.Tests
         public void ExportButtonWritesObjMtlPng()
         {
             Play();
+            // The backdrop (one slanted triangle here) is mirrored on z like the shapes, its normals too.
+            var n = new Vector3(0.6f, 0, -0.8f);
+            Backdrop.Ins.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up }, normals = new[] { n, n, n }, uv = new Vector2[3], triangles = new[] { 0, 1, 2 } };
+            Backdrop.Ins.Enable = true;
             Type("click ExportScene");
             var dir = Path.Combine(data, "Export", "view1");
             Until(() => Directory.Exists(dir) && new[] { ".obj", ".mtl", ".png" }.All(e => Directory.GetFiles(dir, "*" + e).Any(f => new FileInfo(f).Length > 0)));
+            var w = Backdrop.Ins.transform.TransformDirection(n);
+            Assert.Contains($"vn {w.x} {w.y} {-w.z} ", File.ReadAllLines(Directory.GetFiles(dir, "*.obj").Single()));
         }
 
         [Fact]
