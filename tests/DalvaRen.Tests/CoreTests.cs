@@ -346,10 +346,13 @@ namespace DalvaRen.Tests
             return rom;
         }
 
-        [Fact]
-        public void Mapper18KeepsBanksApartAndTimesIrqFromReload()
+        [Theory]
+        [InlineData(0x78, 0, 0)]                                        // SEI: the IRQ waits
+        [InlineData(0x58, 6, 7)]                                        // CLI: every $23 + 1 lines
+        public void Mapper18KeepsBanksApartAndTimesIrqFromReload(byte flagOp, int min, int max)
         {
             var core = Boot(MarkBanks(Rom(Loop(
+                flagOp, 0xA9, 0x40, 0x8D, 0x17, 0x40,                   // no APU frame IRQ
                 0xA9, 0x03, 0x8D, 0x00, 0xE0, 0xA9, 0x02, 0x8D, 0x01, 0xE0, // reload $0123
                 0xA9, 0x01, 0x8D, 0x02, 0xE0,
                 0xA9, 0x05, 0x8D, 0x00, 0xF0, 0x8D, 0x01, 0xF0,             // restart; 8-bit, on
@@ -360,7 +363,7 @@ namespace DalvaRen.Tests
             core.RunFrame();
             int irqs = core.PeekMemory(0x10);
             core.RunFrame();
-            Assert.InRange(core.PeekMemory(0x10) - irqs, 6, 7);          // every $23 + 1 lines
+            Assert.InRange(core.PeekMemory(0x10) - irqs, min, max);
 
             core.WriteMemory(0x9000, 3);                                // PRG slot 2, low half
             core.WriteMemory(0xA002, 5); core.WriteMemory(0xA003, 0);   // CHR page 1 = 5

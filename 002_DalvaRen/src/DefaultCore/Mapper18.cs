@@ -157,12 +157,17 @@ namespace DalvaRen.DefaultCore
                         break;
                     case 0xF000:
                         timer = latch;
+                        // Writes to 0xF000 and 0xF001 acknowledge the IRQ.
+                        irq_pending = false;
+                        cpu.IrqSync();
                         // Bit 0 is inverted relative to 0xF001: writing 1 here clears the timer
                         // flag and writing 0 sets it.
                         timer_irq_enabled = (data & 0x01) == 0;
                         break;
                     case 0xF001:
                         timer_irq_enabled = (data & 0x01) != 0;
+                        irq_pending = false;
+                        cpu.IrqSync();
                         // Bits 1 to 3 pick the width: 1 is 12-bit, 2 or 3 is 8-bit and 4 to 7 is
                         // 4-bit.
                         irq_width = (data >> 1) & 0x07;
@@ -227,14 +232,12 @@ namespace DalvaRen.DefaultCore
         {
             if (timer_irq_enabled)
             {
-                // When the count reaches zero, the return address and status are pushed and the
-                // program counter is loaded from the 0xFFFE vector, jumping to the handler
-                // directly; the timer then stays off until it is enabled again.
+                // When the count reaches zero, the IRQ line is raised (the CPU takes it unless
+                // interrupts are disabled); the timer then stays off until it is enabled again.
                 if (timer == 0)
                 {
-                    cpu.Push16(bus.cpu.pc);
-                    cpu.PushStatus();
-                    cpu.pc = bus.ReadMemory16(0xFFFE);
+                    irq_pending = true;
+                    cpu.IrqSync();
                     timer_irq_enabled = false;
                     
                 }
