@@ -18,8 +18,8 @@ namespace DalvaRen {
             skyboxList = new List<SkyboxWrapper>();
             // The order of this list must match the Skybox setting, which is 1-based: 1 selects
             // LowPoly and 2 selects NebulaOne.
-            skyboxList.Add((SkyboxWrapper)GetComponent<SkyboxLowPoly>());
-            skyboxList.Add((SkyboxWrapper)GetComponent<SkyboxNebulaOne>());
+            skyboxList.Add(GetComponent<SkyboxLowPoly>());
+            skyboxList.Add(GetComponent<SkyboxNebulaOne>());
             UpdateSkybox();
 
             SettingManager.Ins.PropertyChanged += OnSettingChanged;

@@ -427,7 +427,7 @@ namespace DalvaRen
                         var palIdx = shape3D.customPalette > -1
                             ? shape3D.customPalette
                             : (tile.palette + (shape.bg ? 0 : 4));
-                        block.SetFloat(ids[(int) Property.PalIndex], ((int) palIdx + 0.5f) / PaletteIndex.TableCount);
+                        block.SetFloat(ids[(int) Property.PalIndex], (palIdx + 0.5f) / PaletteIndex.TableCount);
                     }
                     else
                         block.SetFloat(ids[(int) Property.PalIndex], -1);

@@ -6,8 +6,8 @@ namespace OculusSampleFramework{
     /// </summary>
     public class PauseOnInputLoss : MonoBehaviour{
         private void Start(){
-            OVRManager.InputFocusAcquired+=new System.Action(OnInputFocusAcquired);
-            OVRManager.InputFocusLost+=new System.Action(OnInputFocusLost);
+            OVRManager.InputFocusAcquired+=OnInputFocusAcquired;
+            OVRManager.InputFocusLost+=OnInputFocusLost;
         }
 
         private void OnDestroy(){
