@@ -43,7 +43,7 @@ namespace DalvaRen
             // runtimes leave play and audio as they are.
             OpenVRAgent.Ins.OnStartMenu += () =>
             {
-                if(SettingManager.Ins.VrRuntime==2)
+                if(SettingManager.Ins.VrRuntime==(int)VRRuntime.Oculus)
                 {
                     engine?.SetCmd(Engine.CMD.Pause);
                     AudioManager.Ins.enabled = false;
@@ -55,7 +55,7 @@ namespace DalvaRen
             // play stays paused until requested.
             OpenVRAgent.Ins.OnQuitMenu += () =>
             {
-                if(SettingManager.Ins.VrRuntime==2)
+                if(SettingManager.Ins.VrRuntime==(int)VRRuntime.Oculus)
                 {
                     AudioManager.Ins.enabled = true;
                     AudioManager.Ins.MusicFadeIn();

@@ -74,7 +74,7 @@ namespace DalvaRen
         public void CheckEnable()
         {
             // The mouse gun is used only when VrRuntime is 0.
-            enabled = SettingManager.Ins.VrRuntime == 0;
+            enabled = SettingManager.Ins.VrRuntime == (int)VRRuntime.None;
             if(enabled)
                 Gamepads.Ins.Zapper = this;
         }

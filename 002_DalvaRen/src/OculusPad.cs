@@ -17,7 +17,7 @@ namespace DalvaRen
         {
             if(SettingManager.Ins != null)
             {
-                enabled = SettingManager.Ins.VrRuntime == 2;
+                enabled = SettingManager.Ins.VrRuntime == (int)VRRuntime.Oculus;
                 SettingManager.Ins.PropertyChanged += OnSettingChanged;
             }
         }
@@ -40,7 +40,7 @@ namespace DalvaRen
                 {
                     if (SettingManager.Ins != null)
                     {
-                        enabled = SettingManager.Ins.VrRuntime == 2;
+                        enabled = SettingManager.Ins.VrRuntime == (int)VRRuntime.Oculus;
                     }
                     if (OVRManager.instance != null)
                     {

@@ -73,7 +73,7 @@ namespace DalvaRen
         {
             // Pose components and the head velocity estimator are gathered only when VrRuntime is
             // 1.
-            if(SettingManager.Ins.VrRuntime==1)
+            if(SettingManager.Ins.VrRuntime==(int)VRRuntime.OpenVR)
             {
                 foreach (var i in CameraControl.Ins.MainCam.transform.parent.GetComponentsInChildren<SteamVR_Behaviour_Pose>())
                 {
@@ -96,7 +96,7 @@ namespace DalvaRen
         void OnDisable()
         {
             Gamepads.Ins[PadIndex].RemovePad(this);
-            if (SettingManager.Ins.VrRuntime == 1)
+            if (SettingManager.Ins.VrRuntime == (int)VRRuntime.OpenVR)
                 hmdEstimator?.FinishEstimatingVelocity();
         }
 
@@ -149,14 +149,14 @@ namespace DalvaRen
 
         void Update()
         {
-            if(SettingManager.Ins.VrRuntime==1)
+            if(SettingManager.Ins.VrRuntime==(int)VRRuntime.OpenVR)
             {
                 GetStateOpenVR(SteamVR_Input_Sources.LeftHand, ref leftHand);
                 GetStateOpenVR(SteamVR_Input_Sources.RightHand, ref rightHand);
                 if (hmdEstimator != null)
                     GetStateOpenVR(SteamVR_Input_Sources.Head, ref head);
             }
-            else if(SettingManager.Ins.VrRuntime == 2)
+            else if(SettingManager.Ins.VrRuntime == (int)VRRuntime.Oculus)
             {
                 GetStateXR(XRNode.LeftHand, ref leftHand);
                 GetStateXR(XRNode.RightHand, ref rightHand);

@@ -53,10 +53,10 @@ namespace DalvaRen
                 case nameof(SettingManager.GraphicQuality):
                     Misc.RunInMainThread(() => QualitySettings.SetQualityLevel(SettingManager.Ins.GraphicQuality));
                     break;
-                case nameof(SettingManager.VSyncId) when SettingManager.Ins.VrRuntime == 0:
+                case nameof(SettingManager.VSyncId) when SettingManager.Ins.VrRuntime == (int)VRRuntime.None:
                     Misc.RunInMainThread(() => QualitySettings.vSyncCount = SettingManager.Ins.VSync);
                     break;
-                case nameof(SettingManager.FrameRateId) when SettingManager.Ins.VrRuntime == 0:
+                case nameof(SettingManager.FrameRateId) when SettingManager.Ins.VrRuntime == (int)VRRuntime.None:
                     Misc.RunInMainThread(() => Application.targetFrameRate = SettingManager.Ins.FrameRate);
                     break;
                 case nameof(SettingManager.SceneScaleId):
@@ -238,7 +238,7 @@ namespace DalvaRen
         /// </summary>
         private bool IsRenderSkipable()
         {
-            if (SettingManager.Ins.VrRuntime == 0 && SettingManager.Ins.SkipFrame && Engine.Ins.IsRunning && lastCounter == currentCounter)
+            if (SettingManager.Ins.VrRuntime == (int)VRRuntime.None && SettingManager.Ins.SkipFrame && Engine.Ins.IsRunning && lastCounter == currentCounter)
             {
                 if (SettingManager.Ins.RenderMethod == 1) {
                     mainCam.enabled = false;

@@ -48,7 +48,7 @@ namespace DalvaRen
 
         private bool TriggerPressed(CurvedUIInputModule.Hand hand)
         {
-            if (SettingManager.Ins.VrRuntime == 1) {
+            if (SettingManager.Ins.VrRuntime == (int)VRRuntime.OpenVR) {
                 SteamVR_Input_Sources src = hand == CurvedUIInputModule.Hand.Left ?
                     SteamVR_Input_Sources.LeftHand : SteamVR_Input_Sources.RightHand;
                 return SteamVR_Actions.default_InteractUI.GetState(src);
@@ -115,7 +115,7 @@ namespace DalvaRen
         {
             // Enabled only when a VR runtime is set, and only then registered as the gamepad's
             // zapper.
-            enabled = (SettingManager.Ins.VrRuntime != 0);
+            enabled = (SettingManager.Ins.VrRuntime != (int)VRRuntime.None);
             if (enabled) Gamepads.Ins.Zapper = this;
         }
 
@@ -127,7 +127,7 @@ namespace DalvaRen
                 Debug.LogWarning("Video3D hasn't been initialized yet");
             shape.transform.localPosition = zapperOffset;
             // Shifts the gun model per hand so it lines up with the SteamVR controller.
-            if (SettingManager.Ins.VrRuntime == 1)
+            if (SettingManager.Ins.VrRuntime == (int)VRRuntime.OpenVR)
             {
                 if (currentHand == CurvedUIInputModule.Hand.Right)
                     shape.transform.localPosition -= steamOffsetRight;
@@ -139,7 +139,7 @@ namespace DalvaRen
         void UpdateTransform()
         {
             Transform src = null;
-            if (SettingManager.Ins.VrRuntime == 1) {
+            if (SettingManager.Ins.VrRuntime == (int)VRRuntime.OpenVR) {
                 src = currentHand == CurvedUIInputModule.Hand.Left
                     ? CurvedUIInputModule.Instance.LeftController.transform
                     : CurvedUIInputModule.Instance.RightController.transform;
@@ -147,7 +147,7 @@ namespace DalvaRen
             if (src != null) {
                 transform.position = src.position;
                 transform.rotation = src.rotation;
-                if (SettingManager.Ins.VrRuntime == 1)
+                if (SettingManager.Ins.VrRuntime == (int)VRRuntime.OpenVR)
                     transform.Rotate(Vector3.right, -steamAngleOffset);
             }
         }
