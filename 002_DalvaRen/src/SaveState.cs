@@ -257,7 +257,7 @@ namespace DalvaRen
         {
             if (tex == null)
             {
-                tex = new Texture2D(256, 192, TextureFormat.RGB24, false);
+                tex = new Texture2D(ScreenRecorder.SizeX, ScreenRecorder.SizeY, TextureFormat.RGB24, false);
             }
             if (newTex != null)
             {

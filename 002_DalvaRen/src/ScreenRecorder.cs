@@ -50,7 +50,7 @@ namespace DalvaRen
                 cam.RenderWithShader(shader, string.Empty);
                 // Reads from RenderTexture.active, which was set to this camera's target above; ss
                 // must be at least 256x192.
-                ss.ReadPixels(new Rect(0, 0, 256, 192), 0, 0);
+                ss.ReadPixels(new Rect(0, 0, SizeX, SizeY), 0, 0);
                 ss.Apply();
             }
             finally
