@@ -211,13 +211,13 @@ namespace DalvaRen
         /// </summary>
         public bool BoxSelect()
         {
-            bool pressed = false;
+            bool hit = false;
             pattern3DSet.Clear();
             for (int i = 0; i < tileCount; i++)
             {
                 if (Physics.Raycast(mainCam.transform.position, tileObjs[i].transform.position - mainCam.transform.position, 2000, 1 << selectionLayer))
                 {
-                    pressed = true;
+                    hit = true;
                     var tileObj = tileObjs[i];
                     if (FrameManager.Ins.Mode == SelectionMode.Tile)
                         FrameManager.Ins.InteractWithTile(tileObj);
@@ -228,7 +228,7 @@ namespace DalvaRen
                     }
                 }
             }
-            return pressed;
+            return hit;
         }
 
         /// <summary>
@@ -409,8 +409,8 @@ namespace DalvaRen
                     tileObj.meshFilter.sharedMesh   = tileMesh;
                     // Non-background tiles get a small z bias from the low 6 bits of order. Hidden
                     // tiles are pushed +0.1 and visible ones -0.1 to keep depth ties stable.
-                    Vector3 Bg = shape.Bg ? Vector3.zero : new Vector3(0, 0, (tile.order & 0x3f) * Mathf.Epsilon + (tile.hidden ? 0.1f : -0.1f));
-                    tileObj.transform.localPosition = tilePos - shape3D.Pos + Bg;
+                    Vector3 depthBias = shape.Bg ? Vector3.zero : new Vector3(0, 0, (tile.order & 0x3f) * Mathf.Epsilon + (tile.hidden ? 0.1f : -0.1f));
+                    tileObj.transform.localPosition = tilePos - shape3D.Pos + depthBias;
                     tileObj.transform.localRotation = Quaternion.identity;
                     tileObj.transform.localScale    = Vector3.one;
                     tileObj.tile    = tile;

@@ -56,7 +56,7 @@ namespace DalvaRen
             return false;
         }
 
-        private bool lastPress = false;
+        private bool otherWasPressed = false;
         /// <summary>
         /// Returns the trigger of the current hand. A press and release on the other hand's trigger
         /// switches hands, taking effect on the next call.
@@ -64,11 +64,11 @@ namespace DalvaRen
         private bool DetectTrigger()
         {
             bool pressed = TriggerPressed(currentHand);
-            var hand = currentHand == CurvedUIInputModule.Hand.Right ? CurvedUIInputModule.Hand.Left : CurvedUIInputModule.Hand.Right;
-            bool change = TriggerPressed(hand);
-            if (lastPress && !change)
-                currentHand = hand;
-            lastPress = change;
+            var otherHand = currentHand == CurvedUIInputModule.Hand.Right ? CurvedUIInputModule.Hand.Left : CurvedUIInputModule.Hand.Right;
+            bool otherPressed = TriggerPressed(otherHand);
+            if (otherWasPressed && !otherPressed)
+                currentHand = otherHand;
+            otherWasPressed = otherPressed;
             return pressed;
         }
 
