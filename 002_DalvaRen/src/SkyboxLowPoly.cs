@@ -43,8 +43,8 @@ namespace DalvaRen {
 
             // Stars are hidden (alpha 0) on bright skies with grayscale above 0.4, and shown on
             // darker ones.
-            int flag = MiddleColor.grayscale > 0.4f ? 0 : 1;
-            StarsTint = new Color(StarsTint.r, StarsTint.g, StarsTint.b, flag);
+            int starsAlpha = MiddleColor.grayscale > 0.4f ? 0 : 1;
+            StarsTint = new Color(StarsTint.r, StarsTint.g, StarsTint.b, starsAlpha);
         }
 
     }

@@ -31,7 +31,7 @@ namespace DalvaRen {
             AmbientTint = BackgroundColor;
 
             // Darkness on a 0 to 255 scale, e.g. grayscale 0.2 gives 204.
-            float grx = (1f - BackgroundColor.grayscale)*255f;
+            float darkness = (1f - BackgroundColor.grayscale)*255f;
 
             // Stars are hidden on bright backgrounds. On dark ones they use half of frame color 1,
             // with alpha equal to the darkness.
@@ -41,7 +41,7 @@ namespace DalvaRen {
                 StarsBrightnessMax = 1.0f;
             } else {
                 Color32 cl = PaletteManager.FrameColor(1) / 2f;
-                StarsTint = new Color32(cl.r, cl.g, cl.b, (byte)grx);
+                StarsTint = new Color32(cl.r, cl.g, cl.b, (byte)darkness);
                 StarsBrightnessMin = 0.0f;
                 StarsBrightnessMax = 1.0f;
             }
@@ -49,7 +49,7 @@ namespace DalvaRen {
             Color32 cr = (PaletteManager.FrameColor(2) + PaletteManager.FrameColor(3)) / 2f;
             // The basement uses the average of colors 2 and 3, at a quarter of the darkness (204
             // gives 51).
-            BasementTint = new Color32(cr.r, cr.g, cr.b, (byte)(grx / 4));
+            BasementTint = new Color32(cr.r, cr.g, cr.b, (byte)(darkness / 4));
 
             cr = PaletteManager.FrameColor(2);
             // Ripples keep a fixed, very faint alpha of 5 out of 255.
