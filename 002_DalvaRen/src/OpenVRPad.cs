@@ -42,47 +42,47 @@ namespace DalvaRen
             // Actions from any hand map to fixed bits: A 0, B 1, Select 2, Start 3, Up 4, Down 5,
             // Left 6, Right 7, ZoomIn 8, ZoomOut 9, rotation 10 to 13, Menu 14, RollBack 15,
             // FastForward 16, QuickSave 17, QuickLoad 18.
-            int _state = 0;
+            int state = 0;
             if (SteamVR_Actions.dalvaren_Left.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 6;
+                state |= 1 << 6;
             if (SteamVR_Actions.dalvaren_Right.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 7;
+                state |= 1 << 7;
             if (SteamVR_Actions.dalvaren_Up.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 4;
+                state |= 1 << 4;
             if (SteamVR_Actions.dalvaren_Down.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 5;
+                state |= 1 << 5;
             if (SteamVR_Actions.dalvaren_A.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1;
+                state |= 1;
             if (SteamVR_Actions.dalvaren_B.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 1;
+                state |= 1 << 1;
             if (SteamVR_Actions.dalvaren_Start.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 3;
+                state |= 1 << 3;
             if (SteamVR_Actions.dalvaren_Select.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 2;
+                state |= 1 << 2;
             if (SteamVR_Actions.dalvaren_RotLeft.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 10;
+                state |= 1 << 10;
             if (SteamVR_Actions.dalvaren_RotRight.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 11;
+                state |= 1 << 11;
             if (SteamVR_Actions.dalvaren_RotUp.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 12;
+                state |= 1 << 12;
             if (SteamVR_Actions.dalvaren_RotDown.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 13;
+                state |= 1 << 13;
             if (SteamVR_Actions.dalvaren_ZoomOut.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 9;
+                state |= 1 << 9;
             if (SteamVR_Actions.dalvaren_ZoomIn.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 8;
+                state |= 1 << 8;
             if (SteamVR_Actions.dalvaren_RollBack.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 15;
+                state |= 1 << 15;
             if (SteamVR_Actions.dalvaren_FastForward.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 16;
+                state |= 1 << 16;
             if (SteamVR_Actions.dalvaren_QuickSave.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 17;
+                state |= 1 << 17;
             if (SteamVR_Actions.dalvaren_QuickLoad.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 18;
+                state |= 1 << 18;
             if (SteamVR_Actions.dalvaren_Menu.GetState(SteamVR_Input_Sources.Any))
-                _state |= 1 << 14;
+                state |= 1 << 14;
             // Built in a local and assigned once, so readers never see a partly built state.
-            this.State = _state;
+            this.State = state;
         }
 
         public bool Pressed(NesButton button)

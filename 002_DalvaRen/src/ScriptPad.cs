@@ -75,17 +75,17 @@ namespace DalvaRen
             // 1.
             if(SettingManager.Ins.VrRuntime==(int)VRRuntime.OpenVR)
             {
-                foreach (var i in CameraControl.Ins.MainCam.transform.parent.GetComponentsInChildren<SteamVR_Behaviour_Pose>())
+                foreach (var pose in CameraControl.Ins.MainCam.transform.parent.GetComponentsInChildren<SteamVR_Behaviour_Pose>())
                 {
-                    poses[i.inputSource] = i;
+                    poses[pose.inputSource] = pose;
                 }
                 hmdEstimator = CameraControl.Ins.MainCam.transform.parent.GetComponentInChildren<VelocityEstimator>();
                 hmdEstimator?.BeginEstimatingVelocity();
                 // Clears old velocity samples so the first acceleration after enabling is not
                 // computed from stale data.
-                foreach (var i in accEstimators.Values)
+                foreach (var estimator in accEstimators.Values)
                 {
-                    i.Reset();
+                    estimator.Reset();
                 }
             }
             // Joins the gamepad chosen by PadIndex; PadIndex must be set before the component is

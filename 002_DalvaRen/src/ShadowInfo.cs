@@ -71,9 +71,9 @@ namespace DalvaRen
                 }
                 totalShadow -= info.listTile.Count;
             }
-            foreach (var i in infos)
+            foreach (var info in infos)
             {
-                i.Release();
+                info.Release();
             }
             infos.Clear();
             // Reset with the group list so the next pass starts counting from zero.

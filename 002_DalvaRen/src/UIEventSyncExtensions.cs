@@ -46,11 +46,11 @@ namespace DalvaRen {
                 instance.onValueChanged = emptyInputFieldEvent;
                 // Validation is also cleared so the assigned text is stored as given rather than
                 // filtered character by character.
-                var temp2 = instance.onValidateInput;
+                var validateInput = instance.onValidateInput;
                 instance.onValidateInput = null;
                 instance.text = value;
                 instance.onValueChanged = temp;
-                instance.onValidateInput = temp2;
+                instance.onValidateInput = validateInput;
             });
         }
 		private static Dropdown.DropdownEvent emptyDropdownEvent = new Dropdown.DropdownEvent();
