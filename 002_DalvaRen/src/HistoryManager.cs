@@ -78,10 +78,10 @@ namespace DalvaRen
             }
         }
 
-        public byte[] Rollback(int frameCount)
+        public byte[] Rollback(int snapshotsBack)
         {
-            // frameCount is in snapshots, not frames: 0 selects the newest, 1 the one before.
-            return RollbackTo(count - 1 - frameCount);
+            // Counted in snapshots, not frames: 0 selects the newest, 1 the one before.
+            return RollbackTo(count - 1 - snapshotsBack);
         }
 
         public byte[] RollbackTo(int index)
