@@ -53,10 +53,10 @@ namespace DalvaRen
                 case nameof(SettingManager.GraphicQuality):
                     Misc.RunInMainThread(() => QualitySettings.SetQualityLevel(SettingManager.Ins.GraphicQuality));
                     break;
-                case nameof(SettingManager.VSyncId) when SettingManager.Ins.VrRuntime == 0:
+                case nameof(SettingManager.VSyncId) when SettingManager.Ins.VrRuntime == (int)VRRuntime.None:
                     Misc.RunInMainThread(() => QualitySettings.vSyncCount = SettingManager.Ins.VSync);
                     break;
-                case nameof(SettingManager.FrameRateId) when SettingManager.Ins.VrRuntime == 0:
+                case nameof(SettingManager.FrameRateId) when SettingManager.Ins.VrRuntime == (int)VRRuntime.None:
                     Misc.RunInMainThread(() => Application.targetFrameRate = SettingManager.Ins.FrameRate);
                     break;
                 case nameof(SettingManager.SceneScaleId):
@@ -211,13 +211,13 @@ namespace DalvaRen
         /// </summary>
         public bool BoxSelect()
         {
-            bool pressed = false;
+            bool hit = false;
             pattern3DSet.Clear();
             for (int i = 0; i < tileCount; i++)
             {
                 if (Physics.Raycast(mainCam.transform.position, tileObjs[i].transform.position - mainCam.transform.position, 2000, 1 << selectionLayer))
                 {
-                    pressed = true;
+                    hit = true;
                     var tileObj = tileObjs[i];
                     if (FrameManager.Ins.Mode == SelectionMode.Tile)
                         FrameManager.Ins.InteractWithTile(tileObj);
@@ -228,7 +228,7 @@ namespace DalvaRen
                     }
                 }
             }
-            return pressed;
+            return hit;
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace DalvaRen
         /// </summary>
         private bool IsRenderSkipable()
         {
-            if (SettingManager.Ins.VrRuntime == 0 && SettingManager.Ins.SkipFrame && Engine.Ins.IsRunning && lastCounter == currentCounter)
+            if (SettingManager.Ins.VrRuntime == (int)VRRuntime.None && SettingManager.Ins.SkipFrame && Engine.Ins.IsRunning && lastCounter == currentCounter)
             {
                 if (SettingManager.Ins.RenderMethod == 1) {
                     mainCam.enabled = false;
@@ -409,8 +409,8 @@ namespace DalvaRen
                     tileObj.meshFilter.sharedMesh   = tileMesh;
                     // Non-background tiles get a small z bias from the low 6 bits of order. Hidden
                     // tiles are pushed +0.1 and visible ones -0.1 to keep depth ties stable.
-                    Vector3 Bg = shape.Bg ? Vector3.zero : new Vector3(0, 0, (tile.order & 0x3f) * Mathf.Epsilon + (tile.hidden ? 0.1f : -0.1f));
-                    tileObj.transform.localPosition = tilePos - shape3D.Pos + Bg;
+                    Vector3 depthBias = shape.Bg ? Vector3.zero : new Vector3(0, 0, (tile.order & 0x3f) * Mathf.Epsilon + (tile.hidden ? 0.1f : -0.1f));
+                    tileObj.transform.localPosition = tilePos - shape3D.Pos + depthBias;
                     tileObj.transform.localRotation = Quaternion.identity;
                     tileObj.transform.localScale    = Vector3.one;
                     tileObj.tile    = tile;
@@ -427,7 +427,7 @@ namespace DalvaRen
                         var palIdx = shape3D.customPalette > -1
                             ? shape3D.customPalette
                             : (tile.palette + (shape.bg ? 0 : 4));
-                        block.SetFloat(ids[(int) Property.PalIndex], ((int) palIdx + 0.5f) / PaletteIndex.TableCount);
+                        block.SetFloat(ids[(int) Property.PalIndex], (palIdx + 0.5f) / PaletteIndex.TableCount);
                     }
                     else
                         block.SetFloat(ids[(int) Property.PalIndex], -1);
