@@ -23,21 +23,21 @@ namespace DalvaRen.UI {
 			UnityEngine.Transform panel = transform.Find("Dropdown List");
 			// No list child: base Show opened nothing (not interactable) or the list is already open and moved.
 			if (panel == null) return;
-			Canvas dropple = panel.GetComponent<Canvas>();
+			Canvas canvas = panel.GetComponent<Canvas>();
 			// Cached once for all dropdowns, on the assumption that every dropdown shares one root
 			// canvas holding the blocker.
 			if (rootCanvas == null) {
-				rootCanvas = dropple.rootCanvas;
+				rootCanvas = canvas.rootCanvas;
 			}
 
-			// Destroy dropple's raycast cast and dropple's canvas
+			// Destroy the list's raycast cast and the list's canvas
 			Destroy(panel.GetComponent<BaseRaycaster>()); //this clean the dropdown element raycast
-			Destroy(dropple);
+			Destroy(canvas);
 
 			// destroy blocker's raycast and blocker's canvas
 			UnityEngine.Transform blocker = rootCanvas.transform.Find("Blocker");
 			Destroy(blocker.GetComponent<BaseRaycaster>());
-			dropple = blocker.GetComponent<Canvas>(); Destroy(dropple);
+			canvas = blocker.GetComponent<Canvas>(); Destroy(canvas);
 			// Reparenting with worldPositionStays true keeps the list where it appeared on screen.
 			panel.SetParent(blocker.transform.parent, true);
 			// The blocker goes last, then the panel after it, so the panel draws and receives
