@@ -81,22 +81,22 @@ public class UIController : MonoBehaviour {
   /// </summary>
   private IEnumerator AdjustUI(){
     yield return new WaitForSeconds(0.2f);
-    var canvas = GetComponent<CanvasScaler>();
-    var c = GetComponent<Canvas>();
-    c.worldCamera = UnityEngine.Camera.main;
+    var scaler = GetComponent<CanvasScaler>();
+    var canvas = GetComponent<Canvas>();
+    canvas.worldCamera = UnityEngine.Camera.main;
     Vector3 localPos;
     // Runtime 0 means desktop: the canvas scales with the screen and sits 5 units out. Otherwise
     // the canvas uses a fixed 0.8 pixel scale, sits 0.6 units from the eye and the menu is raised.
     if (SettingManager.Ins.VrRuntime == 0){
-      c.planeDistance = 5f;
-      canvas.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+      canvas.planeDistance = 5f;
+      scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
       localPos = mainUI.localPosition;
       localPos.y = 32f;
       mainUI.localPosition = localPos;
     } else {
-      c.planeDistance = 0.6f;
-      canvas.uiScaleMode = CanvasScaler.ScaleMode.ConstantPixelSize;
-      canvas.scaleFactor = 0.8f;
+      canvas.planeDistance = 0.6f;
+      scaler.uiScaleMode = CanvasScaler.ScaleMode.ConstantPixelSize;
+      scaler.scaleFactor = 0.8f;
       localPos = mainUI.localPosition;
       localPos.y = 256f;
       mainUI.localPosition = localPos;
