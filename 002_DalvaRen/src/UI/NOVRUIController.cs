@@ -322,7 +322,7 @@ namespace DalvaRen.UI
         /// </summary>
         void FlashAndRunGame()
         {
-            bool vrMode = (VrRuntime == 0);
+            bool leftPanel = (VrRuntime == 0);
             DisableMenuHotkey();
             browser.Show(FileBrowser.Type.OPEN, "nes|zip",
                 (path) =>
@@ -333,7 +333,7 @@ namespace DalvaRen.UI
                         RunGame();
                     },
                     (path) => { EnableMenuHotkey(); },
-                    vrMode
+                    leftPanel
                     );
         }
 
