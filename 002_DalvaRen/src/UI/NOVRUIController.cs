@@ -70,7 +70,7 @@ namespace DalvaRen.UI
                     color: new Color(1f, 1f, 1f, 0.3f));
             });
         }
-        private DialogActions buttons;
+        private DialogActions resetResumeDialog;
         public void DialogBox(string title, string message, DialogActions buttons, bool modal = true)
         {
             Utils.Misc.RunInMainThread(() => {
@@ -240,9 +240,9 @@ namespace DalvaRen.UI
         {
             // The Reset/Resume actions are built once and reused; they read selectedGame when
             // clicked, not when built.
-            if (buttons == null)
+            if (resetResumeDialog == null)
             {
-                buttons = new DialogActions{
+                resetResumeDialog = new DialogActions{
                     {"Reset", ()=>{
                         RunGame();
                         if (sortIndex == 1)
@@ -282,7 +282,7 @@ namespace DalvaRen.UI
                     // it silently.
                     if (engine.currentGame == selectedGame)
                     {
-                        DialogBox(selectedGame.Title, "Do you want to reset the progress?", buttons);
+                        DialogBox(selectedGame.Title, "Do you want to reset the progress?", resetResumeDialog);
                     }
                     else
                     {
