@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Image = UnityEngine.UI.Image;
-using TextureFormat = DalvaRen.Engine3D.ColorFormat;
 
 namespace DalvaRen.UI
 {
@@ -159,7 +158,7 @@ namespace DalvaRen.UI
 
         void OnPickerChanged(Color32 c)
         {
-            if (dc.texFormat == (int) TextureFormat.Direct)
+            if (dc.texFormat == (int) ColorFormat.Direct)
             {
                 // Alpha is forced to 0 before conversion, so the stored integer depends only on r,
                 // g and b.
@@ -177,7 +176,7 @@ namespace DalvaRen.UI
 
         public void OnColorClick(int index)
         {
-            if (dc.texFormat == (int) TextureFormat.Indexed)
+            if (dc.texFormat == (int) ColorFormat.Indexed)
             {
                 dc.color = index;
                 dc.picker.Color32 = GetRealColor(dc.color);
@@ -193,7 +192,7 @@ namespace DalvaRen.UI
 
         public void OnNewColorClick(int index)
         {
-            if (dc.texFormat == (int) TextureFormat.Indexed)
+            if (dc.texFormat == (int) ColorFormat.Indexed)
             {
                 dc.newColor = index;
             }
@@ -261,7 +260,7 @@ namespace DalvaRen.UI
 
         public void OnSelectColor()
         {
-            if (dc.texFormat == (int) TextureFormat.Direct)
+            if (dc.texFormat == (int) ColorFormat.Direct)
             {
                 picker.gameObject.SetActive(!picker.gameObject.activeSelf);
             }
@@ -325,7 +324,7 @@ namespace DalvaRen.UI
                         {
                             texData.SetPixel(x, y, 0);
                         }
-                        else if (dc.texFormat == (int) TextureFormat.Indexed)
+                        else if (dc.texFormat == (int) ColorFormat.Indexed)
                         {
                             texData.SetPixel(x, y, src.GetPixel(x, y));
                         }
@@ -436,7 +435,7 @@ namespace DalvaRen.UI
             // 选中的颜色
             selectedColor.GetComponentInChildren<Text>().text = dc.color.ToString();
             Color32 col = Color.black;
-            if (dc.texFormat == (int) TextureFormat.Direct)
+            if (dc.texFormat == (int) ColorFormat.Direct)
             {
                 col = TextureData.Int2Color(dc.color);
             }
