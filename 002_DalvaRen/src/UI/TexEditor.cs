@@ -95,7 +95,7 @@ namespace DalvaRen.UI
             color = tex.GetPixel(x, y);
             // Texture format 0 stores palette values that are turned into real colors; other
             // formats hold packed color ints.
-            dc.picker.Color32 = dc.texFormat == 0 ? TexEditorController.GetRealColor(color) : TextureData.Int2Color(color);
+            dc.picker.Color32 = dc.texFormat == (int) ColorFormat.Indexed ? TexEditorController.GetRealColor(color) : TextureData.Int2Color(color);
         }
     }
 
