@@ -54,7 +54,7 @@ namespace DalvaRen.UI
         {
             // Drops the selection once the event system has nothing selected, such as after focus
             // moves off the UI.
-            if ((UnityEngine.Object)EventSystem.current.currentSelectedGameObject == (UnityEngine.Object)null && SelectedIndex != -1)
+            if (EventSystem.current.currentSelectedGameObject == null && SelectedIndex != -1)
             {
                 Deselect(SelectedIndex);
             }
