@@ -26,8 +26,7 @@ namespace DalvaRen.Utils
 				Items = array
 			};
 
-			var json = JsonUtility.ToJson(wrapper);
-			return json;
+			return JsonUtility.ToJson(wrapper);
 		}
 
 		// for pretty behavior
@@ -37,8 +36,7 @@ namespace DalvaRen.Utils
 			{
 				Items = array
 			};
-			var json = JsonUtility.ToJson(wrapper, prettyPrint);
-			return json;
+			return JsonUtility.ToJson(wrapper, prettyPrint);
 		}
 
 		[Serializable]

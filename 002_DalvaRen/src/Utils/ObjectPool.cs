@@ -50,7 +50,7 @@ namespace DalvaRen.Utils
 			
 			if (!pool.TryPop(out T result))
 			{
-				return result = Activator.CreateInstance<T>();
+				return Activator.CreateInstance<T>();
 			}
 
 
