@@ -21,7 +21,7 @@ namespace DalvaRen.Utils
             Vector2 intersection = Vector2.zero;
             // The Vector3 points convert to Vector2, so z is dropped and the result always has z =
             // 0.
-            DalvaRen.Utils.MathExt.LineIntersection(A1, B1, C1, D1, ref intersection);
+            LineIntersection(A1, B1, C1, D1, ref intersection);
 
             return intersection;
         }
