@@ -17,13 +17,13 @@ namespace DalvaRen.Engine3D{
     {
         public bool IsV2Format { get; set; }
 
-        private string title = "3dn";
+        private string type = "3dn";
         [ProtoMember(1)]
         public string Type
         {
             get
             {
-                return title;
+                return type;
             }
             set
             {
@@ -32,7 +32,7 @@ namespace DalvaRen.Engine3D{
                 {
                     throw new Exception("This file is not a 3dn file");
                 }
-                title = value;
+                type = value;
             }
         }
         private string ver = "3";
