@@ -57,10 +57,10 @@ namespace DalvaRen.Engine3D
 
             public override bool Equals(object obj)
             {
-                TextureWrapper tmp = obj as TextureWrapper;
-                if (tmp != null)
+                TextureWrapper other = obj as TextureWrapper;
+                if (other != null)
                 {
-                    return Equals(tmp);
+                    return Equals(other);
                 }
                 return false;
             }
@@ -389,17 +389,17 @@ namespace DalvaRen.Engine3D
 
         private static void ExportTexture(string path)
         {
-            foreach (var tex in texDict.Values)
+            foreach (var wrapper in texDict.Values)
             {
-                if (!tex.packed)
+                if (!wrapper.packed)
                 {
-                    var t = tex.tex;
-                    var texturePath = path + "/" + tex.texName + ".png";
-                    var f = t.ToTexture(tex.palIndex);
-                    File.WriteAllBytes(texturePath, f.EncodeToPNG());
+                    var t = wrapper.tex;
+                    var texturePath = path + "/" + wrapper.texName + ".png";
+                    var texture = t.ToTexture(wrapper.palIndex);
+                    File.WriteAllBytes(texturePath, texture.EncodeToPNG());
                     // The temporary texture is destroyed right after encoding, so it does not stay
                     // in memory.
-                    UnityEngine.Object.Destroy(f);
+                    UnityEngine.Object.Destroy(texture);
                 }
             }
             // The atlas is invalidated before its slices are read, so the saved PNGs reflect the
@@ -459,11 +459,11 @@ namespace DalvaRen.Engine3D
             shapeMatrix = (shape.ui ? uiMatrix : gameMatrix) *
                 Matrix4x4.TRS(shape.Pos - gamePos, r, newScale);
 
-            var shape2 = shape.shape;
+            var shape2D = shape.shape;
         
-            for (int i = 0, length = shape2.tiles.Count; i < length; ++i)
+            for (int i = 0, length = shape2D.tiles.Count; i < length; ++i)
             {
-                var tile = shape2.tiles[i];
+                var tile = shape2D.tiles[i];
                 tile3D = shape.refPattern3D.Get3D(tile);
                 Vector3 local = shape.GetTilePos(tile);
                 // Background shapes get no depth offset. Others shift z by the low six bits of the
@@ -637,12 +637,12 @@ namespace DalvaRen.Engine3D
         /// Exports a plain Unity object in world space, sharing the same deduplicated vertex,
         /// normal and uv lists as the tiles.
         /// </summary>
-        private static void ExportGameObj(GameObject tileObj)
+        private static void ExportGameObj(GameObject gameObj)
         {
             objBuilder.AppendLine();
-            objBuilder.AppendFormat("o {0} \n", tileObj.name);
+            objBuilder.AppendFormat("o {0} \n", gameObj.name);
 
-            MeshFilter mf = tileObj.GetComponent<MeshFilter>();
+            MeshFilter mf = gameObj.GetComponent<MeshFilter>();
             Mesh mesh = mf.sharedMesh;
             Vector3[] vertices = mesh.vertices;
             Vector3[] normals = mesh.normals;
