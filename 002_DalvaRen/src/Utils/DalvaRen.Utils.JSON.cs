@@ -19,22 +19,22 @@ namespace DalvaRen.Utils
 			return wrapper.Items;
 		}
 
-		public static string ToJson<T>(List<T> array)
+		public static string ToJson<T>(List<T> list)
 		{
 			Wrapper<T> wrapper = new Wrapper<T>()
 			{
-				Items = array
+				Items = list
 			};
 
 			return JsonUtility.ToJson(wrapper);
 		}
 
 		// for pretty behavior
-		public static string ToJson<T>(List<T> array, bool prettyPrint)
+		public static string ToJson<T>(List<T> list, bool prettyPrint)
 		{
 			Wrapper<T> wrapper = new Wrapper<T>()
 			{
-				Items = array
+				Items = list
 			};
 			return JsonUtility.ToJson(wrapper, prettyPrint);
 		}
