@@ -24,7 +24,7 @@ namespace DalvaRen.Utils
 		
 		// functions
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public static implicit operator Vector2(IntVector2 v) => new Vector3(v.x, v.y);
+		public static implicit operator Vector2(IntVector2 v) => new Vector2(v.x, v.y);
 		
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static implicit operator Vector3(IntVector2 v) => new Vector3(v.x, v.y, 0);
