@@ -19,26 +19,24 @@ namespace DalvaRen.Utils
 			return wrapper.Items;
 		}
 
-		public static string ToJson<T>(List<T> array)
+		public static string ToJson<T>(List<T> list)
 		{
 			Wrapper<T> wrapper = new Wrapper<T>()
 			{
-				Items = array
+				Items = list
 			};
 
-			var json = JsonUtility.ToJson(wrapper);
-			return json;
+			return JsonUtility.ToJson(wrapper);
 		}
 
 		// for pretty behavior
-		public static string ToJson<T>(List<T> array, bool prettyPrint)
+		public static string ToJson<T>(List<T> list, bool prettyPrint)
 		{
 			Wrapper<T> wrapper = new Wrapper<T>()
 			{
-				Items = array
+				Items = list
 			};
-			var json = JsonUtility.ToJson(wrapper, prettyPrint);
-			return json;
+			return JsonUtility.ToJson(wrapper, prettyPrint);
 		}
 
 		[Serializable]
