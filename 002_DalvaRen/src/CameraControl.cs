@@ -49,7 +49,7 @@ namespace DalvaRen
         private const float distanceMin = 0f;
         private const float distanceMax = 512f;
         private const float lerpConstant1 = 0.01f;
-        private const float lerpConstant2 = 0.05f;
+        private const float distanceEase = 0.05f;
         //Data
 
         [NonSerialized][ProtoMember(3, OverwriteList = true)]
@@ -308,9 +308,9 @@ namespace DalvaRen
             {
                 height = Screen.height;
             }
-            int height2 = Math.Min(1080, height);
+            int cappedHeight = Math.Min(1080, height);
             // Forces a 20:18 aspect with height capped at 1080, e.g. 1080 gives 1200x1080.
-            Screen.SetResolution((int)(height2 * 20f / 18f), height2, Screen.fullScreen);
+            Screen.SetResolution((int)(cappedHeight * 20f / 18f), cappedHeight, Screen.fullScreen);
         }
         void InitRenderTexture()
         {
@@ -472,8 +472,8 @@ namespace DalvaRen
             if (VrRuntime == 0 && !gesture.isOverGui && Engine.Ins.IsRunning)
             {
                 // Pinch only zooms without a headset, off the UI and while running.
-                float deltaTime = Time.deltaTime * gesture.deltaPinch;
-                Distance -= deltaTime;
+                float zoom = Time.deltaTime * gesture.deltaPinch;
+                Distance -= zoom;
             }
         }
 
@@ -528,7 +528,7 @@ namespace DalvaRen
                 quat = Quaternion.AngleAxis(currentRot.y, Vector3.forward) * Quaternion.AngleAxis(currentRot.x, Vector3.right);
             }
             // Distance eases 5% toward its goal each frame, so the approach depends on frame rate.
-            currentDistance = Mathf.Lerp(currentDistance, Distance, lerpConstant2);
+            currentDistance = Mathf.Lerp(currentDistance, Distance, distanceEase);
             if (IsFPV)
             {
                 if(Time.time < switchModeTime)
@@ -542,8 +542,8 @@ namespace DalvaRen
                 SettingManager settingManager = SettingManager.Ins;
                 // TPV aims at the centre of the unclipped area: half the difference of opposite
                 // clip margins, scaled.
-                Vector3 hfov = new Vector3((settingManager.Clipping[0] - settingManager.Clipping[2]) / 2f, (settingManager.Clipping[1] - settingManager.Clipping[3]) / 2f, 0f) * Video3D.Ins.SceneScale;
-                currentTarget = Vector3.SmoothDamp(currentTarget, Target + hfov, ref moveVel, SmoothTime);
+                Vector3 clipOffset = new Vector3((settingManager.Clipping[0] - settingManager.Clipping[2]) / 2f, (settingManager.Clipping[1] - settingManager.Clipping[3]) / 2f, 0f) * Video3D.Ins.SceneScale;
+                currentTarget = Vector3.SmoothDamp(currentTarget, Target + clipOffset, ref moveVel, SmoothTime);
                 transform.position = quat * new Vector3(0, 0, -currentDistance) + currentTarget;
                 transform.rotation = quat;
             }
