@@ -336,7 +336,7 @@ namespace DalvaRen
         }
         void InitRTCam()
         {
-            GameObject rtCamObj = Instantiate(rtPrefab, Vector3.zero, Quaternion.identity, Camera.main.transform.parent) as GameObject;
+            GameObject rtCamObj = Instantiate(rtPrefab, Vector3.zero, Quaternion.identity, Camera.main.transform.parent);
             RtCam = rtCamObj.GetComponent<Camera>();
             RtCam.transform.localPosition = Vector3.zero;
             RtCam.transform.localRotation = Quaternion.identity;
@@ -405,8 +405,6 @@ namespace DalvaRen
             SettingManager.Ins.PropertyChanged += OnSettingChanged; 
             Engine.Ins.onEnd += Reset;
             SetTPV();
-            // Reads VrRuntime once; the value is discarded.
-            int _ = VrRuntime;
             for(int i = 0; i < camRigs.Length; i++)
                 camRigs[i].SetActive(false);
             // Only the rig for the current runtime stays active.
