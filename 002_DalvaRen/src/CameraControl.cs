@@ -191,7 +191,7 @@ namespace DalvaRen
             {
                 Video3D.Ins.OnSceneScaleChange();
                 SettingManager.Ins.GameSpeed = 0f;
-                SettingManager.Ins.SmoothTime = 0.1f;
+                SettingManager.Ins.SmoothTime = SettingManager.DefaultSmoothTime;
                 SetTPV();
                 ResetView(false);
             });
