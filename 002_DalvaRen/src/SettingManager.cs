@@ -1313,10 +1313,10 @@ namespace DalvaRen
                 Layer[i + 2].RecvShadow = i != 0;
             }
 
-            Clipping[0] = DefaultSmoothTime;
+            Clipping[0] = 0.1f;
             Clipping[1] = 8.1f;
             Clipping[2] = 8.1f;
-            Clipping[3] = DefaultSmoothTime;
+            Clipping[3] = 0.1f;
 
             MapEnable = false;
 
