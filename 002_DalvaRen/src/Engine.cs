@@ -120,17 +120,17 @@ namespace DalvaRen
             {
                 // Maps the setting to a multiplier. Values of zero or more give value/4 + 1, so 4
                 // gives 2x. Negative values give the reciprocal, so -4 gives 1/2 = 0.5x.
-                float value1;
+                float multiplier;
                 if (value >= 0f)
-                    value1 = (value/4) + 1;
+                    multiplier = (value/4) + 1;
                 else
-                    value1 = 1f / Math.Abs((value/4) - 1);
+                    multiplier = 1f / Math.Abs((value/4) - 1);
                    
                 // The timing is rebuilt and the core is told only when the multiplier really
                 // changes. RunFrame sets Speed on every frame, so this avoids extra work.
-                if (value1 != speed)
+                if (multiplier != speed)
                 {
-                    speed = value1;
+                    speed = multiplier;
                     ResetFrameTiming();
                     core.SetSpeed(speed);
                 }
@@ -173,8 +173,8 @@ namespace DalvaRen
             cores = new List<ICore>();
             // The first core is kept as originCore. DetectCore falls back to it when a save header
             // names no known core.
-            var CoreTypes = new List<ICore>() { (originCore = new DalvaRen.DefaultCore.Core()) };
-            cores.AddRange(CoreTypes);
+            var builtInCores = new List<ICore>() { (originCore = new DalvaRen.DefaultCore.Core()) };
+            cores.AddRange(builtInCores);
 
             foreach (var s in new List<ICore>(cores))
             {
