@@ -882,7 +882,7 @@ namespace DalvaRen
                 {
                     if (!romName.Equals(string.Empty))
                     {
-                        RomName = romName.ToString();
+                        RomName = romName;
                     }
                     Debug.Log(romName);
                 }
