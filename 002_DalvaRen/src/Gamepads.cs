@@ -22,7 +22,7 @@ namespace DalvaRen
 
             // Keyboard listening accepts one key per action and ignores controllers and mouse, so
             // rebinding cannot pick up a gamepad input by mistake.
-            var listenOptionsNS = new BindingListenOptions()
+            var keyListenOptions = new BindingListenOptions()
             {
                 IncludeKeys = true,
                 IncludeControllers = false,
@@ -36,7 +36,7 @@ namespace DalvaRen
 
             foreach (var action in actions)
             {
-                action.ListenOptions = listenOptionsNS;
+                action.ListenOptions = keyListenOptions;
             }
 
             id = "Keyboard" + index + " Binding";
@@ -184,17 +184,17 @@ namespace DalvaRen
 
         /// <summary>
         /// Returns the Meta of the device last saved for this player, or empty when none is stored;
-        /// TryGetValue sets id to null on a miss, hence the null check.
+        /// TryGetValue sets deviceMeta to null on a miss, hence the null check.
         /// </summary>
         public string LastGamepad()
         {
-            string id = string.Empty;
-            Gamepads.configs.TryGetValue(this.id, out id);
-            if (id == null)
+            string deviceMeta = string.Empty;
+            Gamepads.configs.TryGetValue(id, out deviceMeta);
+            if (deviceMeta == null)
             {
-                id = string.Empty;
+                deviceMeta = string.Empty;
             }
-            return id;
+            return deviceMeta;
         }
     }
 
