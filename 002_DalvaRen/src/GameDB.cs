@@ -61,8 +61,8 @@ namespace DalvaRen
             if (!System.IO.Directory.Exists(CoverArtFullPath))
                 System.IO.Directory.CreateDirectory(CoverArtFullPath);
 
-            string file_sys = System.IO.Path.Combine(Info.DataPath, CfgFile);
-            string file_nt = System.IO.Path.Combine(Info.DataPath, CfgJson);
+            string cfgPath = System.IO.Path.Combine(Info.DataPath, CfgFile);
+            string jsonPath = System.IO.Path.Combine(Info.DataPath, CfgJson);
 
             Profiles = new SortedList<string, IProfile>();
             for (int i = 0; i < ProfileDB.Count; i++)
@@ -112,12 +112,12 @@ namespace DalvaRen
 
             // The JSON config takes precedence; the older binary config is read only when no JSON
             // exists, and deleted once JSON is present.
-            if (!System.IO.File.Exists(file_nt))
+            if (!System.IO.File.Exists(jsonPath))
             {
                 try
                 {
                     configDB = new List<GameConfig>();
-                    using (var fs = new System.IO.FileStream(file_sys, System.IO.FileMode.Open))
+                    using (var fs = new System.IO.FileStream(cfgPath, System.IO.FileMode.Open))
                     {
                         Serializer.Deserialize(fs, configDB, typeof(List<GameConfig>));
                     }
@@ -132,11 +132,11 @@ namespace DalvaRen
             }
             else
             {
-                if (System.IO.File.Exists(file_sys))
-                    System.IO.File.Delete(file_sys);
+                if (System.IO.File.Exists(cfgPath))
+                    System.IO.File.Delete(cfgPath);
                 try
                 {
-                    configDB = JsonHelper.FromJson<GameConfig>(System.IO.File.ReadAllText(file_nt));
+                    configDB = JsonHelper.FromJson<GameConfig>(System.IO.File.ReadAllText(jsonPath));
                 }
                 catch (Exception)
                 {
@@ -264,11 +264,11 @@ namespace DalvaRen
             {
                 configDB.Add(game.config);
             }
-            string file_sys = System.IO.Path.Combine(Info.DataPath, CfgFile);
-            string file_cfg = System.IO.Path.Combine(Info.DataPath, CfgJson);
+            string cfgPath = System.IO.Path.Combine(Info.DataPath, CfgFile);
+            string jsonPath = System.IO.Path.Combine(Info.DataPath, CfgJson);
 
             // Only JSON is written; on the next start this makes Awake delete the old binary file.
-            File.WriteAllText(file_cfg, JsonHelper.ToJson(configDB, true));
+            File.WriteAllText(jsonPath, JsonHelper.ToJson(configDB, true));
             return;
 
         }
