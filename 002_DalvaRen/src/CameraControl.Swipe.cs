@@ -16,7 +16,7 @@ namespace DalvaRen
         /// </summary>
         public void On_Swipe(Gesture gesture)
         {
-            if (VrRuntime == 0 && !gesture.isOverGui && Engine.Ins.IsRunning &&
+            if (VrRuntime == (int)VRRuntime.None && !gesture.isOverGui && Engine.Ins.IsRunning &&
                 !Input.GetKey(KeyCode.LeftShift) && !Input.GetKey(KeyCode.RightShift))
             {
                 Rot.y += gesture.deltaPosition.x * swipeSpeed;

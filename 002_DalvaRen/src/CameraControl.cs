@@ -159,7 +159,7 @@ namespace DalvaRen
         }
         public void ResetTracking()
         {
-            if (SettingManager.Ins.VrRuntime > 0)
+            if (SettingManager.Ins.VrRuntime > (int)VRRuntime.None)
             {
                 XRDevice.SetTrackingSpaceType(TrackingSpaceType.Stationary);
                 InputTracking.Recenter();
@@ -245,13 +245,13 @@ namespace DalvaRen
             // An empty loaded device name counts as runtime 0, so no load is attempted when
             // already headset-free.
             if (!platforms[VrRuntime].Equals(XRSettings.loadedDeviceName) &&
-                !(VrRuntime == 0 && XRSettings.loadedDeviceName.Equals(string.Empty)))
+                !(VrRuntime == (int)VRRuntime.None && XRSettings.loadedDeviceName.Equals(string.Empty)))
             {
                 XRSettings.LoadDeviceByName(new[]{platforms[VrRuntime]});
 
                 yield return null; // Needed to initialize HMD
                 if (!(platforms[VrRuntime].Equals(XRSettings.loadedDeviceName) ||
-                    (VrRuntime == 0 && XRSettings.loadedDeviceName.Equals(string.Empty))) )
+                    (VrRuntime == (int)VRRuntime.None && XRSettings.loadedDeviceName.Equals(string.Empty))) )
                 {
                     Debug.Log("Failed to load runtime " + platforms[VrRuntime]);
                     // On failure the setting falls back to whatever device actually loaded,
@@ -294,7 +294,7 @@ namespace DalvaRen
                 }
             }
             SettingManager.Ins.SetRuntime(runtimeId);
-            if (SettingManager.Ins.VrRuntime > 0)
+            if (SettingManager.Ins.VrRuntime > (int)VRRuntime.None)
             {
                 Debug.Log("VR Runtime: " + VrRuntime);
                 Debug.Log("VR Device: " + XRSettings.loadedDeviceName);
@@ -331,7 +331,7 @@ namespace DalvaRen
                 rtObj = RtCam.transform.GetChild(0).gameObject;
                 rtObj.GetComponent<MeshRenderer>().material.mainTexture = renderTexture;
                 // The quad showing the texture is only shown without a headset.
-                rtObj.SetActive(SettingManager.Ins.VrRuntime == 0);
+                rtObj.SetActive(SettingManager.Ins.VrRuntime == (int)VRRuntime.None);
             }
         }
         void InitRTCam()
@@ -344,7 +344,7 @@ namespace DalvaRen
             RtCam.backgroundColor = Color.black;
             RtCam.GetComponent<Camera>().fieldOfView = Camera.main.fieldOfView;
             RtCam.gameObject.SetActive(true);
-            if (SettingManager.Ins.VrRuntime > 0)
+            if (SettingManager.Ins.VrRuntime > (int)VRRuntime.None)
             {
                 // In VR the extra camera draws every layer; on a flat screen only the UI and the
                 // quad on layer RT.
@@ -387,7 +387,7 @@ namespace DalvaRen
         }
         void AdjustMirrorMode()
         {
-            if(SettingManager.Ins.VrRuntime > 0)
+            if(SettingManager.Ins.VrRuntime > (int)VRRuntime.None)
             {
                 if (SettingManager.Ins.Mirroring)
                 {
@@ -467,7 +467,7 @@ namespace DalvaRen
 
         public void On_Pinch(Gesture gesture)
         {
-            if (VrRuntime == 0 && !gesture.isOverGui && Engine.Ins.IsRunning)
+            if (VrRuntime == (int)VRRuntime.None && !gesture.isOverGui && Engine.Ins.IsRunning)
             {
                 // Pinch only zooms without a headset, off the UI and while running.
                 float zoom = Time.deltaTime * gesture.deltaPinch;
@@ -497,7 +497,7 @@ namespace DalvaRen
                 {
                     MainCam.backgroundColor = PaletteManager.bgColor;
                 }
-                if (SettingManager.Ins.VrRuntime == 0)
+                if (SettingManager.Ins.VrRuntime == (int)VRRuntime.None)
                 {
                     // The texture quad shows only while running in texture mode; the render camera
                     // copies the main background so borders match.

@@ -68,7 +68,7 @@ namespace DalvaRen
             {
                 if (UnityThreadHelper.IsMainThread())
                 {
-                    if (VrRuntime > 0)
+                    if (VrRuntime > (int)VRRuntime.None)
                     {
 #pragma warning disable 0618
                         targetFramerate = UnityEngine.XR.XRDevice.refreshRate;
@@ -1101,12 +1101,12 @@ namespace DalvaRen
             // an event. The user's choice matters only without VR.
             get
             {
-                if (VrRuntime != 0) return true;
+                if (VrRuntime != (int)VRRuntime.None) return true;
                 return skipFrame;
             }
             set
             {
-                if (VrRuntime != 0)
+                if (VrRuntime != (int)VRRuntime.None)
                 {
                     skipFrame = true;
                     return;

@@ -184,15 +184,15 @@ namespace DalvaRen.UI
         {
             if (normalRaycaster != null)
             {
-                normalRaycaster.enabled = (VrRuntime == 0);
+                normalRaycaster.enabled = (VrRuntime == (int)VRRuntime.None);
             }
 
             if (curvedRaycaster != null)
             {
-                curvedRaycaster.enabled = (VrRuntime != 0);
+                curvedRaycaster.enabled = (VrRuntime != (int)VRRuntime.None);
             }
 
-            transform.localPosition = VrRuntime == 0 ? new Vector3(0, 0, 1.55f) : new Vector3(0, 0, 2.0f);
+            transform.localPosition = VrRuntime == (int)VRRuntime.None ? new Vector3(0, 0, 1.55f) : new Vector3(0, 0, 2.0f);
         }
 
         private void OnLongTap(Gesture ges)
@@ -322,7 +322,7 @@ namespace DalvaRen.UI
         /// </summary>
         void FlashAndRunGame()
         {
-            bool leftPanel = (VrRuntime == 0);
+            bool leftPanel = (VrRuntime == (int)VRRuntime.None);
             DisableMenuHotkey();
             browser.Show(FileBrowser.Type.OPEN, "nes|zip",
                 (path) =>
@@ -428,7 +428,7 @@ namespace DalvaRen.UI
             video.gameObject.SetActive(isRunning);
             ui.SetActive(!isRunning);
             // Under runtime 2 the pointer shows only while the headset app has input focus.
-            UIPointer?.SetActive(!isRunning && (VrRuntime != 2 || OVRPlugin.hasInputFocus));
+            UIPointer?.SetActive(!isRunning && (VrRuntime != (int)VRRuntime.Oculus || OVRPlugin.hasInputFocus));
             currentGameImage.transform.parent.gameObject.SetActive(!engine.IsStopped);
             progressbar.gameObject.SetActive(engine.IsLoading);
             if (engine.IsLoading)

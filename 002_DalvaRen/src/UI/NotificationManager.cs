@@ -66,7 +66,7 @@ namespace DalvaRen.UI
         {
             Ins = this;
             SettingManager.Ins.PropertyChanged += OnSettingChanged;
-            if (SettingManager.Ins.VrRuntime > 0)
+            if (SettingManager.Ins.VrRuntime > (int)VRRuntime.None)
             {
                 transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
                 ((RectTransform)transform).localPosition = new Vector3(0, 0, -566);

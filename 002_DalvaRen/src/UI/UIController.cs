@@ -87,7 +87,7 @@ public class UIController : MonoBehaviour {
     Vector3 localPos;
     // Runtime 0 means desktop: the canvas scales with the screen and sits 5 units out. Otherwise
     // the canvas uses a fixed 0.8 pixel scale, sits 0.6 units from the eye and the menu is raised.
-    if (SettingManager.Ins.VrRuntime == 0){
+    if (SettingManager.Ins.VrRuntime == (int)VRRuntime.None){
       canvas.planeDistance = 5f;
       scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
       localPos = mainUI.localPosition;

@@ -26,7 +26,7 @@ public class VRDraggableHandle : MonoBehaviour, IDragHandler {
   private void OnSettingChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args){
     if (args.PropertyName == "VrRuntimeId"){
         Misc.RunInMainThread(()=>{
-          if (SettingManager.Ins.VrRuntime == 0){
+          if (SettingManager.Ins.VrRuntime == (int)VRRuntime.None){
             transform.localPosition = Vector3.zero;
           }else{
             // In VR the handle goes to a fixed offset; on desktop it goes back to the origin.

@@ -302,14 +302,14 @@ namespace DalvaRen.UI
         {
             // Runtime 0 means no VR: the VR-only controls are hidden and the desktop-only ones are
             // shown. Runtime 1 shows the steam binding help and runtime 2 the oculus one.
-            mirror.gameObject.SetActive(SettingManager.Ins.VrRuntime != 0);
-            controlMethod.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime != 0);
-            scale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime != 0);
-            oculusHardBinding.SetActive(SettingManager.Ins.VrRuntime == 2);
-            steamHardBinding.SetActive(SettingManager.Ins.VrRuntime == 1);
-            helpVR.SetActive(SettingManager.Ins.VrRuntime != 0);
-            helpNoVR.SetActive(SettingManager.Ins.VrRuntime == 0);
-            shadow.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0);
+            mirror.gameObject.SetActive(SettingManager.Ins.VrRuntime != (int)VRRuntime.None);
+            controlMethod.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime != (int)VRRuntime.None);
+            scale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime != (int)VRRuntime.None);
+            oculusHardBinding.SetActive(SettingManager.Ins.VrRuntime == (int)VRRuntime.Oculus);
+            steamHardBinding.SetActive(SettingManager.Ins.VrRuntime == (int)VRRuntime.OpenVR);
+            helpVR.SetActive(SettingManager.Ins.VrRuntime != (int)VRRuntime.None);
+            helpNoVR.SetActive(SettingManager.Ins.VrRuntime == (int)VRRuntime.None);
+            shadow.gameObject.SetActive(SettingManager.Ins.VrRuntime == (int)VRRuntime.None);
             // The render method choice is offered only on Linux and macOS, editor or player.
             if (Application.platform == RuntimePlatform.LinuxEditor
                 || Application.platform == RuntimePlatform.LinuxPlayer
@@ -323,9 +323,9 @@ namespace DalvaRen.UI
                 renderMethod.transform.parent.gameObject.SetActive(false);
             }
             // Resolution scale applies only without VR and with render method 1.
-            resScale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0 && SettingManager.Ins.RenderMethod == 1);
-            frameRate.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0);
-            skipFrame.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0);
+            resScale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == (int)VRRuntime.None && SettingManager.Ins.RenderMethod == 1);
+            frameRate.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == (int)VRRuntime.None);
+            skipFrame.gameObject.SetActive(SettingManager.Ins.VrRuntime == (int)VRRuntime.None);
             
             // Rebuilt at once so the layout does not keep gaps from rows hidden or shown above.
             LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponent<RectTransform>());
@@ -539,7 +539,7 @@ namespace DalvaRen.UI
         {
             SettingManager.Ins.RenderMethod = value;
             // Same rule as AdjustRuntime.
-            resScale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == 0 && SettingManager.Ins.RenderMethod ==1);
+            resScale.transform.parent.gameObject.SetActive(SettingManager.Ins.VrRuntime == (int)VRRuntime.None && SettingManager.Ins.RenderMethod ==1);
 
             AudioManager.Ins.FireEvent(SoundEvent.ItemSelect);
             LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponent<RectTransform>());

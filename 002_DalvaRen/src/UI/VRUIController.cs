@@ -238,7 +238,7 @@ namespace DalvaRen.UI
             VrRuntimeChanged();
 
             FindObjectOfType<VRSettingController>()?.AdjustRuntime();
-            if (VrRuntime == 0)
+            if (VrRuntime == (int)VRRuntime.None)
             {
                 gameObject.AddComponent<UIScaler>();
             }
@@ -327,11 +327,11 @@ namespace DalvaRen.UI
         /// </summary>
         void VrRuntimeChanged()
         {
-            transform.localPosition = SettingManager.Ins.VrRuntime == 0 ?
+            transform.localPosition = SettingManager.Ins.VrRuntime == (int)VRRuntime.None ?
                 new Vector3(0f, 0f, 1.4f) : new Vector3(0f, 0f, 2.6f);
-            CurvedUIEventSystem.instance.pixelDragThreshold = SettingManager.Ins.VrRuntime == 0 ? 5 : VRPixelDragThreshold;
+            CurvedUIEventSystem.instance.pixelDragThreshold = SettingManager.Ins.VrRuntime == (int)VRRuntime.None ? 5 : VRPixelDragThreshold;
 
-            if (VrRuntime == 0)
+            if (VrRuntime == (int)VRRuntime.None)
             {
 				// The unused raycaster is only disabled, so a later runtime change can enable it
 				// again; one is left to handle pointer hits.
@@ -344,7 +344,7 @@ namespace DalvaRen.UI
                 curvedRaycaster.enabled = true;
             }
 
-            uiSetting.Angle = VrRuntime == 0 ? 0 : 120;
+            uiSetting.Angle = VrRuntime == (int)VRRuntime.None ? 0 : 120;
             FindObjectOfType<CurvedUIInputModule>().EventCamera = Camera.main;
         }
         /// <summary>
@@ -354,14 +354,14 @@ namespace DalvaRen.UI
         /// </summary>
         void SetControlMethod()
         {
-            if (VrRuntime > 0)
+            if (VrRuntime > (int)VRRuntime.None)
             {
                 if (SettingManager.Ins.ControlMethod == 0)
                 {
                     gaze.SetActive(false);
                     laserBeam.SetActive(true);
                     UIPointer = laserBeam;
-					if(VrRuntime == 2)
+					if(VrRuntime == (int)VRRuntime.Oculus)
 					{
 						CurvedUIInputModule.ControlMethod = CurvedUIInputModule.CUIControlMethod.OCULUSVR;
 					}
@@ -443,7 +443,7 @@ namespace DalvaRen.UI
         public void ImportSS(Game _game)
         {
             // On the desktop runtime the file browser opens as the left panel.
-            bool leftPanel = VrRuntime == 0;
+            bool leftPanel = VrRuntime == (int)VRRuntime.None;
             AudioManager.Ins.FireEvent(SoundEvent.ItemSelect);
             // Menu hotkeys stay off while the file browser is open. Both the accept and the cancel
             // callback turn them back on.
@@ -508,7 +508,7 @@ namespace DalvaRen.UI
         }
         public void AddGameProfile()
         {
-            bool leftPanel = VrRuntime == 0;
+            bool leftPanel = VrRuntime == (int)VRRuntime.None;
             AudioManager.Ins.FireEvent(SoundEvent.ItemSelect);
             DisableMenuHotkey();
             browser.Show(FileBrowser.Type.OPEN, "3dn", path => {
@@ -588,7 +588,7 @@ namespace DalvaRen.UI
         }
         void FlashAndRunGame()
         {
-            bool leftPanel = VrRuntime == 0;
+            bool leftPanel = VrRuntime == (int)VRRuntime.None;
             DisableMenuHotkey();
             // The chosen ROM path is stored in the profile and saved before the game starts.
             browser.Show(FileBrowser.Type.OPEN, "nes|zip|7z",
@@ -666,7 +666,7 @@ namespace DalvaRen.UI
         }
         bool LeftTriggerDown()
         {
-            if (VrRuntime == 1)
+            if (VrRuntime == (int)VRRuntime.OpenVR)
             {
                 if (Valve.VR.SteamVR_Actions.default_InteractUI?.GetState(Valve.VR.SteamVR_Input_Sources.LeftHand) ?? false)
                     return true;
@@ -723,7 +723,7 @@ namespace DalvaRen.UI
             ui.SetActive(!running);
 
             // The pointer is shown only in the menu and never on runtime 2.
-            UIPointer?.SetActive(!running & !(VrRuntime == 2));
+            UIPointer?.SetActive(!running & !(VrRuntime == (int)VRRuntime.Oculus));
             currentGameSS.transform.parent.gameObject.SetActive(!engine.IsStopped);
             progressbar.gameObject.SetActive(engine.IsLoading);
             if (engine.IsLoading)
