@@ -78,9 +78,9 @@ namespace DalvaRen
     public interface ICore
     {
         string Name { get; }
-        void SetInputStateCallback(InputStateCallback t);
-        void SetMousePosCallback(MousePosCallback t);
-        void SetRenderVideoCallback(RenderVideoCallback t);
+        void SetInputStateCallback(InputStateCallback callback);
+        void SetMousePosCallback(MousePosCallback callback);
+        void SetRenderVideoCallback(RenderVideoCallback callback);
         void GetVideoInfo(ref VideoInfo info);
         void Init();
         void DeInit();
@@ -93,10 +93,10 @@ namespace DalvaRen
         bool LoadRom(byte[] data, string romName, out TVType region);
         void CloseRom();
         void SetInputType(InputType port1, InputType port2);
-        byte PeekMemory(ushort add);
-        void WriteMemory(ushort add, byte value);
+        byte PeekMemory(ushort address);
+        void WriteMemory(ushort address, byte value);
         byte[] SaveState();
-        int LoadState(byte[] stream, out string romName, long index = 0);
+        int LoadState(byte[] data, out string romName, long index = 0);
     }
 
     public enum InputType

@@ -65,19 +65,19 @@ namespace DalvaRen.DefaultCore
             CloseRom();
         }
 
-        public void SetInputStateCallback(InputStateCallback t)
+        public void SetInputStateCallback(InputStateCallback callback)
         {
-            inputState = t;
+            inputState = callback;
         }
 
-        public void SetMousePosCallback(MousePosCallback t)
+        public void SetMousePosCallback(MousePosCallback callback)
         {
-            input.mousePosCallback = t;
+            input.mousePosCallback = callback;
         }
 
-        public void SetRenderVideoCallback(RenderVideoCallback t)
+        public void SetRenderVideoCallback(RenderVideoCallback callback)
         {
-            renderVideo = t;
+            renderVideo = callback;
         }
 
         public void GetVideoInfo(ref VideoInfo info)
@@ -230,14 +230,14 @@ namespace DalvaRen.DefaultCore
             apu.ClearBuffer();
         }
 
-        public byte PeekMemory(ushort add)
+        public byte PeekMemory(ushort address)
         {
-            return bus.PeekMemory8(add);
+            return bus.PeekMemory8(address);
         }
 
-        public void WriteMemory(ushort add, byte value)
+        public void WriteMemory(ushort address, byte value)
         {
-            bus.WriteMemory8(add, value);
+            bus.WriteMemory8(address, value);
         }
 
         /// <summary>
@@ -273,9 +273,9 @@ namespace DalvaRen.DefaultCore
             }
         }
 
-        public int LoadState(byte[] stream, out string romName, long index = 0)
+        public int LoadState(byte[] data, out string romName, long index = 0)
         {
-            using (var ms = new MemoryStream(stream))
+            using (var ms = new MemoryStream(data))
             using (var r = new BinaryReader(ms))
             {
                 ms.Position = index;
