@@ -105,8 +105,8 @@ namespace DalvaRen.DefaultCore
             // subclass switching.
             for (uint i = 0; i < 8; i++)
             {
-                chr_rom_page[i] = new IntPtr(((IntPtr)cartrige.chr_rom).ToInt64() + (i << 10));
-                prg_rom_page[i] = new IntPtr(((IntPtr)cartrige.prg_rom).ToInt64() + (i << 12));
+                chr_rom_page[i] = new IntPtr(cartrige.chr_rom.ToInt64() + (i << 10));
+                prg_rom_page[i] = new IntPtr(cartrige.prg_rom.ToInt64() + (i << 12));
             }
             // A single 16K PRG bank is mirrored into both halves of $8000-$FFFF.
             if (cartrige.prg_rom_pages == 1)
@@ -130,18 +130,18 @@ namespace DalvaRen.DefaultCore
             // at another address.
             writer.Write(irq_pending);
             for(int i=0; i<prg_rom_page.Length; i++)
-                writer.Write(prg_rom_page[i].ToInt64() - ((IntPtr)cartrige.prg_rom).ToInt64());
+                writer.Write(prg_rom_page[i].ToInt64() - cartrige.prg_rom.ToInt64());
             for(int i=0; i<chr_rom_page.Length; i++)
-                writer.Write(chr_rom_page[i].ToInt64() - ((IntPtr)cartrige.chr_rom).ToInt64());
+                writer.Write(chr_rom_page[i].ToInt64() - cartrige.chr_rom.ToInt64());
         }
 
         public virtual void LoadState(BinaryReader reader)
         {
             irq_pending = reader.ReadBoolean();
             for(int i=0; i<prg_rom_page.Length; i++)
-                prg_rom_page[i]= PageAt((IntPtr)cartrige.prg_rom, reader.ReadInt64(), cartrige.prg_roms_4Kpages, 12);
+                prg_rom_page[i]= PageAt(cartrige.prg_rom, reader.ReadInt64(), cartrige.prg_roms_4Kpages, 12);
             for(int i=0; i<chr_rom_page.Length; i++)
-                chr_rom_page[i]= PageAt((IntPtr)cartrige.chr_rom, reader.ReadInt64(), cartrige.chr_1Kpages, 10);
+                chr_rom_page[i]= PageAt(cartrige.chr_rom, reader.ReadInt64(), cartrige.chr_1Kpages, 10);
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace DalvaRen.DefaultCore
             // later slots unchanged.
             for (int i = 0; i < 8 && i < (cartrige.prg_roms_4Kpages - start); i++)
             {
-                prg_rom_page[i] = new IntPtr(((IntPtr)cartrige.prg_rom).ToInt64() + ((start + i) << 12));
+                prg_rom_page[i] = new IntPtr(cartrige.prg_rom.ToInt64() + ((start + i) << 12));
             }
         }
 
@@ -179,7 +179,7 @@ namespace DalvaRen.DefaultCore
             for (int i = 0; i < 4 && i < (cartrige.prg_roms_4Kpages - start); i++)
             {
                 // area picks the half of PRG space: 0 is $8000, 1 is $C000.
-                prg_rom_page[(area << 2) | i] = new IntPtr(((IntPtr)cartrige.prg_rom).ToInt64() + ((start + i) << 12));
+                prg_rom_page[(area << 2) | i] = new IntPtr(cartrige.prg_rom.ToInt64() + ((start + i) << 12));
             }
         }
 
@@ -190,7 +190,7 @@ namespace DalvaRen.DefaultCore
             start &= cartrige.prg_roms_4Kpages - 1;
             for (int i = 0; i < 2 && i < (cartrige.prg_roms_4Kpages - start); i++)
             {
-                prg_rom_page[(area << 1) | i] = new IntPtr(((IntPtr)cartrige.prg_rom).ToInt64() + ((start + i) << 12));
+                prg_rom_page[(area << 1) | i] = new IntPtr(cartrige.prg_rom.ToInt64() + ((start + i) << 12));
             }
         }
 
@@ -203,7 +203,7 @@ namespace DalvaRen.DefaultCore
             start &= cartrige.chr_1Kpages - 1;
             for (int i = 0; i < 8 && i < (cartrige.chr_1Kpages - start); i++)
             {
-                chr_rom_page[i] = new IntPtr(((IntPtr)cartrige.chr_rom).ToInt64() + ((start + i) << 10));
+                chr_rom_page[i] = new IntPtr(cartrige.chr_rom.ToInt64() + ((start + i) << 10));
             }
         }
 
@@ -215,7 +215,7 @@ namespace DalvaRen.DefaultCore
 
             for (int i = 0; i < 4 && i < (cartrige.chr_1Kpages - start); i++)
             {
-                chr_rom_page[(area << 2) | i] = new IntPtr(((IntPtr)cartrige.chr_rom).ToInt64() + ((start + i) << 10));
+                chr_rom_page[(area << 2) | i] = new IntPtr(cartrige.chr_rom.ToInt64() + ((start + i) << 10));
             }
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -225,7 +225,7 @@ namespace DalvaRen.DefaultCore
             start &= cartrige.chr_1Kpages - 1;
             for (int i = 0; i < 2 && i < (cartrige.chr_1Kpages - start); i++)
             {
-                chr_rom_page[(area << 1) | i] = new IntPtr(((IntPtr)cartrige.chr_rom).ToInt64() + ((start + i) << 10));
+                chr_rom_page[(area << 1) | i] = new IntPtr(cartrige.chr_rom.ToInt64() + ((start + i) << 10));
             }
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -233,7 +233,7 @@ namespace DalvaRen.DefaultCore
         {
             // A 1K bank needs no shift; the value is only wrapped to the CHR page count.
             start &= cartrige.chr_1Kpages - 1;
-            chr_rom_page[area] = new IntPtr(((IntPtr)cartrige.chr_rom).ToInt64() + (start << 10));
+            chr_rom_page[area] = new IntPtr(cartrige.chr_rom.ToInt64() + (start << 10));
         }
     }
 }
