@@ -507,7 +507,7 @@ namespace DalvaRen.DefaultCore
                 // pc already points past the offset byte, and the sbyte cast sign-extends, so the
                 // reach is -128 to +127 from the next instruction. For example, pc 0x80F0 with
                 // offset 0x20 gives 0x8110.
-                var pc_next = (int)(pc + (sbyte)arg1);//pc + (-or+)(-128 to 128 as 8 bit)
+                var pc_next = pc + (sbyte)arg1;//pc + (-or+)(-128 to 128 as 8 bit)
                 // A taken branch into another page costs 3 more units. In the example above,
                 // 0x80F0 and 0x8110 differ in the high byte, so the total is 6 + 3 + 3 = 12.
                 if ((pc ^ pc_next) > 0xff)
@@ -526,7 +526,7 @@ namespace DalvaRen.DefaultCore
             this.arg1 = this.FetchByte(); // fetch next path in branch
             if (this.cFlag)//Carry, BCS = cFlag true
             {
-                var pc_next = (int)(this.pc + (sbyte)arg1);
+                var pc_next = this.pc + (sbyte)arg1;
                 if ((this.pc ^ pc_next) > 0xff)
                     this.cycle += 3;
                 this.pc = (ushort)pc_next;
@@ -542,7 +542,7 @@ namespace DalvaRen.DefaultCore
             arg1 = FetchByte();
             if (zFlag)
             {
-                var pc_next = (int)(pc + (sbyte)arg1);
+                var pc_next = pc + (sbyte)arg1;
                 if ((pc ^ pc_next) > 0xff)
                     cycle += 3;
                 pc = (ushort)pc_next;
@@ -587,7 +587,7 @@ namespace DalvaRen.DefaultCore
             arg1 = FetchByte();
             if (sFlag)//Sign flag, BMI = true
             {
-                var pc_next = (int)(pc + (sbyte)arg1);
+                var pc_next = pc + (sbyte)arg1;
                 if ((pc ^ pc_next) > 0xff)
                     cycle += 3;
                 pc = (ushort)pc_next;
@@ -603,7 +603,7 @@ namespace DalvaRen.DefaultCore
             arg1 = FetchByte();
             if (!zFlag)//zFlag is opposite of BEQ so ! added
             {
-                var pc_next = (int)(pc + (sbyte)arg1);
+                var pc_next = pc + (sbyte)arg1;
                 if ((pc ^ pc_next) > 0xff)
                     cycle += 3;
                 pc = (ushort)(pc_next);
@@ -620,7 +620,7 @@ namespace DalvaRen.DefaultCore
             arg1 = FetchByte();
             if (!sFlag)//!sFlag simply opposite of BMI
             {
-                var pc_next = (int)(pc + (sbyte)arg1);
+                var pc_next = pc + (sbyte)arg1;
                 if ((pc ^ pc_next) > 0xff)
                     cycle += 3;
                 pc = (ushort)pc_next;
@@ -654,7 +654,7 @@ namespace DalvaRen.DefaultCore
             this.arg1 = this.FetchByte(); // fetch next path in branch
             if (!this.oFlag)//Overflow CLEAR, BVC = off
             {
-                var pc_next = (int)(this.pc + (sbyte)arg1);
+                var pc_next = this.pc + (sbyte)arg1;
                 if ((this.pc ^ pc_next) > 0xff)
                     this.cycle += 3;
                 this.pc = (ushort)pc_next;
@@ -671,7 +671,7 @@ namespace DalvaRen.DefaultCore
             this.arg1 = this.FetchByte(); // fetch next path in branch
             if (this.oFlag)//Overflow SET, BVS = on
             {
-                var pc_next = (int)(this.pc + (sbyte)arg1);
+                var pc_next = this.pc + (sbyte)arg1;
                 if ((this.pc ^ pc_next) > 0xff)
                     this.cycle += 3;
                 this.pc = (ushort)pc_next;
