@@ -401,9 +401,7 @@ namespace DalvaRen.DefaultCore
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public byte SpriteRam_IO_Register_Read()
         {
-            byte data =spriteRam[spriteRamAddress];
-
-            return data;
+            return spriteRam[spriteRamAddress];
         }
 
         void ReadRawTile(int address,out long low, out long high)
