@@ -58,7 +58,7 @@ namespace DalvaRen.DefaultCore
         public bool noSpriteClipping, backgroundVisible, spritesVisible;
         public int ppuColor; // 0 = Normal; 1 = Emphasize Red; 2 = Emphasize Green; 3 = Emphasize Blue
 
-        int[] spriteIndex = new int[64];
+        int[] spriteIndex = new int[SPRITE_COUNT];
 
         long hitTime;
 
@@ -489,7 +489,7 @@ namespace DalvaRen.DefaultCore
                             
                             // The index is row × 33 + position, matching the 33-column layout
                             // given by WIDTH.
-                            tile.index = ((currentScanline >> 3) * 33) + index;
+                            tile.index = ((currentScanline >> 3) * WIDTH) + index;
                             tile.isBg = true;
                             tile.hidden = false;
                             ReadRawTile(tileDataOffset, out tile.low, out tile.high);
@@ -530,7 +530,7 @@ namespace DalvaRen.DefaultCore
                 if (bus.cartrige.mapper == 9 || bus.cartrige.mapper == 10)
                 {
                     for (i = 0; i < 63; i++)
-                        for (j = i + 1; j < 64; j++)
+                        for (j = i + 1; j < SPRITE_COUNT; j++)
                         {
                             var i1 = spriteIndex[i];
                             var i2 = spriteIndex[j];
