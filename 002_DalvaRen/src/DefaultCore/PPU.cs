@@ -200,10 +200,10 @@ namespace DalvaRen.DefaultCore
             ppuAddressIncrement         = ((data & 0x04) == 0x04) ? _WIDTH : 1;
 
             // 0xff marks the value as unset after Reset, so only the first write decides
-            // ppuMaster. SPRITE_COUNT is 64 here, which tests bit 6 (0x40).
+            // ppuMaster, from bit 6 (0x40).
             if (ppuMaster == 0xff)
             {
-                if ((data & SPRITE_COUNT) == SPRITE_COUNT)
+                if ((data & 0x40) == 0x40)
                 {
                     ppuMaster = 0;
                 } 
@@ -240,7 +240,7 @@ namespace DalvaRen.DefaultCore
             // does not rerun until scanline 0.
             if (bus.cpu.cycle >= hitTime)
             {
-                data |= SPRITE_COUNT;
+                data |= 0x40;
                 hitTime = long.MaxValue - 1;
             }
 
