@@ -536,14 +536,14 @@ namespace DalvaRen.DefaultCore
                             var i2 = spriteIndex[j];
 
                             var spi = spriteRam[i1 << 2] + 1;
-                            var x1 = spi & segmentMask;
-                            var v1 = spriteRam[(i1 << 2) | 3];
+                            var row1 = spi & segmentMask;
+                            var x1 = spriteRam[(i1 << 2) | 3];
 
                             spi = spriteRam[i2 << 2] + 1;
-                            var x2 = spi & segmentMask;
-                            var v2 = spriteRam[(i2 << 2) | 3];
+                            var row2 = spi & segmentMask;
+                            var x2 = spriteRam[(i2 << 2) | 3];
 
-                            if ((x1 > x2) || (x1 == x2 && v1 > v2))
+                            if ((row1 > row2) || (row1 == row2 && x1 > x2))
                             {
                                 spriteIndex[i] = i2;
                                 spriteIndex[j] = i1;
