@@ -172,12 +172,12 @@ namespace DalvaRen.DefaultCore
             // Both bytes of the pointer stay in zero page. A pointer at 0xFF takes its high byte
             // from 0x00.
             var addr = (ushort)(bus.ReadMemory8(arg1) | (bus.ReadMemory8((ushort)((arg1 + 1) & 0xff))) << 8);
-            var data = (ushort)(addr + yReg);
+            var target = (ushort)(addr + yReg);
             // This tests only bit 8, which is the carry out of the low byte. It flags the same
             // page crossings as the XOR test in AbsoluteX, except for wrapping past 0xFFFF.
-            if (check_page && (((addr ^ data) & 0x100) > 0))
+            if (check_page && (((addr ^ target) & 0x100) > 0))
                 cycle += 3;
-            return bus.ReadMemory8(data);
+            return bus.ReadMemory8(target);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -228,8 +228,8 @@ namespace DalvaRen.DefaultCore
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public byte IndirectYWrite(byte data)
         {
-            ushort x = (ushort)(bus.ReadMemory8(arg1) | (bus.ReadMemory8((ushort)((arg1 + 1) & 0xff))) << 8);
-            return bus.WriteMemory8((ushort)(x + yReg), data);
+            ushort addr = (ushort)(bus.ReadMemory8(arg1) | (bus.ReadMemory8((ushort)((arg1 + 1) & 0xff))) << 8);
+            return bus.WriteMemory8((ushort)(addr + yReg), data);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -1602,12 +1602,12 @@ namespace DalvaRen.DefaultCore
             // For example, A=0x05, value 0x03, carry set gives 0x05 + 0xFC + 1 = 0x102, so A=0x02
             // and carry is set. With carry clear the result is 0x01.
             value ^= 0xff;
-            long x = aReg + value + (cFlag ? 1 : 0);
-            cFlag = x > 0xff;
+            long res = aReg + value + (cFlag ? 1 : 0);
+            cFlag = res > 0xff;
             // value already holds the complement here, so this is the ADC overflow rule applied to
             // the inverted operand.
-            oFlag = ((x ^ aReg) & (x ^ value) & 0x80) != 0;
-            aReg = (byte)x;
+            oFlag = ((res ^ aReg) & (res ^ value) & 0x80) != 0;
+            aReg = (byte)res;
             zFlag = (aReg == 0);
             sFlag = ((this.aReg & 0x80) == 0x80);
 
