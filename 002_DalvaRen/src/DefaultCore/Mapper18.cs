@@ -22,7 +22,7 @@ namespace DalvaRen.DefaultCore
         private Cpu cpu;
 
 
-        private byte[] x = new byte[22];
+        private byte[] regs = new byte[22];
 
 
         public Mapper18(Core core) : base(core) { cpu = core.cpu; }
@@ -33,109 +33,109 @@ namespace DalvaRen.DefaultCore
                 switch (address)
                 {
                     case 0x8000:
-                        x[0] = 0;
-                        x[0] = (byte)(data & 0x0F);
+                        regs[0] = 0;
+                        regs[0] = (byte)(data & 0x0F);
                         break;
                     case 0x8001:
-                        x[1] = 0;
+                        regs[1] = 0;
                         // Example: 0x05 written to 0x8000 then 0x03 to 0x8001 gives bank 0x35 for
                         // the first 8 KB program slot.
-                        x[1] = (byte)((data & 0x0F) << 4 | x[0]);
-                        Switch8kPrg(x[1], 0);
+                        regs[1] = (byte)((data & 0x0F) << 4 | regs[0]);
+                        Switch8kPrg(regs[1], 0);
                         break;
                     case 0x8002:
-                        x[2] = 0;
-                        x[2] = (byte)(data & 0x0F);
+                        regs[2] = 0;
+                        regs[2] = (byte)(data & 0x0F);
                         break;
                     case 0x8003:
-                        x[3] = 0;
-                        x[3] = (byte)((data & 0x0F) << 4 | x[2]);
-                        Switch8kPrg(x[3], 1);
+                        regs[3] = 0;
+                        regs[3] = (byte)((data & 0x0F) << 4 | regs[2]);
+                        Switch8kPrg(regs[3], 1);
                         break;
                     case 0x9000:
-                        x[4] = 0;
-                        x[4] = (byte)(data & 0x0F);
+                        regs[4] = 0;
+                        regs[4] = (byte)(data & 0x0F);
                         break;
                     case 0x9001:
-                        x[5] = 0;
-                        x[5] = (byte)((data & 0x0F) << 4 | x[4]);
-                        Switch8kPrg(x[5], 2);
+                        regs[5] = 0;
+                        regs[5] = (byte)((data & 0x0F) << 4 | regs[4]);
+                        Switch8kPrg(regs[5], 2);
                         break;
                     case 0x9002:
                         cartrige.save_ram_present = (data & 0x01) != 0;
                         bus.mem.isWRamDisable = !cartrige.save_ram_present;
                         break;
                     case 0xA000:
-                        x[11] &= (0xF0);
-                        x[11] |= (byte)((data & 0x0F));
+                        regs[11] &= (0xF0);
+                        regs[11] |= (byte)((data & 0x0F));
                         break;
                     case 0xA001:
-                        x[11] &= (0x0F);
-                        x[11] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[11], 0);
+                        regs[11] &= (0x0F);
+                        regs[11] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(regs[11], 0);
                         break;
                     case 0xA002:
-                        x[12] &= (0xF0);
-                        x[12] |= (byte)((data & 0x0F));
+                        regs[12] &= (0xF0);
+                        regs[12] |= (byte)((data & 0x0F));
                         break;
                     case 0xA003:
-                        x[12] &= (0x0F);
-                        x[12] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[12], 1);
+                        regs[12] &= (0x0F);
+                        regs[12] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(regs[12], 1);
                         break;
                     case 0xB000:
-                        x[13] &= (0xF0);
-                        x[13] |= (byte)((data & 0x0F));
+                        regs[13] &= (0xF0);
+                        regs[13] |= (byte)((data & 0x0F));
                         break;
                     case 0xB001:
-                        x[13] &= (0x0F);
-                        x[13] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[13], 2);
+                        regs[13] &= (0x0F);
+                        regs[13] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(regs[13], 2);
                         break;
                     case 0xB002:
-                        x[6] &= (0xF0);
-                        x[6] |= (byte)((data & 0x0F));
+                        regs[6] &= (0xF0);
+                        regs[6] |= (byte)((data & 0x0F));
                         break;
                     case 0xB003:
-                        x[6] &= (0x0F);
-                        x[6] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[6], 3);
+                        regs[6] &= (0x0F);
+                        regs[6] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(regs[6], 3);
                         break;
                     case 0xC000:
-                        x[7] &= (0xF0);
-                        x[7] |= (byte)((data & 0x0F));
+                        regs[7] &= (0xF0);
+                        regs[7] |= (byte)((data & 0x0F));
                         break;
                     case 0xC001:
-                        x[7] &= (0x0F);
-                        x[7] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[7], 4);
+                        regs[7] &= (0x0F);
+                        regs[7] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(regs[7], 4);
                         break;
                     case 0xC002:
-                        x[8] &= (0xF0);
-                        x[8] |= (byte)((data & 0x0F));
+                        regs[8] &= (0xF0);
+                        regs[8] |= (byte)((data & 0x0F));
                         break;
                     case 0xC003:
-                        x[8] &= (0x0F);
-                        x[8] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[8], 5);
+                        regs[8] &= (0x0F);
+                        regs[8] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(regs[8], 5);
                         break;
                     case 0xD000:
-                        x[9] &= (0xF0);
-                        x[9] |= (byte)((data & 0x0F));
+                        regs[9] &= (0xF0);
+                        regs[9] |= (byte)((data & 0x0F));
                         break;
                     case 0xD001:
-                        x[9] &= (0x0F);
-                        x[9] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[9], 6);
+                        regs[9] &= (0x0F);
+                        regs[9] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(regs[9], 6);
                         break;
                     case 0xD002:
-                        x[10] &= (0xF0);
-                        x[10] |= (byte)((data & 0x0F));
+                        regs[10] &= (0xF0);
+                        regs[10] |= (byte)((data & 0x0F));
                         break;
                     case 0xD003:
-                        x[10] &= (0x0F);
-                        x[10] |= (byte)((data & 0x0F) << 4);
-                        Switch1kChr(x[10], 7);
+                        regs[10] &= (0x0F);
+                        regs[10] |= (byte)((data & 0x0F) << 4);
+                        Switch1kChr(regs[10], 7);
                         break;
                     case 0xE000:
                         // The reload value is built one nibble per register; each write clears
@@ -175,8 +175,8 @@ namespace DalvaRen.DefaultCore
                     case 0xF002:
                         {
                             // The two low bits of the value pick the mirroring.
-                            int alt = data & 3;
-                            switch (alt)
+                            int mode = data & 3;
+                            switch (mode)
                             {
                                 case 0:
                                     cartrige.mirroring = MIRRORING.HORIZONTAL;
@@ -188,7 +188,7 @@ namespace DalvaRen.DefaultCore
                                 case 3:
                                 default:
                                     cartrige.mirroring = MIRRORING.ONE_SCREEN;
-                                    cartrige.mirroringBase = alt == 3 ? 0x2400 : 0x2000;
+                                    cartrige.mirroringBase = mode == 3 ? 0x2400 : 0x2000;
                                     break;
                             }
                         }
@@ -254,7 +254,7 @@ namespace DalvaRen.DefaultCore
             writer.Write(timer_irq_enabled);
             // The array is saved at full length, and LoadState reads the same length back, so the
             // two must keep the same field order and sizes.
-            writer.Write(x);
+            writer.Write(regs);
         }
 
         public override void LoadState(BinaryReader reader)
@@ -265,7 +265,7 @@ namespace DalvaRen.DefaultCore
             control = reader.ReadByte();
             irq_width = reader.ReadInt32();
             timer_irq_enabled = reader.ReadBoolean();
-            reader.Read(x, 0, x.Length);
+            reader.Read(regs, 0, regs.Length);
         }
 
 
