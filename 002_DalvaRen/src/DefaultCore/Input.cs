@@ -69,10 +69,10 @@ namespace DalvaRen.DefaultCore
         }
         public void InputWrite(byte data)
 	    {
-            bool _strobe = strobe;
+            bool oldStrobe = strobe;
             strobe = ((data & 1) == 1);
             // Button state is latched on the 1-to-0 edge of the strobe bit only.
-            if (_strobe && !strobe) UpdateState();
+            if (oldStrobe && !strobe) UpdateState();
 	    }
   }
 }

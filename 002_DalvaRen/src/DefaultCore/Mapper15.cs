@@ -12,8 +12,8 @@ namespace DalvaRen.DefaultCore
             {
                 byte start = (byte)(data & 0x3F); //low 6 bits
                 cartrige.mirroring = ((data & 0x40) != 0 ? MIRRORING.HORIZONTAL : MIRRORING.VERTICAL);
-                byte high2Bit = (byte)(data & 0x80); //high bit
-                high2Bit >>= 7;
+                byte highBit = (byte)(data & 0x80); //high bit
+                highBit >>= 7;
                 // Address bits 0-1 select the banking mode; data bit 6 sets mirroring in every
                 // mode.
                 switch (address & 0x03)
@@ -28,10 +28,10 @@ namespace DalvaRen.DefaultCore
                         break;
                     case 2:
                         // Bit 7 selects the 8K half of the 16K bank, mirrored into all four slots.
-                        Switch8kPrg(start*2+high2Bit, 0);
-                        Switch8kPrg(start*2+high2Bit, 1);
-                        Switch8kPrg(start*2+high2Bit, 2);
-                        Switch8kPrg(start*2+high2Bit, 3);
+                        Switch8kPrg(start*2+highBit, 0);
+                        Switch8kPrg(start*2+highBit, 1);
+                        Switch8kPrg(start*2+highBit, 2);
+                        Switch8kPrg(start*2+highBit, 3);
                         break;
                     case 3:
                         Switch16kPrg(start, 0);

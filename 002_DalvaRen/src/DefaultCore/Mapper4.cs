@@ -94,16 +94,16 @@ namespace DalvaRen.DefaultCore
                 case 0x8000:
                     // Banks are remapped only when a config bit actually changes, so rewriting the
                     // same select value costs nothing.
-                    int tmpChr = chrConfig, tmpPrg = prgConfig;
+                    int oldChrConfig = chrConfig, oldPrgConfig = prgConfig;
                     bankSelect = (data & 0x7);
                     prgConfig = (data & 0x40) >> 6;
                     chrConfig = (data & 0x80) >> 7;
 
                     //changing chr_config?
-                    if (tmpChr != chrConfig)
+                    if (oldChrConfig != chrConfig)
                         UpdateChr();
                     //changing prg_config?
-                    if (tmpPrg != prgConfig)
+                    if (oldPrgConfig != prgConfig)
                         UpdatePrg();
                     break;
                 case 0x8001:
