@@ -172,12 +172,12 @@ namespace DalvaRen.DefaultCore
             // Both bytes of the pointer stay in zero page. A pointer at 0xFF takes its high byte
             // from 0x00.
             var addr = (ushort)(bus.ReadMemory8(arg1) | (bus.ReadMemory8((ushort)((arg1 + 1) & 0xff))) << 8);
-            var data = (ushort)(addr + yReg);
+            var target = (ushort)(addr + yReg);
             // This tests only bit 8, which is the carry out of the low byte. It flags the same
             // page crossings as the XOR test in AbsoluteX, except for wrapping past 0xFFFF.
-            if (check_page && (((addr ^ data) & 0x100) > 0))
+            if (check_page && (((addr ^ target) & 0x100) > 0))
                 cycle += 3;
-            return bus.ReadMemory8(data);
+            return bus.ReadMemory8(target);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -228,8 +228,8 @@ namespace DalvaRen.DefaultCore
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public byte IndirectYWrite(byte data)
         {
-            ushort x = (ushort)(bus.ReadMemory8(arg1) | (bus.ReadMemory8((ushort)((arg1 + 1) & 0xff))) << 8);
-            return bus.WriteMemory8((ushort)(x + yReg), data);
+            ushort addr = (ushort)(bus.ReadMemory8(arg1) | (bus.ReadMemory8((ushort)((arg1 + 1) & 0xff))) << 8);
+            return bus.WriteMemory8((ushort)(addr + yReg), data);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -507,7 +507,7 @@ namespace DalvaRen.DefaultCore
                 // pc already points past the offset byte, and the sbyte cast sign-extends, so the
                 // reach is -128 to +127 from the next instruction. For example, pc 0x80F0 with
                 // offset 0x20 gives 0x8110.
-                var pc_next = (int)(pc + (sbyte)arg1);//pc + (-or+)(-128 to 128 as 8 bit)
+                var pc_next = pc + (sbyte)arg1;//pc + (-or+)(-128 to 128 as 8 bit)
                 // A taken branch into another page costs 3 more units. In the example above,
                 // 0x80F0 and 0x8110 differ in the high byte, so the total is 6 + 3 + 3 = 12.
                 if ((pc ^ pc_next) > 0xff)
@@ -526,7 +526,7 @@ namespace DalvaRen.DefaultCore
             this.arg1 = this.FetchByte(); // fetch next path in branch
             if (this.cFlag)//Carry, BCS = cFlag true
             {
-                var pc_next = (int)(this.pc + (sbyte)arg1);
+                var pc_next = this.pc + (sbyte)arg1;
                 if ((this.pc ^ pc_next) > 0xff)
                     this.cycle += 3;
                 this.pc = (ushort)pc_next;
@@ -542,7 +542,7 @@ namespace DalvaRen.DefaultCore
             arg1 = FetchByte();
             if (zFlag)
             {
-                var pc_next = (int)(pc + (sbyte)arg1);
+                var pc_next = pc + (sbyte)arg1;
                 if ((pc ^ pc_next) > 0xff)
                     cycle += 3;
                 pc = (ushort)pc_next;
@@ -587,7 +587,7 @@ namespace DalvaRen.DefaultCore
             arg1 = FetchByte();
             if (sFlag)//Sign flag, BMI = true
             {
-                var pc_next = (int)(pc + (sbyte)arg1);
+                var pc_next = pc + (sbyte)arg1;
                 if ((pc ^ pc_next) > 0xff)
                     cycle += 3;
                 pc = (ushort)pc_next;
@@ -603,7 +603,7 @@ namespace DalvaRen.DefaultCore
             arg1 = FetchByte();
             if (!zFlag)//zFlag is opposite of BEQ so ! added
             {
-                var pc_next = (int)(pc + (sbyte)arg1);
+                var pc_next = pc + (sbyte)arg1;
                 if ((pc ^ pc_next) > 0xff)
                     cycle += 3;
                 pc = (ushort)(pc_next);
@@ -620,7 +620,7 @@ namespace DalvaRen.DefaultCore
             arg1 = FetchByte();
             if (!sFlag)//!sFlag simply opposite of BMI
             {
-                var pc_next = (int)(pc + (sbyte)arg1);
+                var pc_next = pc + (sbyte)arg1;
                 if ((pc ^ pc_next) > 0xff)
                     cycle += 3;
                 pc = (ushort)pc_next;
@@ -654,7 +654,7 @@ namespace DalvaRen.DefaultCore
             this.arg1 = this.FetchByte(); // fetch next path in branch
             if (!this.oFlag)//Overflow CLEAR, BVC = off
             {
-                var pc_next = (int)(this.pc + (sbyte)arg1);
+                var pc_next = this.pc + (sbyte)arg1;
                 if ((this.pc ^ pc_next) > 0xff)
                     this.cycle += 3;
                 this.pc = (ushort)pc_next;
@@ -671,7 +671,7 @@ namespace DalvaRen.DefaultCore
             this.arg1 = this.FetchByte(); // fetch next path in branch
             if (this.oFlag)//Overflow SET, BVS = on
             {
-                var pc_next = (int)(this.pc + (sbyte)arg1);
+                var pc_next = this.pc + (sbyte)arg1;
                 if ((this.pc ^ pc_next) > 0xff)
                     this.cycle += 3;
                 this.pc = (ushort)pc_next;
@@ -1602,12 +1602,12 @@ namespace DalvaRen.DefaultCore
             // For example, A=0x05, value 0x03, carry set gives 0x05 + 0xFC + 1 = 0x102, so A=0x02
             // and carry is set. With carry clear the result is 0x01.
             value ^= 0xff;
-            long x = aReg + value + (cFlag ? 1 : 0);
-            cFlag = x > 0xff;
+            long res = aReg + value + (cFlag ? 1 : 0);
+            cFlag = res > 0xff;
             // value already holds the complement here, so this is the ADC overflow rule applied to
             // the inverted operand.
-            oFlag = ((x ^ aReg) & (x ^ value) & 0x80) != 0;
-            aReg = (byte)x;
+            oFlag = ((res ^ aReg) & (res ^ value) & 0x80) != 0;
+            aReg = (byte)res;
             zFlag = (aReg == 0);
             sFlag = ((this.aReg & 0x80) == 0x80);
 

@@ -58,7 +58,7 @@ namespace DalvaRen.DefaultCore
         public bool noSpriteClipping, backgroundVisible, spritesVisible;
         public int ppuColor; // 0 = Normal; 1 = Emphasize Red; 2 = Emphasize Green; 3 = Emphasize Blue
 
-        int[] spriteIndex = new int[64];
+        int[] spriteIndex = new int[SPRITE_COUNT];
 
         long hitTime;
 
@@ -200,10 +200,10 @@ namespace DalvaRen.DefaultCore
             ppuAddressIncrement         = ((data & 0x04) == 0x04) ? _WIDTH : 1;
 
             // 0xff marks the value as unset after Reset, so only the first write decides
-            // ppuMaster. SPRITE_COUNT is 64 here, which tests bit 6 (0x40).
+            // ppuMaster, from bit 6 (0x40).
             if (ppuMaster == 0xff)
             {
-                if ((data & SPRITE_COUNT) == SPRITE_COUNT)
+                if ((data & 0x40) == 0x40)
                 {
                     ppuMaster = 0;
                 } 
@@ -240,7 +240,7 @@ namespace DalvaRen.DefaultCore
             // does not rerun until scanline 0.
             if (bus.cpu.cycle >= hitTime)
             {
-                data |= SPRITE_COUNT;
+                data |= 0x40;
                 hitTime = long.MaxValue - 1;
             }
 
@@ -401,9 +401,7 @@ namespace DalvaRen.DefaultCore
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public byte SpriteRam_IO_Register_Read()
         {
-            byte data =spriteRam[spriteRamAddress];
-
-            return data;
+            return spriteRam[spriteRamAddress];
         }
 
         void ReadRawTile(int address,out long low, out long high)
@@ -491,7 +489,7 @@ namespace DalvaRen.DefaultCore
                             
                             // The index is row × 33 + position, matching the 33-column layout
                             // given by WIDTH.
-                            tile.index = ((currentScanline >> 3) * 33) + index;
+                            tile.index = ((currentScanline >> 3) * WIDTH) + index;
                             tile.isBg = true;
                             tile.hidden = false;
                             ReadRawTile(tileDataOffset, out tile.low, out tile.high);
@@ -532,20 +530,20 @@ namespace DalvaRen.DefaultCore
                 if (bus.cartrige.mapper == 9 || bus.cartrige.mapper == 10)
                 {
                     for (i = 0; i < 63; i++)
-                        for (j = i + 1; j < 64; j++)
+                        for (j = i + 1; j < SPRITE_COUNT; j++)
                         {
                             var i1 = spriteIndex[i];
                             var i2 = spriteIndex[j];
 
                             var spi = spriteRam[i1 << 2] + 1;
-                            var x1 = spi & segmentMask;
-                            var v1 = spriteRam[(i1 << 2) | 3];
+                            var row1 = spi & segmentMask;
+                            var x1 = spriteRam[(i1 << 2) | 3];
 
                             spi = spriteRam[i2 << 2] + 1;
-                            var x2 = spi & segmentMask;
-                            var v2 = spriteRam[(i2 << 2) | 3];
+                            var row2 = spi & segmentMask;
+                            var x2 = spriteRam[(i2 << 2) | 3];
 
-                            if ((x1 > x2) || (x1 == x2 && v1 > v2))
+                            if ((row1 > row2) || (row1 == row2 && x1 > x2))
                             {
                                 spriteIndex[i] = i2;
                                 spriteIndex[j] = i1;
