@@ -69,7 +69,5 @@ namespace DalvaRen.Utils
 
             return true;
         }
-
-        private static bool same_sign(float a, float b) => a * b >= 0;
     }
 }
